@@ -1,0 +1,9 @@
+namespace Ralvolix.Core.ApiServices.Responses
+{
+    /// <summary>
+    /// Carries only the shared status and error fields.
+    /// </summary>
+    public class UserDataUpdateResponse : BaseResponse
+    {
+    }
+}

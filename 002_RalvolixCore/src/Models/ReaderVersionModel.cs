@@ -1,0 +1,13 @@
+namespace Ralvolix.Core.Models;
+
+/// <summary>
+/// Reader version string.
+/// </summary>
+public class ReaderVersionModel
+{
+  public string Version
+  {
+    get;
+    set;
+  }
+}

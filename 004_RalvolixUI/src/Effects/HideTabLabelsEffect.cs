@@ -1,0 +1,16 @@
+using Xamarin.Forms;
+
+namespace Ralvolix.UI.Effects
+{
+    public class HideTabLabelsEffect : RoutingEffect
+    {
+        /// <summary>
+        /// The id is built from the class name, so renaming this class breaks the lookup in the
+        /// platform projects.
+        /// </summary>
+        public HideTabLabelsEffect()
+           : base($"{Constants.EffectsResolutionGroupName}.{nameof(HideTabLabelsEffect)}")
+        {
+        }
+    }
+}
