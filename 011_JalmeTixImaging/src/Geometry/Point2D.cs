@@ -36,11 +36,13 @@ namespace JalmeTix.Imaging.Geometry
         }
 
         /// <summary>
-        /// Either operand being null throws NullReferenceException, including a comparison with
-        /// null.
+        /// A null operand equals only another null.
         /// </summary>
         public static bool operator ==(Point2D inputP1, Point2D inputP2)
         {
+            if (inputP1 is null || inputP2 is null)
+                return inputP1 is null && inputP2 is null;
+
             if (inputP1.X != inputP2.X || inputP1.Y != inputP2.Y)
             {
                 return false;
@@ -51,6 +53,9 @@ namespace JalmeTix.Imaging.Geometry
 
         public static bool operator !=(Point2D inputP1, Point2D inputP2)
         {
+            if (inputP1 is null || inputP2 is null)
+                return !(inputP1 is null && inputP2 is null);
+
             if (inputP1.X == inputP2.X && inputP1.Y == inputP2.Y)
             {
                 return false;
