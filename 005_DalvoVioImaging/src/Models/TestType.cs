@@ -84,7 +84,8 @@ namespace DalvoVio.Imaging.Enums
     }
 
     /// <summary>
-    /// States shown on the scanner overlay and reported through UpdateScannerState.
+    /// States shown on the scanner overlay and reported through UpdateScannerState. The detector,
+    /// the analysis agent and the scan screen name the same states differently.
     /// </summary>
     public enum ScannerState
     {
@@ -96,6 +97,21 @@ namespace DalvoVio.Imaging.Enums
         AlignmentError,
         ExposureError,
         BaselineError,
-        Saving
+        Saving,
+        Inconclusive,
+
+        Initializing = Loading,
+        KeepHoldingSteady = Scanning,
+        WaitingForConfirmation = Scanning,
+        ReadingBarcode = BarcodeScanning,
+        CloseOn = TooFar,
+        CloseOff = TooClose,
+        Reset = AlignmentError,
+        NoPatch = AlignmentError,
+        ControlFailed = ExposureError,
+        OverExposed = ExposureError,
+        ReaderNotLevel = BaselineError,
+        WaitingBaseLine = BaselineError,
+        ReadingDone = Saving
     }
 }
