@@ -6,16 +6,6 @@ using System.Linq;
 using System.Reflection;
 using MvvmCross.Exceptions;
 
-namespace MvvmCross.Exceptions
-{
-    public class MvxIoCResolveException : Exception
-    {
-        public MvxIoCResolveException(string message) : base(message)
-        {
-        }
-    }
-}
-
 namespace MvvmCross.IoC
 {
     public interface IMvxIoCProvider
@@ -28,11 +18,13 @@ namespace MvvmCross.IoC
         void RegisterType<TFrom, TTo>() where TFrom : class where TTo : class, TFrom;
         void RegisterType<TInterface>(Func<TInterface> constructor) where TInterface : class;
         void RegisterType(Type tFrom, Type tTo);
+        void RegisterType(Type tFrom, Func<Type, object> constructor);
         void RegisterSingleton<TInterface>(TInterface theObject) where TInterface : class;
         void RegisterSingleton<TInterface>(Func<TInterface> theConstructor) where TInterface : class;
         void RegisterSingleton(Type tInterface, object theObject);
         void RegisterSingleton(Type tInterface, Func<object> theConstructor);
         T IoCConstruct<T>() where T : class;
+        T IoCConstruct<T>(IDictionary<string, object> arguments) where T : class;
         object IoCConstruct(Type type);
     }
 
@@ -40,7 +32,7 @@ namespace MvvmCross.IoC
     {
         private readonly object _lock = new object();
         private readonly Dictionary<Type, Func<object>> _resolvers = new Dictionary<Type, Func<object>>();
-        private readonly Dictionary<Type, Type> _openGenerics = new Dictionary<Type, Type>();
+        private readonly Dictionary<Type, Func<Type, object>> _openGenerics = new Dictionary<Type, Func<Type, object>>();
 
         /// <summary>Makes a new, empty provider the one that Mvx.IoCProvider gives; it resolves itself.</summary>
         public static IMvxIoCProvider Initialize()
@@ -73,8 +65,7 @@ namespace MvvmCross.IoC
                 {
                     if (type.IsConstructedGenericType && _openGenerics.TryGetValue(type.GetGenericTypeDefinition(), out var open))
                     {
-                        var closed = open.MakeGenericType(type.GetGenericArguments());
-                        resolver = () => IoCConstruct(closed);
+                        resolver = () => open(type);
                     }
                     else
                     {
@@ -103,11 +94,28 @@ namespace MvvmCross.IoC
             {
                 lock (_lock)
                 {
-                    _openGenerics[tFrom] = tTo;
+                    _openGenerics[tFrom] = closed => IoCConstruct(tTo.MakeGenericType(closed.GetGenericArguments()));
                 }
                 return;
             }
             Set(tFrom, () => IoCConstruct(tTo));
+        }
+
+        /// <summary>
+        /// The constructor runs on every resolve and is given the requested type: tFrom itself, or,
+        /// when tFrom is an open generic type such as ILogger&lt;&gt;, the closed type asked for.
+        /// </summary>
+        public void RegisterType(Type tFrom, Func<Type, object> constructor)
+        {
+            if (tFrom.IsGenericTypeDefinition)
+            {
+                lock (_lock)
+                {
+                    _openGenerics[tFrom] = constructor;
+                }
+                return;
+            }
+            Set(tFrom, () => constructor(tFrom));
         }
 
         public void RegisterSingleton<TInterface>(TInterface theObject) where TInterface : class =>
@@ -127,18 +135,24 @@ namespace MvvmCross.IoC
 
         public T IoCConstruct<T>() where T : class => (T)IoCConstruct(typeof(T));
 
+        public T IoCConstruct<T>(IDictionary<string, object> arguments) where T : class => (T)IoCConstruct(typeof(T), arguments);
+
+        public object IoCConstruct(Type type) => IoCConstruct(type, null);
+
         /// <summary>
         /// Builds the type through the public constructor with the most parameters that can all be
-        /// resolved (or have defaults).
+        /// given: by name from the arguments, else resolved, else their default.
         /// </summary>
-        public object IoCConstruct(Type type)
+        private object IoCConstruct(Type type, IDictionary<string, object> arguments)
         {
+            bool Named(ParameterInfo p) => arguments != null && arguments.ContainsKey(p.Name);
+
             foreach (var ctor in type.GetConstructors().OrderByDescending(c => c.GetParameters().Length))
             {
                 var parameters = ctor.GetParameters();
-                if (parameters.All(p => CanResolve(p.ParameterType) || p.HasDefaultValue))
+                if (parameters.All(p => Named(p) || CanResolve(p.ParameterType) || p.HasDefaultValue))
                 {
-                    var args = parameters.Select(p => CanResolve(p.ParameterType) ? Resolve(p.ParameterType) : p.DefaultValue);
+                    var args = parameters.Select(p => Named(p) ? arguments[p.Name] : CanResolve(p.ParameterType) ? Resolve(p.ParameterType) : p.DefaultValue);
                     try
                     {
                         return ctor.Invoke(args.ToArray());

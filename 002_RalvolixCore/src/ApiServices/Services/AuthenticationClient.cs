@@ -148,8 +148,8 @@ namespace Ralvolix.Core.ApiServices.Services
             _logger.LogTrace("ThirdPartyLogin Start");
             var requestModel = new ThirdPartyLoginRequest
             {
-                ClientId = "YOUR_CLIENT_ID",
-                ClientSecret = "YOUR_CLIENT_SECRET",
+                ClientId = _options.ClientId,
+                ClientSecret = _options.ClientSecret,
                 LoginToken = loginRequest.LoginToken,
                 DeviceModel = loginRequest.DeviceModel
             };

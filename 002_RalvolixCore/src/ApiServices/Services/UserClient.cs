@@ -350,10 +350,8 @@ namespace Ralvolix.Core.ApiServices.Services
             {
                 { "is_active", true },
             };
-            // is_active is added first, then AddPagedQueryParams appends limit and offset onto
-            // that URL.
-            var baseUrl = $"{BaseAddress}/api/patients/".AddQueryParams(parameters);
-            var url = baseUrl.AddPagedQueryParams(limit, offset);
+            // is_active, limit and offset go into one query string.
+            var url = $"{BaseAddress}/api/patients/".AddQueryParams(parameters, limit, offset);
             using var request = new HttpRequestMessage(HttpMethod.Get, url);
             var responseMessage = await _httpClient.SendAsync(request, HttpCompletionOption.ResponseHeadersRead).ConfigureAwait(false);
             var stream = await responseMessage.Content.ReadAsStreamAsync().ConfigureAwait(false);

@@ -52,7 +52,7 @@ namespace Ralvolix.Core.ViewModels.ImageCapture
         /// System.Timers.Timer raises Elapsed on a thread-pool thread, which is why the UI
         /// interactions it triggers are marshalled to the main thread.
         /// </summary>
-        private readonly Timer _timer;
+        private readonly System.Timers.Timer _timer;
         private bool _timerStarted;
         private bool _backupFlashState;
         private bool _flashState;
@@ -81,7 +81,7 @@ namespace Ralvolix.Core.ViewModels.ImageCapture
             _restoreFlowService = restoreFlowService;
             _sessionService = sessionService;
 
-            _timer = new Timer(500);
+            _timer = new System.Timers.Timer(500);
             _timer.Elapsed += TimerOnElapsed;
 
             AbortCommand = new MvxCommand(() =>

@@ -6,7 +6,6 @@ using System.Windows.Input;
 using Ralvolix.Core.ApiServices.Interfaces;
 using Ralvolix.Core.ApiServices.Requests;
 using Ralvolix.Core.Extensions;
-using Ralvolix.Core.Helpers;
 using Ralvolix.Core.Interfaces;
 using Ralvolix.Core.Models;
 using Ralvolix.Core.Services;

@@ -1,11 +1,9 @@
 using Ralvolix.Core.Extensions;
 using Ralvolix.Core.Interfaces;
-using Ralvolix.Core.ViewModels.History;
 using Ralvolix.Core.ViewModels.Home;
 using Ralvolix.Core.ViewModels.PatientSelection;
 using Ralvolix.Core.ViewModels.Profile;
 using Ralvolix.Core.ViewModels.ResultHistory;
-using Ralvolix.Core.ViewModels.TestStart;
 using Microsoft.Extensions.Logging;
 using MvvmCross.Commands;
 using MvvmCross.Navigation;

@@ -1,0 +1,14 @@
+namespace Ralvolix.Core.ViewModels.ResultHistory
+{
+    public enum ResultHistoryStatus
+    {
+        None,
+        Loading
+    }
+
+    public enum SortDirection
+    {
+        Ascending,
+        Descending
+    }
+}
