@@ -1,0 +1,81 @@
+using System;
+using System.Collections.Generic;
+using System.Linq;
+using System.Threading.Tasks;
+using DalvoVio.Imaging.Models;
+using Ralvolix.Core.Data;
+using Ralvolix.Core.Interfaces;
+using Ralvolix.Core.Models;
+using Xunit;
+
+namespace Ralvolix.Core.Tests
+{
+    [Collection("Portal")]
+    public class SyncTests
+    {
+        /// <summary>What the start-up screen does once a user is signed in.</summary>
+        private static async Task<CoreHarness> SignedIn(string username, string password)
+        {
+            var app = CoreHarness.Start();
+            await app.SignIn(username, password);
+            await app.Resolve<ISqliteConnectionFactory>().Init();
+            await app.Resolve<IPatientService>().SyncCurrentUserInfo();
+            await app.Resolve<IBatchService>().SyncLocalBatches();
+            return app;
+        }
+
+        [Fact]
+        public async Task BatchesAndPatientsAreSyncedIntoTheDatabase()
+        {
+            var app = await SignedIn("clinic", "clinic-pass-1");
+            await app.Resolve<IPatientService>().SyncLocalPatients();
+
+            var batches = await app.Resolve<IRepository<Batch>>().GetAsync();
+            Assert.Equal(new[] { "B0901", "B1001", "F2001" }, batches.Select(b => b.BatchNumber).OrderBy(n => n));
+            var scanned = await app.Resolve<IBatchService>().GetBatch("CALE_B1001");
+            Assert.Equal((0.05, 1.5, 150.0, 2.5), (scanned.A, scanned.B, scanned.C, scanned.D));
+            // The inactive patient is not listed.
+            var patients = await app.Resolve<IPatientService>().GetLocalPatients();
+            Assert.Equal(new[] { "alice", "bob" }, patients.Select(p => p.UserName).OrderBy(n => n));
+            Assert.Equal("CALE", patients.First().TestTypes.Single().ProductId);
+        }
+
+        [Fact]
+        public async Task APendingResultIsUploadedThenListedInTheHistory()
+        {
+            var app = await SignedIn("alice", "alice-pass-1");
+            var session = app.Resolve<ISessionService>();
+            var results = app.Resolve<IRepository<ApplicationResultModel>>();
+            var note = "pending " + Guid.NewGuid();
+            await results.InsertAsync(new ApplicationResultModel
+            {
+                UserId = session.UserData.Id,
+                PatientId = session.UserData.Id,
+                TestName = "CALE",
+                TestTypeId = 1,
+                Notes = note,
+                Timestamp = DateTime.UtcNow,
+                Platform = "Android",
+                Batch = await app.Resolve<IBatchService>().GetBatch("CALE_B1001"),
+                PatientParameters = new PatientParameters { ModerateThreshold = 80, HighThreshold = 200 },
+                CalprotectinValue = 65.13,
+                CalprotectinStatus = CalprotectinStatus.Normal,
+                ErrorCode = 100,
+                AnalysisModel = new AnalysisModel
+                {
+                    IsAnalysisOk = true,
+                    TestStrips = new List<TestStrip> { new TestStrip { CLine = new CLine { CScore = 40 }, Lines = new List<TLine> { new TLine { TCRatio = 0.5 } } } }
+                }
+            });
+
+            await app.Resolve<IResultService>().UploadPendingResults();
+
+            Assert.Empty(await results.GetAsync());
+            var newest = await app.Resolve<IResultService>().GetResultPager(null, "-date", null).Next();
+            var uploaded = newest.First();
+            Assert.Equal(note, uploaded.Notes);
+            Assert.Equal((65.13, CalprotectinStatus.Normal, "B1001"), (uploaded.CalprotectinValue, uploaded.CalprotectinStatus, uploaded.Batch.BatchNumber));
+            Assert.True(uploaded.IsUploaded);
+        }
+    }
+}
