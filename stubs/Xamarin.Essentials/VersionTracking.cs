@@ -18,13 +18,21 @@ namespace Xamarin.Essentials
         private static bool _isFirstLaunchForCurrentVersion;
 
         /// <summary>
-        /// Records this launch. The first call in a process (or the first read of a property) reads the
-        /// versions launched before and adds the current one; later calls change nothing.
+        /// Records this launch: reads the versions launched before and adds the current one. The app
+        /// calls it once a launch, so a host that launches the app again in one process gets the
+        /// state of that launch.
         /// </summary>
-        public static void Track() => EnsureTracked();
+        public static void Track()
+        {
+            lock (Gate)
+            {
+                _tracked = false;
+                EnsureTracked();
+            }
+        }
 
         /// <summary>
-        /// True in the process that recorded the first launch ever, false in every later one.
+        /// True in the launch that recorded the first launch ever, false in every later one.
         /// </summary>
         public static bool IsFirstLaunchEver
         {
@@ -36,7 +44,7 @@ namespace Xamarin.Essentials
         }
 
         /// <summary>
-        /// True in the process that recorded the first launch of the current version.
+        /// True in the launch that recorded the first launch of the current version.
         /// </summary>
         public static bool IsFirstLaunchForCurrentVersion
         {

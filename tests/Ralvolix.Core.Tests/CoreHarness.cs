@@ -37,13 +37,34 @@ namespace Ralvolix.Core.Tests
 
         public PortalState State => Server.Services.GetRequiredService<PortalState>();
 
-        public Task InitializeAsync()
+        private FileStream _portLock;
+
+        /// <summary>
+        /// Another test run on this machine holds the address until it ends, so runs take turns.
+        /// </summary>
+        public async Task InitializeAsync()
         {
+            var lockPath = Path.Combine(Path.GetTempPath(), "ralvolix-portal-5180.lock");
+            for (var tries = 0; _portLock == null; tries++)
+            {
+                try
+                {
+                    _portLock = new FileStream(lockPath, FileMode.OpenOrCreate, FileAccess.ReadWrite, FileShare.None);
+                }
+                catch (IOException) when (tries < 1200)
+                {
+                    await Task.Delay(500);
+                }
+            }
             Server = PortalServer.Create("http://127.0.0.1:5180");
-            return Server.StartAsync();
+            await Server.StartAsync();
         }
 
-        public Task DisposeAsync() => Server.StopAsync();
+        public async Task DisposeAsync()
+        {
+            await Server.StopAsync();
+            _portLock.Dispose();
+        }
     }
 
     [CollectionDefinition("Portal")]
@@ -88,6 +109,7 @@ namespace Ralvolix.Core.Tests
             iocProvider.RegisterSingleton<INotificationService>(new NoPlatform());
             iocProvider.RegisterSingleton<IWrapperPlatformService>(new NoPlatform());
             iocProvider.RegisterSingleton<IPostNotificationsPermission>(new NoPlatform());
+            iocProvider.RegisterSingleton<IHapticFeedback>(new NoPlatform());
         }
 
         public override void LoadPlugins(IMvxPluginManager pluginManager)
@@ -112,8 +134,20 @@ namespace Ralvolix.Core.Tests
             return login;
         }
 
-        private class NoPlatform : INotificationService, IWrapperPlatformService, IPostNotificationsPermission
+        private class NoPlatform : INotificationService, IWrapperPlatformService, IPostNotificationsPermission, IHapticFeedback
         {
+            public void Click()
+            {
+            }
+
+            public void Success()
+            {
+            }
+
+            public void Error()
+            {
+            }
+
             public void CancelAllNotifications()
             {
             }
