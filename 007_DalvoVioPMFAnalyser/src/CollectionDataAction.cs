@@ -13,8 +13,8 @@ namespace DalvoVio.PMFAnalyser
     public class CollectionDataAction
     {
         public int                              Number    { get; set; }
-        public NovarumImageBase                 Image     { get; set; }
+        public EvrimexImageBase                 Image     { get; set; }
         public Matrix                           Homography{ get; set; }
-        public Action<int, NovarumImageBase, Matrix> Action    { get; set; }
+        public Action<int, EvrimexImageBase, Matrix> Action    { get; set; }
     }
 }

@@ -24,13 +24,13 @@ namespace DalvoVio.PMFDetector.Platforms.Android;
 ///     Detects documents in images
 /// </summary>
 [Preserve(AllMembers = true)]
-public class PMFDetector : IDetector<NovarumImage>
+public class PMFDetector : IDetector<EvrimexImage>
 {
     /// <summary>
     /// A single detection loop runs at a time; each GetAnotherDetection run completes _tcs, which
     /// releases the awaiting GetDetectedImage.
     /// </summary>
-    private readonly IImageCapture<NovarumImage> _imageCapture;
+    private readonly IImageCapture<EvrimexImage> _imageCapture;
     private readonly ILogger<PMFDetector> _log;
     private readonly IMainThread _mainThread;
 
@@ -45,7 +45,7 @@ public class PMFDetector : IDetector<NovarumImage>
     private object _homography;
     private Matrix _initialHomography;
     private bool _isLoading;
-    private NovarumImage _latestImage;
+    private EvrimexImage _latestImage;
     private bool _latestImageValid;
 
     private SoltenorOverlayView _soltenorOverlayView;
@@ -83,7 +83,7 @@ public class PMFDetector : IDetector<NovarumImage>
         _imageCapture.UpdateProgress(progress);
     }
 
-    public PMFDetector(ILogger<PMFDetector> logger, IImageCapture<NovarumImage> imageCapture, IMainThread mainThread)
+    public PMFDetector(ILogger<PMFDetector> logger, IImageCapture<EvrimexImage> imageCapture, IMainThread mainThread)
     {
         _log = logger;
         _imageCapture = imageCapture;
@@ -104,7 +104,7 @@ public class PMFDetector : IDetector<NovarumImage>
     /// </returns>
     /// <param name="readerModel"></param>
     /// <param name="analysisAgent"></param>
-    public async Task<DetectedImageData<NovarumImage>> GetDetectedImage(ReaderModel readerModel,
+    public async Task<DetectedImageData<EvrimexImage>> GetDetectedImage(ReaderModel readerModel,
         IAnalysisAgent analysisAgent)
     {
         // One-time setup happens on the first call after start, Finished or Abort, and only if the
@@ -168,7 +168,7 @@ public class PMFDetector : IDetector<NovarumImage>
         _tcs = new TaskCompletionSource<bool>();
         GetAnotherDetection(readerModel, _cts.Token);
 
-        return new DetectedImageData<NovarumImage>
+        return new DetectedImageData<EvrimexImage>
         {
             Image = _latestImage, Homography = _homography
         };
@@ -330,7 +330,7 @@ public class PMFDetector : IDetector<NovarumImage>
     /// <summary>
     ///     Reads a barcode from the area of the image given by the options.
     /// </summary>
-    private (byte[] barcode, string text) ReadBarcode(NovarumImage image, Matrix homography, BarcodeReadingOptions options)
+    private (byte[] barcode, string text) ReadBarcode(EvrimexImage image, Matrix homography, BarcodeReadingOptions options)
     {
         // The luminance array is expected to hold NV21-style data, a Y plane of width*height bytes
         // followed by interleaved chroma.

@@ -16,6 +16,6 @@ public class Plugin : IMvxPlugin
 {
     public void Load()
     {
-        Mvx.IoCProvider.LazyConstructAndRegisterSingleton<IDetector<NovarumImage>, PMFDetector>();
+        Mvx.IoCProvider.LazyConstructAndRegisterSingleton<IDetector<EvrimexImage>, PMFDetector>();
     }
 }

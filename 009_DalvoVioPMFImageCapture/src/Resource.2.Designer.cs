@@ -3,7 +3,6 @@
 namespace DalvoVio.PMFImageCapture {
 	
 	
-	[global::System.CodeDom.Compiler.GeneratedCodeAttribute("Xamarin.Android.Build.Tasks", "13.0.0.73")]
 	public partial class Resource {
 		
 		public class Xml {

@@ -23,7 +23,12 @@ namespace JalmeTix.Imaging.Analysis
         /// Bilinear sampling, then the median over rows in each column instead of the mean, so a
         /// few outlier rows do not shift the value.
         /// </summary>
-        RobustMedian
+        RobustMedian,
+        /// <summary>
+        /// Bilinear sampling, then the 20th percentile over rows in each column, which follows the
+        /// darker rows of a line.
+        /// </summary>
+        PERCENT20
     }
 
     /// <summary>
@@ -111,6 +116,10 @@ namespace JalmeTix.Imaging.Analysis
                     int lengthProfile = bilinearProfile.Length;
                     profile = MedianProfile(lengthProfile);
                     break;
+                case EModeExtraction.PERCENT20:
+                    BilinearInterpolation<int>(imgDataArray, widthImage, H, stripCorners, nSampleRows, nSampleCols);
+                    profile = PercentileProfile(nSampleCols, 0.2f);
+                    break;
             }
             return profile;
         }
@@ -146,6 +155,10 @@ namespace JalmeTix.Imaging.Analysis
                     var bilinearProfile = BilinearInterpolation<byte>(imgDataArray, widthImage, H, stripCorners, nSampleRows, nSampleCols);
                     int lengthProfile = bilinearProfile.Length;
                     profile = MedianProfile(lengthProfile);
+                    break;
+                case EModeExtraction.PERCENT20:
+                    BilinearInterpolation<byte>(imgDataArray, widthImage, H, stripCorners, nSampleRows, nSampleCols);
+                    profile = PercentileProfile(nSampleCols, 0.2f);
                     break;
             }
             return profile;
@@ -418,6 +431,24 @@ namespace JalmeTix.Imaging.Analysis
                     colValues[row] = _allProfiles[row, col];
                 }
                 profile[col] = GetMedian(colValues);
+            }
+            return profile;
+        }
+        /// <summary>
+        /// Gives the given percentile per column of the rows stored by the last
+        /// BilinearInterpolation; 0.2 takes the value that a fifth of the rows lie below.
+        /// </summary>
+        private float[] PercentileProfile(int lengthProfile, float percentile)
+        {
+            var profile = new float[lengthProfile];
+            var rows = _allProfiles.GetLength(0);
+            var colValues = new float[rows];
+            for (int col = 0; col < lengthProfile; col++)
+            {
+                for (int row = 0; row < rows; row++)
+                    colValues[row] = _allProfiles[row, col];
+                Array.Sort(colValues);
+                profile[col] = colValues[(int)(percentile * (rows - 1))];
             }
             return profile;
         }

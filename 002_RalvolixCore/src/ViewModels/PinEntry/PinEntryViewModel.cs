@@ -173,9 +173,9 @@ namespace Ralvolix.Core.ViewModels.PinEntry
             // Distinct over groups leaves the group count, so this tests the number of distinct
             // digits.
             var repeats = fullPin.GroupBy(x => x).Distinct().Count() <= 2;
-            // The direction is taken from whether the digits are already in sorted order; anything
-            // unsorted is checked as descending.
-            var hasConsecutives = ValidateConsecutiveSequence(fullPin, fullPin.OrderBy(x => x).SequenceEqual(fullPin));
+            // Both directions are checked, since a run that wraps through 9 to 0 ("567890") is
+            // not in sorted order.
+            var hasConsecutives = ValidateConsecutiveSequence(fullPin, true) || ValidateConsecutiveSequence(fullPin, false);
             var isValid = (repeats || hasConsecutives);
             if (isValid)
                 return false;

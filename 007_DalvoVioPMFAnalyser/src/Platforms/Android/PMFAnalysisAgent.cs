@@ -28,7 +28,7 @@ namespace DalvoVio.PMFAnalyser.Platforms.Android
         private readonly Analyser _analyser;
 
         private readonly ILogger<PMFAnalysisAgent> _log;
-        private readonly IDetector<NovarumImage> _detector;
+        private readonly IDetector<EvrimexImage> _detector;
         private bool _alignmentEnabled;
         private bool _allFramesAnalyzed;
         private EAnalysisFrequency _analysisFrequency;
@@ -63,7 +63,7 @@ namespace DalvoVio.PMFAnalyser.Platforms.Android
         private readonly List<List<float[]>> _listStripProfiles;
         private readonly List<CollectionData> _collectionData;
 
-        public PMFAnalysisAgent(ILogger<PMFAnalysisAgent> logger, IDetector<NovarumImage> detector)
+        public PMFAnalysisAgent(ILogger<PMFAnalysisAgent> logger, IDetector<EvrimexImage> detector)
         {
             this._log = logger;
             this._detector = detector;
@@ -543,9 +543,9 @@ namespace DalvoVio.PMFAnalyser.Platforms.Android
         /// Runs on the collection worker; raising the saving counter last means completion is seen
         /// only after the frame has been added.
         /// </summary>
-        private void DoCollectData(int num, NovarumImageBase img, Matrix h)
+        private void DoCollectData(int num, EvrimexImageBase img, Matrix h)
         {
-            var imageData =  img as NovarumImage;
+            var imageData =  img as EvrimexImage;
             var imageInBase64 = this.GetFullImageBase64(imageData);
             var homography = this.GetHomographyString(h);
             var imageNumber = num;
@@ -557,7 +557,7 @@ namespace DalvoVio.PMFAnalyser.Platforms.Android
         /// Maps corners 0 and 3 of the strip through the homography and crops their box with a
         /// 10-pixel margin on each side.
         /// </summary>
-        private string GetStripImageBase64(ReaderModel readerModel, NovarumImage image, int stripNum,
+        private string GetStripImageBase64(ReaderModel readerModel, EvrimexImage image, int stripNum,
             Matrix h)
         {
             var strip1 = new Point2DF(readerModel.PointModel.StripInfoCollection[stripNum].StripCorners[0][0],
@@ -594,7 +594,7 @@ namespace DalvoVio.PMFAnalyser.Platforms.Android
             return Convert.ToBase64String(imageStrip);
         }
 
-        private string GetFullImageBase64(NovarumImage image)
+        private string GetFullImageBase64(EvrimexImage image)
         {
             var fullBitmap = image.ToBitmap();
 

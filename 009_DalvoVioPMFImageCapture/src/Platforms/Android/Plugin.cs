@@ -18,7 +18,7 @@ namespace DalvoVio.PMFImageCapture.Platforms.Android
         public void Load()
         {
             MvxMvvm.Mvx.IoCProvider.LazyConstructAndRegisterSingleton<ICameraInfo, CameraInfo>();
-            MvxMvvm.Mvx.IoCProvider.LazyConstructAndRegisterSingleton<IImageCapture<NovarumImage>, ImageCapture<NovarumImage>>();
+            MvxMvvm.Mvx.IoCProvider.LazyConstructAndRegisterSingleton<IImageCapture<EvrimexImage>, ImageCapture<EvrimexImage>>();
         }
     }
 }

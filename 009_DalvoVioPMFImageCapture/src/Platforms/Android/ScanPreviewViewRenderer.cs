@@ -23,18 +23,18 @@ namespace DalvoVio.PMFImageCapture.Platforms.Android
 {
     [MvvmCross.Preserve(AllMembers = true)]
     public class ScanPreviewViewRenderer : ViewRenderer<ScanPreviewView, FrameLayout>,
-        ISurfaceHolderCallback, Camera.IAutoFocusCallback, Camera.IPreviewCallback, INativeScanPreviewRenderer<NovarumImage>
+        ISurfaceHolderCallback, Camera.IAutoFocusCallback, Camera.IPreviewCallback, INativeScanPreviewRenderer<EvrimexImage>
     {
         private readonly AlertDialog.Builder _alert;
         private readonly SurfaceView _surfaceView;
         private readonly FrameLayout _layout;
         private Camera _camera;
         private bool _cameraDataReversed;
-        private Action<NovarumImage> _captureImageCallback;
+        private Action<EvrimexImage> _captureImageCallback;
         private bool _dynamicFocus;
         private Camera.Area _focusArea;
         private List<Camera.Area> _focusAreaList;
-        private Rect _focusRect;
+        private global::Android.Graphics.Rect _focusRect;
         private int _height;
         private int _middlePreviewDataLength;
         private int _previewDataLength;
@@ -45,17 +45,17 @@ namespace DalvoVio.PMFImageCapture.Platforms.Android
         private ILogger<ScanPreviewViewRenderer> Log => _log ??
                                                         (_log = Mvx.IoCProvider.Resolve<ILogger<ScanPreviewViewRenderer>>());
 
-        private IImageCapture<NovarumImage> _imageCapture;
-        private IImageCapture<NovarumImage> ImageCapture => _imageCapture ??
-                                                 (_imageCapture = Mvx.IoCProvider.Resolve<IImageCapture<NovarumImage>>());
+        private IImageCapture<EvrimexImage> _imageCapture;
+        private IImageCapture<EvrimexImage> ImageCapture => _imageCapture ??
+                                                 (_imageCapture = Mvx.IoCProvider.Resolve<IImageCapture<EvrimexImage>>());
 
         private ICameraInfo _cameraInfo;
         private ICameraInfo CameraInfo => _cameraInfo ??
                                           (_cameraInfo = Mvx.IoCProvider.Resolve<ICameraInfo>());
         
-        private IDetector<NovarumImage> _detector;
-        private IDetector<NovarumImage> Detector => _detector ??
-                                                    (_detector = Mvx.IoCProvider.Resolve<IDetector<NovarumImage>>());
+        private IDetector<EvrimexImage> _detector;
+        private IDetector<EvrimexImage> Detector => _detector ??
+                                                    (_detector = Mvx.IoCProvider.Resolve<IDetector<EvrimexImage>>());
 
         private IResultHandler _resultHandler;
 
@@ -191,14 +191,14 @@ namespace DalvoVio.PMFImageCapture.Platforms.Android
             Log.LogTrace("Height: {Height}", _height);
 
             ROI roi = new ROI(0, 0, _width, _height);
-            NovarumImage image = new NovarumImage(yuvdata.ImageData, roi, _width, _height);
+            EvrimexImage image = new EvrimexImage(yuvdata.ImageData, roi, _width, _height);
 
             // Throws if a frame arrives before CaptureImage has set a callback.
             _captureImageCallback(image);
             _camera.SetPreviewCallback(null);
         }
 
-        public void CaptureImage(Action<NovarumImage> callback)
+        public void CaptureImage(Action<EvrimexImage> callback)
         {
             Log.LogTrace("PreviewRenderer: CaptureImage called");
 
@@ -293,7 +293,7 @@ namespace DalvoVio.PMFImageCapture.Platforms.Android
                 {
                     // The first focus area is a 200x200 box at the centre of the -1000..1000 focus
                     // coordinate space, weighted at the maximum 1000.
-                    _focusRect = new Rect(-100, -100, 100, 100);
+                    _focusRect = new global::Android.Graphics.Rect(-100, -100, 100, 100);
                     _focusArea = new Camera.Area(_focusRect, 1000);
                     if (_focusAreaList == null)
                     {
