@@ -110,6 +110,7 @@ namespace Ralvolix.Core.Tests
             iocProvider.RegisterSingleton<IWrapperPlatformService>(new NoPlatform());
             iocProvider.RegisterSingleton<IPostNotificationsPermission>(new NoPlatform());
             iocProvider.RegisterSingleton<IHapticFeedback>(new NoPlatform());
+            iocProvider.RegisterSingleton<ISaveEventService>(new NoPlatform());
         }
 
         public override void LoadPlugins(IMvxPluginManager pluginManager)
@@ -134,8 +135,10 @@ namespace Ralvolix.Core.Tests
             return login;
         }
 
-        private class NoPlatform : INotificationService, IWrapperPlatformService, IPostNotificationsPermission, IHapticFeedback
+        private class NoPlatform : INotificationService, IWrapperPlatformService, IPostNotificationsPermission, IHapticFeedback, ISaveEventService
         {
+            public Task<ECalendar> AddEventToCalendar(CalendarEvent calendarEvent) => Task.FromResult(ECalendar.Added);
+
             public void Click()
             {
             }

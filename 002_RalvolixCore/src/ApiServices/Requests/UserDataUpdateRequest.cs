@@ -12,11 +12,11 @@ namespace Ralvolix.Core.ApiServices.Requests
         public string LastName { get; set; }
 
         /// <summary>
-        /// Flags that are never set are sent as false.
+        /// Flags that are never set are sent as null, which leaves them as they are.
         /// </summary>
-        public bool AppEulaStatus { get; set; }
-        public bool AppPrivacyStatus { get; set; }
-        public bool EmailNotifications { get; set; }
-        public bool PushNotifications { get; set; }
+        public bool? AppEulaStatus { get; set; }
+        public bool? AppPrivacyStatus { get; set; }
+        public bool? EmailNotifications { get; set; }
+        public bool? PushNotifications { get; set; }
     }
 }

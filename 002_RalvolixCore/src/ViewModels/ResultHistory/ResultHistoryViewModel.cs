@@ -196,6 +196,7 @@ namespace Ralvolix.Core.ViewModels.ResultHistory
                 // Changing the filter discards the pager and the list so paging restarts from the
                 // first page with the new query; the load runs off the calling thread.
                 _resultPager = null;
+                PendingResultsCount = null;
                 Results.Clear();
                 Task.Run(LoadResults);
             });
@@ -213,6 +214,7 @@ namespace Ralvolix.Core.ViewModels.ResultHistory
             set => SetProperty(ref _selectedSort, value, () =>
             {
                 _resultPager = null;
+                PendingResultsCount = null;
                 Results.Clear();
                 Task.Run(LoadResults);
             });
