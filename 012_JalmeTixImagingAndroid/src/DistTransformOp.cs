@@ -1,4 +1,5 @@
 using System;
+using System.Runtime.InteropServices;
 
 using Android.Renderscripts;
 using Android.Runtime;
@@ -7,52 +8,95 @@ using Java.Nio;
 namespace JalmeTix.Imaging.Android
 {
     /// <summary>
-    /// Binds to an existing Java class; DoNotGenerateAcw stops a Java wrapper from being generated
-    /// for it.
+    /// The Java class DistanceTransformOp, computed in managed code: a 3-4 chamfer distance map of
+    /// an edge map. DoNotGenerateAcw stops a Java wrapper from being generated for it.
     /// </summary>
     [Register("com/jalmetix/distancetransform/DistanceTransformOp", DoNotGenerateAcw = true)]
     public class DistTransformOp : Java.Lang.Object
     {
+        private readonly int _w;
+        private readonly int _h;
+        private readonly int[] _edges;
+        private readonly int[] _dist;
+        private readonly IntBuffer _distBuffer;
+
         [Register(".ctor", "(Landroid/renderscript/RenderScript;II)V", "")]
         public DistTransformOp(RenderScript rs, int w, int h)
             : base((IntPtr)0, JniHandleOwnership.DoNotTransfer)
         {
-            // A non-zero handle means the Java object already exists and is being wrapped.
-            if (Handle != IntPtr.Zero)
-                return;
-
-            // Subclasses are created through JNIEnv.CreateInstance so their own Java type is
-            // built.
-            if (GetType() != typeof(RsImageOp))
-            {
-                SetHandle(JNIEnv.CreateInstance(GetType(), "(Landroid/renderscript/RenderScript;II)V", new JValue(rs), new JValue(w), new JValue(h)), JniHandleOwnership.TransferLocalRef);
-                return;
-            }
-
-            if (id_ctor == IntPtr.Zero)
-                id_ctor = JNIEnv.GetMethodID(class_ref, "<init>", "(Landroid/renderscript/RenderScript;II)V");
-            SetHandle(JNIEnv.NewObject(class_ref, id_ctor, new JValue(rs), new JValue(w), new JValue(h)), JniHandleOwnership.TransferLocalRef);
-            GC.KeepAlive(rs);
+            _w = w;
+            _h = h;
+            _edges = new int[w * h];
+            _dist = new int[w * h];
+            _distBuffer = ByteBuffer.AllocateDirect(w * h * sizeof(int)).Order(ByteOrder.NativeOrder()).AsIntBuffer();
         }
 
-        static IntPtr class_ref = JNIEnv.FindClass("com/jalmetix/distancetransform/DistanceTransformOp");
-
-        static IntPtr id_ctor;
-
         /// <summary>
-        /// The method ID is looked up on every call and not cached.
+        /// Two-pass 3-4 chamfer distance from the w x h edge map (non-zero = edge) to the nearest
+        /// edge pixel: 0 on edges, 3 per straight and 4 per diagonal step, so about 3 x the pixel
+        /// distance. Without any edge every value is 4 * (w + h).
         /// </summary>
         public void DistanceTransform(Java.Nio.IntBuffer edgeBuffer)
         {
-            var id_distanceTransform_Ljava_nio_IntBuffer_ = JNIEnv.GetMethodID(class_ref, "distanceTransform", "(Ljava/nio/IntBuffer;)V");
-            JNIEnv.CallVoidMethod(Handle, id_distanceTransform_Ljava_nio_IntBuffer_, new JValue(edgeBuffer));
+            int w = _w, h = _h;
+            Marshal.Copy(NioBuffers.Address(edgeBuffer, w * h), _edges, 0, w * h);
+
+            int far = 4 * (w + h);
+            int[] d = _dist;
+            for (int i = 0; i < d.Length; i++)
+                d[i] = _edges[i] != 0 ? 0 : far;
+
+            // Forward pass: neighbours above and to the left.
+            for (int y = 0; y < h; y++)
+            {
+                for (int x = 0; x < w; x++)
+                {
+                    int i = y * w + x;
+                    int v = d[i];
+                    if (x > 0)
+                        v = Math.Min(v, d[i - 1] + 3);
+                    if (y > 0)
+                    {
+                        v = Math.Min(v, d[i - w] + 3);
+                        if (x > 0)
+                            v = Math.Min(v, d[i - w - 1] + 4);
+                        if (x < w - 1)
+                            v = Math.Min(v, d[i - w + 1] + 4);
+                    }
+                    d[i] = v;
+                }
+            }
+
+            // Backward pass: neighbours below and to the right.
+            for (int y = h - 1; y >= 0; y--)
+            {
+                for (int x = w - 1; x >= 0; x--)
+                {
+                    int i = y * w + x;
+                    int v = d[i];
+                    if (x < w - 1)
+                        v = Math.Min(v, d[i + 1] + 3);
+                    if (y < h - 1)
+                    {
+                        v = Math.Min(v, d[i + w] + 3);
+                        if (x < w - 1)
+                            v = Math.Min(v, d[i + w + 1] + 4);
+                        if (x > 0)
+                            v = Math.Min(v, d[i + w - 1] + 4);
+                    }
+                    d[i] = v;
+                }
+            }
+
+            Marshal.Copy(d, 0, _distBuffer.GetDirectBufferAddress(), w * h);
         }
 
+        /// <summary>
+        /// The w x h distance map of the last DistanceTransform, row-major, in a direct buffer.
+        /// </summary>
         public IntBuffer GetDistTransformBuffer()
         {
-            var id_getDistMapBuffer = JNIEnv.GetMethodID(class_ref, "getDistMapBuffer", "()Ljava/nio/IntBuffer;");
-            // TransferLocalRef hands the JNI local reference to the returned wrapper.
-            return Java.Lang.Object.GetObject<Java.Nio.IntBuffer>(JNIEnv.CallObjectMethod(Handle, id_getDistMapBuffer), JniHandleOwnership.TransferLocalRef);
+            return _distBuffer;
         }
     }
 }

@@ -7,122 +7,191 @@ using JalmeTix.Imaging.ImageBasics;
 
 namespace JalmeTix.Imaging.Android
 {
+    /// <summary>
+    /// The Java class RenderscriptImageOp, computed in managed code: Canny edges and Sobel
+    /// gradients of a w x h luminance image.
+    /// </summary>
     [global::Android.Runtime.Register("com/evrimexreader/renderscripttest/RenderscriptImageOp", DoNotGenerateAcw = true)]
     public class RsImageOp : Java.Lang.Object
     {
-        /// <summary>
-        /// Cached JNI constructor id, looked up once on first direct construction and reused for
-        /// every later instance.
-        /// </summary>
-        private static IntPtr id_ctor_Landroid_renderscript_RenderScript_III;
+        private readonly int _w;
+        private readonly int _h;
+
+        // Managed working copies for the buffer overload.
+        private readonly byte[] _input;
+        private readonly int[] _edges;
+        private readonly float[] _gradX;
+        private readonly float[] _gradY;
+        private readonly float[] _magnitude;
+        private readonly int[] _stack;
+
+        // Results of Canny(ByteBuffer), read through the getters below.
+        private readonly IntBuffer _edgeMapBuffer;
+        private readonly FloatBuffer _gradXBuffer;
+        private readonly FloatBuffer _gradYBuffer;
 
         [global::Android.Runtime.Register(".ctor", "(Landroid/renderscript/RenderScript;II)V", "")]
         public RsImageOp(global::Android.Renderscripts.RenderScript rs, int w, int h) : base(IntPtr.Zero, JniHandleOwnership.DoNotTransfer)
         {
-            // A non-zero Handle means the Java peer already exists, so no second Java object is
-            // created.
-            if (Handle != IntPtr.Zero)
-                return;
-            // A managed subclass has to be built through CreateInstance so the Java object is of
-            // the subclass's own generated type; the cached id below only fits this exact class.
-            if (GetType() != typeof(RsImageOp))
-            {
-                this.SetHandle(JNIEnv.CreateInstance(GetType(), "(Landroid/renderscript/RenderScript;II)V", new JValue[3]
-                {
-          new JValue((IJavaObject) rs),
-          new JValue(w),
-          new JValue(h)
-                }), JniHandleOwnership.TransferLocalRef);
-                return;
-            }
-            else
-            {
-                if (id_ctor_Landroid_renderscript_RenderScript_III == IntPtr.Zero)
-                    id_ctor_Landroid_renderscript_RenderScript_III = JNIEnv.GetMethodID(class_ref, "<init>", "(Landroid/renderscript/RenderScript;II)V");
-                this.SetHandle(JNIEnv.NewObject(class_ref, id_ctor_Landroid_renderscript_RenderScript_III, new JValue[3]
-                {
-          new JValue((IJavaObject) rs),
-          new JValue(w),
-          new JValue(h)
-                }), JniHandleOwnership.TransferLocalRef);
-            }
-            // Keeps the managed RenderScript wrapper alive until the JNI constructor call has
-            // returned with its handle.
-            GC.KeepAlive(rs);
-        }
-
-        public int CannyByte(byte[] input, int thres_l, int thres_h, int[] edgeMap, float[] gradX, float[] gradY)
-        {
-            // Overload picked by signature: byte[] input, two int thresholds, then the int[] edge
-            // map and two float[] gradient arrays that the Java side fills.
-            System.IntPtr methodId = JNIEnv.GetMethodID(class_ref, "canny", "([BII[I[F[F)I");
-            System.IntPtr intPtr1 = JNIEnv.NewArray(edgeMap);
-            System.IntPtr intPtr2 = JNIEnv.NewArray(input);
-            System.IntPtr intPtr3 = JNIEnv.NewArray(gradX);
-            System.IntPtr intPtr4 = JNIEnv.NewArray(gradY);
-            // Only the input is copied into Java; the three output arrays start empty and are read
-            // back after the call.
-            JNIEnv.CopyArray(input, intPtr2);
-            int num = JNIEnv.CallIntMethod(Handle, methodId, new JValue[6]
-            {
-              new JValue(intPtr2),
-              new JValue(thres_l),
-              new JValue(thres_h),
-              new JValue(intPtr1),
-              new JValue(intPtr3),
-              new JValue(intPtr4)
-            });
-            // The input array is released once the call has returned; the output arrays stay alive
-            // until their contents are copied back.
-            JNIEnv.DeleteLocalRef(intPtr2);
-            JNIEnv.CopyArray(intPtr1, edgeMap);
-            JNIEnv.CopyArray(intPtr3, gradX);
-            JNIEnv.CopyArray(intPtr4, gradY);
-            JNIEnv.DeleteLocalRef(intPtr1);
-            JNIEnv.DeleteLocalRef(intPtr3);
-            JNIEnv.DeleteLocalRef(intPtr4);
-            return num;
-        }
-
-        public int Canny(ByteBuffer cameraData, int thres_l, int thres_h)
-        {
-            // Buffer overload: results stay in Java-side buffers and are read afterwards through
-            // the getters below.
-            IntPtr methodId = JNIEnv.GetMethodID(class_ref, "canny", "(Ljava/nio/ByteBuffer;II)I");
-            return JNIEnv.CallIntMethod(Handle, methodId, new JValue[]
-            {
-        new JValue((IJavaObject) cameraData),
-        new JValue(thres_l),
-        new JValue(thres_h),
-            });
-        }
-
-        public IntBuffer GetEdgeMapBuffer()
-        {
-            IntPtr methodId = JNIEnv.GetMethodID(class_ref, "getEdgeMapBuffer", "()Ljava/nio/IntBuffer;");
-            IntPtr h = JNIEnv.CallObjectMethod(Handle, methodId);
-            // TransferLocalRef hands the local reference to the returned wrapper, so it is not
-            // deleted here.
-            return GetObject<IntBuffer>(h, JniHandleOwnership.TransferLocalRef);
-        }
-        public FloatBuffer GetGradXBuffer()
-        {
-            IntPtr methodId = JNIEnv.GetMethodID(class_ref, "getgxBuffer", "()Ljava/nio/FloatBuffer;");
-            IntPtr h = JNIEnv.CallObjectMethod(Handle, methodId);
-            return GetObject<FloatBuffer>(h, JniHandleOwnership.TransferLocalRef);
-        }
-        public FloatBuffer GetGradYBuffer()
-        {
-            IntPtr methodId = JNIEnv.GetMethodID(class_ref, "getgyBuffer", "()Ljava/nio/FloatBuffer;");
-            IntPtr h = JNIEnv.CallObjectMethod(Handle, methodId);
-            return GetObject<FloatBuffer>(h, JniHandleOwnership.TransferLocalRef);
+            _w = w;
+            _h = h;
+            _input = new byte[w * h];
+            _edges = new int[w * h];
+            _gradX = new float[w * h];
+            _gradY = new float[w * h];
+            _magnitude = new float[w * h];
+            _stack = new int[w * h];
+            _edgeMapBuffer = ByteBuffer.AllocateDirect(w * h * sizeof(int)).Order(ByteOrder.NativeOrder()).AsIntBuffer();
+            _gradXBuffer = ByteBuffer.AllocateDirect(w * h * sizeof(float)).Order(ByteOrder.NativeOrder()).AsFloatBuffer();
+            _gradYBuffer = ByteBuffer.AllocateDirect(w * h * sizeof(float)).Order(ByteOrder.NativeOrder()).AsFloatBuffer();
         }
 
         /// <summary>
-        /// Resolved in the static initializer, so it is ready before any constructor or method uses
-        /// it.
+        /// Canny of the first w * h bytes of input into managed arrays of at least w * h: edgeMap
+        /// gets 1 on edges and 0 elsewhere, gradX and gradY the Sobel gradients. Returns the
+        /// number of edge pixels.
         /// </summary>
-        private static IntPtr class_ref = JNIEnv.FindClass("com/evrimexreader/renderscripttest/RenderscriptImageOp");
+        public int CannyByte(byte[] input, int thres_l, int thres_h, int[] edgeMap, float[] gradX, float[] gradY)
+        {
+            int n = _w * _h;
+            if (input.Length < n || edgeMap.Length < n || gradX.Length < n || gradY.Length < n)
+                throw new ArgumentException("Canny arrays must hold " + n + " elements.");
+            return RunCanny(input, thres_l, thres_h, edgeMap, gradX, gradY);
+        }
+
+        /// <summary>
+        /// Canny of the w * h luminance bytes in the direct buffer; results stay in this object's
+        /// buffers and are read afterwards through the getters below.
+        /// </summary>
+        public int Canny(ByteBuffer cameraData, int thres_l, int thres_h)
+        {
+            int n = _w * _h;
+            System.Runtime.InteropServices.Marshal.Copy(NioBuffers.Address(cameraData, n), _input, 0, n);
+            int count = RunCanny(_input, thres_l, thres_h, _edges, _gradX, _gradY);
+            System.Runtime.InteropServices.Marshal.Copy(_edges, 0, _edgeMapBuffer.GetDirectBufferAddress(), n);
+            System.Runtime.InteropServices.Marshal.Copy(_gradX, 0, _gradXBuffer.GetDirectBufferAddress(), n);
+            System.Runtime.InteropServices.Marshal.Copy(_gradY, 0, _gradYBuffer.GetDirectBufferAddress(), n);
+            return count;
+        }
+
+        /// <summary>
+        /// Edge map of the last Canny: w * h ints, 1 on edges, 0 elsewhere.
+        /// </summary>
+        public IntBuffer GetEdgeMapBuffer()
+        {
+            return _edgeMapBuffer;
+        }
+
+        /// <summary>
+        /// Sobel gradient along x (columns) of the last Canny, w * h floats.
+        /// </summary>
+        public FloatBuffer GetGradXBuffer()
+        {
+            return _gradXBuffer;
+        }
+
+        /// <summary>
+        /// Sobel gradient along y (rows) of the last Canny, w * h floats.
+        /// </summary>
+        public FloatBuffer GetGradYBuffer()
+        {
+            return _gradYBuffer;
+        }
+
+        /// <summary>
+        /// 3x3 Sobel (borders replicated), non-maximum suppression across the gradient direction,
+        /// then hysteresis: pixels of magnitude >= hi seed edges that grow through 8-connected
+        /// pixels of magnitude >= lo.
+        /// </summary>
+        private int RunCanny(byte[] input, int lo, int hi, int[] edges, float[] gx, float[] gy)
+        {
+            int w = _w, h = _h;
+            float[] mag = _magnitude;
+
+            for (int y = 0; y < h; y++)
+            {
+                int rm = Math.Max(y - 1, 0) * w, r0 = y * w, rp = Math.Min(y + 1, h - 1) * w;
+                for (int x = 0; x < w; x++)
+                {
+                    int xm = Math.Max(x - 1, 0), xp = Math.Min(x + 1, w - 1);
+                    int dx = input[rm + xp] + 2 * input[r0 + xp] + input[rp + xp] - input[rm + xm] - 2 * input[r0 + xm] - input[rp + xm];
+                    int dy = input[rp + xm] + 2 * input[rp + x] + input[rp + xp] - input[rm + xm] - 2 * input[rm + x] - input[rm + xp];
+                    gx[r0 + x] = dx;
+                    gy[r0 + x] = dy;
+                    mag[r0 + x] = (float)Math.Sqrt(dx * dx + dy * dy);
+                }
+            }
+
+            // Non-maximum suppression on the inner pixels: 2 marks a strong edge (queued), 1 a
+            // weak candidate. On a tie the first pixel along the gradient is kept.
+            Array.Clear(edges, 0, w * h);
+            int top = 0;
+            for (int y = 1; y < h - 1; y++)
+            {
+                for (int x = 1; x < w - 1; x++)
+                {
+                    int i = y * w + x;
+                    float m = mag[i];
+                    if (m < lo)
+                        continue;
+
+                    float ax = Math.Abs(gx[i]), ay = Math.Abs(gy[i]);
+                    int o;
+                    if (ay <= ax * 0.41421356f)
+                        o = 1;
+                    else if (ay >= ax * 2.41421356f)
+                        o = w;
+                    else
+                        o = gx[i] * gy[i] > 0 ? w + 1 : w - 1;
+
+                    if (m > mag[i - o] && m >= mag[i + o])
+                    {
+                        if (m >= hi)
+                        {
+                            edges[i] = 2;
+                            _stack[top++] = i;
+                        }
+                        else
+                        {
+                            edges[i] = 1;
+                        }
+                    }
+                }
+            }
+
+            // Hysteresis: weak candidates connected to a strong edge become edges.
+            while (top > 0)
+            {
+                int i = _stack[--top];
+                for (int dy = -w; dy <= w; dy += w)
+                {
+                    for (int dx = -1; dx <= 1; dx++)
+                    {
+                        int j = i + dy + dx;
+                        if (edges[j] == 1)
+                        {
+                            edges[j] = 2;
+                            _stack[top++] = j;
+                        }
+                    }
+                }
+            }
+
+            int count = 0;
+            for (int i = 0; i < w * h; i++)
+            {
+                if (edges[i] == 2)
+                {
+                    edges[i] = 1;
+                    count++;
+                }
+                else
+                {
+                    edges[i] = 0;
+                }
+            }
+            return count;
+        }
     }
 
     public class EvrimexImage : EvrimexImageBase

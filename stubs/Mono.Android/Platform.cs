@@ -8,6 +8,9 @@ namespace Android.Content
     public class Context : Java.Lang.Object
     {
         public virtual Res.Resources Resources { get; } = new Res.Resources();
+
+        /// <summary>The app's package, as the Android head names it.</summary>
+        public virtual string PackageName => System.Environment.GetEnvironmentVariable("ESSENTIALS_APP_PACKAGE") ?? "ralvolix.CalApp";
     }
 }
 
@@ -16,6 +19,36 @@ namespace Android.Content.Res
     public class Resources : Java.Lang.Object
     {
         public Android.Util.DisplayMetrics DisplayMetrics { get; } = new Android.Util.DisplayMetrics();
+
+        /// <summary>
+        /// The id of a resource, read from the generated Resource classes of the loaded app
+        /// (Resource.Drawable.name for defType "drawable"); 0 when there is none.
+        /// </summary>
+        public int GetIdentifier(string name, string defType, string defPackage)
+        {
+            var kind = char.ToUpperInvariant(defType[0]) + defType.Substring(1);
+            foreach (var assembly in System.AppDomain.CurrentDomain.GetAssemblies())
+            {
+                System.Type[] types;
+                try
+                {
+                    types = assembly.GetTypes();
+                }
+                catch (System.Reflection.ReflectionTypeLoadException e)
+                {
+                    types = System.Array.FindAll(e.Types, t => t != null);
+                }
+                foreach (var type in types)
+                {
+                    if (type.Name != kind || type.DeclaringType?.Name != "Resource")
+                        continue;
+                    var field = type.GetField(name, System.Reflection.BindingFlags.Public | System.Reflection.BindingFlags.Static);
+                    if (field != null)
+                        return System.Convert.ToInt32(field.GetValue(null));
+                }
+            }
+            return 0;
+        }
     }
 }
 
