@@ -117,6 +117,8 @@ public class PMFDetector : IDetector<EvrimexImage>
 
             _analysisAgent.ResultPMF = EResultPMF.Unknown;
             _offsetSet = false;
+            // A frame fitted for the previous reading is not handed to this one.
+            _latestImageValid = false;
 
             _started = true;
 

@@ -133,10 +133,11 @@ namespace Android.Hardware
                 _previewCallback = callback;
         }
 
+        /// <summary>Frames are delivered one at a time, like the camera thread's callbacks.</summary>
         public void StartPreview()
         {
             lock (_gate)
-                _preview ??= new Timer(_ => DeliverFrame(), null, FramePeriod, FramePeriod);
+                _preview ??= new Timer(_ => DeliverFrame(), null, FramePeriod, Timeout.Infinite);
         }
 
         public void StopPreview()
@@ -162,19 +163,29 @@ namespace Android.Hardware
         private void DeliverFrame()
         {
             IPreviewCallback callback;
-            string file;
+            string file = null;
             int width, height;
             lock (_gate)
             {
                 callback = _previewCallback;
-                if (callback == null || _files.Length == 0)
-                    return;
-                file = _files[_next];
-                _next = (_next + 1) % _files.Length;
+                if (callback != null && _files.Length > 0)
+                {
+                    file = _files[_next];
+                    _next = (_next + 1) % _files.Length;
+                }
                 width = _parameters.PreviewWidth;
                 height = _parameters.PreviewHeight;
             }
-            callback.OnPreviewFrame(Frame(file, width, height), this);
+            try
+            {
+                if (file != null)
+                    callback.OnPreviewFrame(Frame(file, width, height), this);
+            }
+            finally
+            {
+                lock (_gate)
+                    _preview?.Change(FramePeriod, Timeout.Infinite);
+            }
         }
 
         private byte[] Frame(string file, int width, int height)

@@ -116,8 +116,11 @@ namespace Ralvolix.Core.Tests
         public override void LoadPlugins(IMvxPluginManager pluginManager)
         {
             pluginManager.EnsurePluginLoaded<DalvoVio.Essentials.Plugin>();
+            pluginManager.EnsurePluginLoaded<DalvoVio.PMFAnalyser.Platforms.Android.Plugin>();
+            pluginManager.EnsurePluginLoaded<DalvoVio.PMFImageCapture.Platforms.Android.Plugin>();
             pluginManager.EnsurePluginLoaded<DalvoVio.ResultHandler.Plugin>();
             pluginManager.EnsurePluginLoaded<DalvoVio.Interpreter.Plugin>();
+            pluginManager.EnsurePluginLoaded<DalvoVio.PMFDetector.Platforms.Android.Plugin>();
         }
 
         /// <summary>

@@ -1,0 +1,105 @@
+using System;
+using System.IO;
+using System.Linq;
+using System.Threading.Tasks;
+using DalvoVio.Imaging.Interfaces;
+using DalvoVio.PMFImageCapture;
+using DalvoVio.PMFImageCapture.Platforms.Android;
+using DalvoVio.ResultHandler;
+using JalmeTix.Imaging.Android;
+using JalmeTix.Imaging.ImageBasics;
+using JalmeTix.Imaging.PointModel;
+using Ralvolix.Core.Data;
+using Ralvolix.Core.Interfaces;
+using Ralvolix.Core.Models;
+using SkiaSharp;
+using Xunit;
+
+namespace Ralvolix.Core.Tests
+{
+    [Collection("Portal")]
+    public class PipelineTests
+    {
+        private static EResultPMF Fit(SKBitmap frame)
+        {
+            var model = CassetteFrames.PointModel();
+            using var clfStream = typeof(App).Assembly.GetManifestResourceStream("Ralvolix.Core.Resources.cale_clf.json");
+            var classifier = PMFLoader.LoadClassifierFile(new StreamReader(clfStream).ReadToEnd());
+            var size = new Size(CassetteFrames.Width, CassetteFrames.Height);
+            // The tuning values the detector passes.
+            var fitter = new PointModelFitter(global::Android.App.Application.Context, size, 20, 200, Math.PI / 4 * 0.5,
+                new[] { 0.5f, 0.8f }, model, classifier, EModePMF.CalextestreadMode);
+            var homography = fitter.GetInitialTransform(size, model);
+            var image = new EvrimexImage(CassetteFrames.Nv21(frame), new ROI(0, 0, size.Width, size.Height), size.Width, size.Height);
+            return fitter.Run(image, ref homography);
+        }
+
+        [Fact]
+        public void AFrameOfTheCassetteIsFittedAndAnEmptyOneIsNot()
+        {
+            Assert.Equal(EResultPMF.Conformance, Fit(CassetteFrames.Draw(100, 40)));
+            Assert.Equal(EResultPMF.ENoFit, Fit(CassetteFrames.Draw(100, 40, cassette: false)));
+        }
+
+        /// <summary>
+        /// A whole reading as the camera screen starts it: the result handler's reading, then the
+        /// preview renderer shown, whose camera films the folder.
+        /// </summary>
+        private static async Task<ApplicationResultModel> Read(CoreHarness app, string folder)
+        {
+            Environment.SetEnvironmentVariable("DEVICE_CAMERA_FOLDER", folder);
+            var test = (await app.Resolve<IPMFInfoLoaderService>().LoadTestsAsync()).Single(t => t.TestName == "CALE");
+            var result = new ApplicationResultModel
+            {
+                TestName = "CALE",
+                DeviceParameters = app.Resolve<IDeviceParameterService>().GetDeviceParameters(1),
+                PatientParameters = new PatientParameters { ModerateThreshold = 80, HighThreshold = 200 }
+            };
+            var reading = app.Resolve<IResultHandler>().GetNewResult(result, test);
+
+            var renderer = new ScanPreviewViewRenderer(global::Android.App.Application.Context);
+            renderer.SetElement(new ScanPreviewView());
+            renderer.AttachToWindow(1080, 1440);
+            try
+            {
+                Assert.Same(result, await reading.WaitAsync(TimeSpan.FromSeconds(60)));
+            }
+            finally
+            {
+                renderer.DetachFromWindow();
+            }
+            // The user puts the next cassette down; the detection still running ends meanwhile.
+            await Task.Delay(1000);
+            return result;
+        }
+
+        [Fact]
+        public async Task FramesFromTheCameraFolderGiveAConcentrationThatFollowsTheTLine()
+        {
+            var app = CoreHarness.Start();
+            await app.SignIn("alice", "alice-pass-1");
+            await app.Resolve<ISqliteConnectionFactory>().Init();
+            await app.Resolve<IPatientService>().SyncCurrentUserInfo();
+            await app.Resolve<IBatchService>().SyncLocalBatches();
+            await app.Resolve<IDeviceParameterService>().SyncDeviceParameters();
+
+            var faint = await Read(app, CassetteFrames.Folder(CassetteFrames.Draw(100, 30)));
+            var strong = await Read(app, CassetteFrames.Folder(CassetteFrames.Draw(100, 90)));
+            var noControl = await Read(app, CassetteFrames.Folder(CassetteFrames.Draw(0, 60)));
+
+            Assert.Equal((100, "B1001"), (faint.ErrorCode, faint.Batch.BatchNumber));
+            Assert.True(faint.CalprotectinValue < strong.CalprotectinValue, $"{faint.CalprotectinValue} < {strong.CalprotectinValue}");
+            Assert.Equal(CalprotectinStatus.Invalid, noControl.CalprotectinStatus);
+        }
+    }
+
+    /// <summary>The Android head's drawables that the scan overlay loads by name.</summary>
+    public partial class Resource
+    {
+        public static class Drawable
+        {
+            public const int danger = 0x7f080001;
+            public const int done = 0x7f080002;
+        }
+    }
+}
