@@ -5,7 +5,7 @@ using System.IO;
 
 namespace Android.Content
 {
-    public class Context : Java.Lang.Object
+    public partial class Context : Java.Lang.Object
     {
         public virtual Res.Resources Resources { get; } = new Res.Resources();
 

@@ -18,7 +18,7 @@ namespace Xamarin.Forms.Platform.Android
         public TElement NewElement { get; }
     }
 
-    public abstract class ViewRenderer<TView, TNativeView> : global::Android.Views.ViewGroup
+    public abstract class ViewRenderer<TView, TNativeView> : global::Android.Views.ViewGroup, IVisualElementRenderer
         where TView : View
         where TNativeView : global::Android.Views.View
     {
@@ -29,6 +29,15 @@ namespace Xamarin.Forms.Platform.Android
         public TView Element { get; private set; }
 
         public TNativeView Control { get; private set; }
+
+        VisualElement IVisualElementRenderer.Element => Element;
+
+        global::Android.Views.View IVisualElementRenderer.View => this;
+
+        void IVisualElementRenderer.SetElement(VisualElement element)
+        {
+            SetElement((TView)element);
+        }
 
         /// <summary>Binds the renderer to its Forms view, as the platform does when it shows the view.</summary>
         public void SetElement(TView element)
@@ -42,9 +51,12 @@ namespace Xamarin.Forms.Platform.Android
             OnElementChanged(new ElementChangedEventArgs<TView>(old, element));
         }
 
+        /// <summary>The control fills the renderer unless it came with layout parameters of its own.</summary>
         protected void SetNativeControl(TNativeView control)
         {
             Control = control;
+            if (control.LayoutParameters == null)
+                control.LayoutParameters = new LayoutParams(LayoutParams.MatchParent, LayoutParams.MatchParent);
             AddView(control);
         }
 

@@ -1,11 +1,9 @@
 using System;
 using Ralvolix.UI.Controls;
 using Ralvolix.Core.ApiServices.Responses;
-using Ralvolix.Core.Resources;
 using Ralvolix.Core.Validation;
 using Ralvolix.Core.ViewModels.Login;
 using Ralvolix.UI.Extensions;
-using Ralvolix.UI.Localization;
 using MvvmCross.Forms.Presenters.Attributes;
 using MvvmCross.Forms.Views;
 using Xamarin.CommunityToolkit.Helpers;
@@ -13,15 +11,8 @@ using Xamarin.Forms;
 
 namespace Ralvolix.UI.Pages
 {
-	[MvxContentPagePresentation(NoHistory = true)]
 	public partial class LoginPage : MvxContentPage<LoginViewModel>
 	{
-		public LoginPage ()
-		{
-			InitializeComponent();
-			BindingContextChanged += OnBindingContextChanged;
-		}
-
 		protected override void OnAppearing()
 		{
 			base.OnAppearing();
@@ -31,11 +22,6 @@ namespace Ralvolix.UI.Pages
             UsernameEntry.Entry.SetSenstiveContent();
             PasswordEntry.Entry.SetSenstiveContent();
 #endif
-		}
-
-		private void OnBindingContextChanged(object sender, EventArgs e)
-		{
-			ForgottenPassword.IsVisible = !ViewModel.IsServerless;
 		}
 	}
 }

@@ -1,4 +1,3 @@
-using Ralvolix.Core.Managers.Validation;
 using Ralvolix.Core.ViewModels.Login;
 
 using MvvmCross.Forms.Presenters.Attributes;
@@ -46,7 +45,7 @@ namespace Ralvolix.UI.Pages
             {
                 //Enables redrawing of keyboard when switching between keyboards
                 //(I.e username keyboard - password numerical keyboard, does not change)
-                Xamarin.Forms.Application.Current.On<Android>().UseWindowSoftInputModeAdjust(WindowSoftInputModeAdjust.Resize);
+                Xamarin.Forms.Application.Current.On<Xamarin.Forms.PlatformConfiguration.Android>().UseWindowSoftInputModeAdjust(WindowSoftInputModeAdjust.Resize);
                 // The soft input mode is set on Application.Current, so it is app-wide and stays
                 // in effect after this page is left until another handler changes it.
                 ResetEmailValueAndBools();
@@ -60,7 +59,7 @@ namespace Ralvolix.UI.Pages
                 ViewModel.Username.Validate();
 
                 //Disables redrawing of keyboard when switiching between keyboards
-                Xamarin.Forms.Application.Current.On<Android>().UseWindowSoftInputModeAdjust(WindowSoftInputModeAdjust.Pan);
+                Xamarin.Forms.Application.Current.On<Xamarin.Forms.PlatformConfiguration.Android>().UseWindowSoftInputModeAdjust(WindowSoftInputModeAdjust.Pan);
             };
 
             //PASSWORD
@@ -68,7 +67,7 @@ namespace Ralvolix.UI.Pages
             {
                 //Enables redrawing of keyboard when switching between keyboards
                 //(I.e username keyboard - password numerical keyboard, does not change)
-                Xamarin.Forms.Application.Current.On<Android>().UseWindowSoftInputModeAdjust(WindowSoftInputModeAdjust.Resize);
+                Xamarin.Forms.Application.Current.On<Xamarin.Forms.PlatformConfiguration.Android>().UseWindowSoftInputModeAdjust(WindowSoftInputModeAdjust.Resize);
                 ResetPasswordValueAndBools();
             };
 
@@ -78,7 +77,7 @@ namespace Ralvolix.UI.Pages
                 ViewModel.Password.Validate();
 
                 //Disables redrawing of keyboard when switiching between keyboards
-                Xamarin.Forms.Application.Current.On<Android>().UseWindowSoftInputModeAdjust(WindowSoftInputModeAdjust.Pan);
+                Xamarin.Forms.Application.Current.On<Xamarin.Forms.PlatformConfiguration.Android>().UseWindowSoftInputModeAdjust(WindowSoftInputModeAdjust.Pan);
             };
         }
 

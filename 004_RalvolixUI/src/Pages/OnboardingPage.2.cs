@@ -125,7 +125,7 @@ namespace Ralvolix.UI.Pages
             }
         }
 
-        private sealed partial class RootTemplateScope
+        private sealed partial class CarouselItemTemplate
         {
             internal object[] parentValues;
             internal OnboardingPage root;

@@ -14,14 +14,12 @@ using Ralvolix.Core.Models;
 
 namespace Ralvolix.UI.Pages
 {
-    [XamlCompilation(XamlCompilationOptions.Compile)]
     public partial class OnboardingPage : MvxContentPage<OnboardingViewModel>
     {
-		public OnboardingPage()
+        protected override void OnViewModelSet()
         {
-            this.InitializeComponent();
+            base.OnViewModelSet();
 
-            this.Touch += OnTouch;
             this.ViewModel.PropertyChanged += (o, e) =>
             {
                 if (e.PropertyName == nameof(this.ViewModel.CurrentPage))
@@ -32,7 +30,7 @@ namespace Ralvolix.UI.Pages
                     {
                         // PageNum is 1-based while the indicator Position is 0-based, so page 1
                         // maps to position 0.
-                        CarouselIndicator.Position = ViewModel.CurrentPage.PageNum - 1;
+                        CarouselIndicator.Position = ViewModel.CurrentPage.PageNumber - 1;
 
                     });
                 }
@@ -40,23 +38,6 @@ namespace Ralvolix.UI.Pages
 		}
 
         Point StartPoint;
-
-        void OnTouch(object sender, TouchEventArgs eventArgs)
-        {
-            switch (eventArgs.Type)
-            {
-                case TouchType.Pressed:
-                    // The press point is kept so the release can measure horizontal travel; a
-                    // release without a press compares against the last stored point.
-                    StartPoint = eventArgs.Point;
-                    break;
-                case TouchType.Released:
-                    OnTouchEnded(eventArgs.Point);
-                    break;
-                default:
-                    break;
-            }
-        }
 
         protected void OnTouchEnded(Point endPoint)
         {

@@ -6,15 +6,9 @@ using Xamarin.Forms.Xaml;
 
 namespace Ralvolix.UI.Pages
 {
-    [XamlCompilation(XamlCompilationOptions.Compile)]
     public partial class OnboardingPage : MvxContentPage<OnboardingViewModel>
     {
         private const string LargeLabelStyleKey = "OnboardingLabelStyleLarge";
-
-        public OnboardingPage()
-        {
-            InitializeComponent();
-        }
 
         private DataTemplate CreateCarouselPageTemplate()
         {

@@ -1,22 +1,14 @@
 using Ralvolix.Core;
-using Ralvolix.Core.Localization;
 using Ralvolix.Core.ViewModels.Onboarding;
 using MvvmCross.Forms.Views;
-using MvvmCross.Logging;
 using System;
 using Xamarin.Forms;
 using Xamarin.Forms.Xaml;
 
 namespace Ralvolix.UI.Pages
 {
-    [XamlCompilation(XamlCompilationOptions.Compile)]
     public partial class OnboardingPage : MvxContentPage<OnboardingViewModel>
     {
-        public OnboardingPage()
-        {
-            InitializeComponent();
-        }
-
         /// <summary>
         /// Builds the per-slide view: a two-row grid with the picture on top (6 of 9 star units)
         /// and the text block below (3 of 9), so the picture always gets twice the text's height.
@@ -61,11 +53,10 @@ namespace Ralvolix.UI.Pages
                     nameof(OnboardingViewModel.DeviceModel),
                     source: new RelativeBindingSource(RelativeBindingSourceMode.FindAncestorBindingContext, typeof(OnboardingViewModel))));
 
-                // The style lookup uses the page's own Resources, so "OnboardingLabelStyle" must
-                // be defined on this page.
+                // The style is looked up in the page's resources, then in the app's.
                 Label primaryLabel = new Label
                 {
-                    Style = (Style)this.Resources["OnboardingLabelStyle"],
+                    Style = FindStyle("OnboardingLabelStyle"),
                     Margin = 2,
                 };
                 primaryLabel.SetBinding(Label.TextProperty, "PrimaryText");
@@ -79,7 +70,7 @@ namespace Ralvolix.UI.Pages
                     {
                         new Label
                         {
-                            Style=(Style)this.Resources["OnboardingLabelStyle"],
+                            Style=FindStyle("OnboardingLabelStyle"),
                             FormattedText = new FormattedString
                             {
                                 Spans=

@@ -12,32 +12,17 @@ using StackLayout = Xamarin.Forms.StackLayout;
 
 namespace Ralvolix.UI.Pages
 {
-    [XamlCompilation(XamlCompilationOptions.Compile)]
     public partial class OnboardingPage : MvxContentPage<OnboardingViewModel>
     {
-        public OnboardingPage()
+        /// <summary>
+        /// The slide of a device that is not on the supported list: picture, the explanation with
+        /// the device model, the headline, and a link to the support site; its labels take the
+        /// given style.
+        /// </summary>
+        private DataTemplate CreateInvalidPageTemplate(string labelStyleKey)
         {
-            InitializeComponent();
-
-            // Adding the carousel at runtime to add a paging event handler
-            var carousel = new CarouselView
-            {
-                EmptyView = "Error loading content",
-                IsSwipeEnabled = true,
-                IsScrollAnimated = true,
-                IsBounceEnabled = true,
-                Loop = false,
-                HorizontalScrollBarVisibility = ScrollBarVisibility.Never
-            };
-            carousel.SetBinding(ItemsView.ItemsSourceProperty, new Binding(nameof(ViewModel.CarouselItems)));
-            // Each position change is forwarded to the view model, which tracks the current page.
-            carousel.PositionChanged += (s, arg) =>
-            {
-                ViewModel.CarouselPositionChanged(arg);
-            };
-
             // DataTemplate for each onboarding page in the carousel
-            carousel.ItemTemplate = new DataTemplate(() =>
+            return new DataTemplate(() =>
             {
                 // The template runs once for each item the carousel realises, and each item's
                 // BindingContext is its CarouselPageData, so plain bindings below resolve against
@@ -68,7 +53,7 @@ namespace Ralvolix.UI.Pages
                 // text in one run of text.
                 var secondaryLabel = new Label()
                 {
-                    Style = (Style)this.Resources["OnboardingLabelStyle"],
+                    Style = FindStyle(labelStyleKey),
                     FormattedText = new FormattedString()
                     {
                         Spans =
@@ -81,7 +66,7 @@ namespace Ralvolix.UI.Pages
 
                 var primaryLabel = new Label()
                 {
-                    Style = (Style)this.Resources["OnboardingLabelStyle"],
+                    Style = FindStyle(labelStyleKey),
                 };
                 primaryLabel.SetBinding(Label.TextProperty, new Binding(path: nameof(CarouselPageData.PrimaryText)));
 
@@ -96,7 +81,7 @@ namespace Ralvolix.UI.Pages
 
                 var linkLabel = new Label()
                 {
-                    Style = (Style)this.Resources["OnboardingLabelStyle"],
+                    Style = FindStyle(labelStyleKey),
                     FormattedText = new FormattedString()
                     {
                         Spans =
@@ -146,23 +131,6 @@ namespace Ralvolix.UI.Pages
                     }
                 };
             });
-
-            carousel.BindingContext = null;
-            ContentGrid.Children.Add(carousel);
-
-            //Set the indicator view for the carousel to display below the carousel view.
-            var indicatorView = new IndicatorView()
-            {
-                IndicatorColor = AppColours.DarkGray,
-                SelectedIndicatorColor = AppColours.Cerulean,
-                IndicatorSize = 6,
-                ItemsSource = carousel.ItemsSource,
-                VerticalOptions = LayoutOptions.Start
-            };
-            // Linking the indicator makes its dots follow the carousel's position.
-            carousel.IndicatorView = indicatorView;
-            indicatorView.BindingContext = null;
-            ContentGrid.Children.Add(indicatorView);
         }
     }
 }

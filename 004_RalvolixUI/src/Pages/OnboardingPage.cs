@@ -9,7 +9,6 @@ using Xamarin.Forms.Xaml;
 
 namespace Ralvolix.UI.Pages
 {
-    [XamlCompilation(XamlCompilationOptions.Compile)]
     public partial class OnboardingPage : MvxContentPage<OnboardingViewModel>
     {
         /// <summary>

@@ -1,6 +1,8 @@
 using Ralvolix.UI.Extensions;
 using Xamarin.CommunityToolkit.Effects;
 using Xamarin.Forms;
+using Xamarin.Forms.Internals;
+using Xamarin.Forms.Xaml;
 
 namespace Ralvolix.UI.Resources
 {

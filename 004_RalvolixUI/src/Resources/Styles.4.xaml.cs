@@ -3,20 +3,14 @@ namespace Ralvolix.UI.Resources {
     using Ralvolix.Core;
     using Ralvolix.UI.Controls;
     using Ralvolix.UI.Effects;
-    using Xamarin.CommunityToolkit.UI.Views;
     using Xamarin.Essentials;
     using Xamarin.Forms;
     using Xamarin.Forms.Internals;
     using Xamarin.Forms.Xaml;
     
     
-    [Xamarin.Forms.Xaml.XamlFilePathAttribute("Resources/Styles.xaml")]
     public partial class Styles : Xamarin.Forms.ResourceDictionary {
         
-        private void InitializeComponent() {
-            global::Xamarin.Forms.Xaml.Extensions.LoadFromXaml(this, typeof(Styles));
-        }
-
         /// <summary>
         /// Builds the content of the single-line entry template: a frame holding an entry
         /// with a validity icon and an underline that follow the templated parent's IsValid.

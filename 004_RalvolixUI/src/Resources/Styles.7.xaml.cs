@@ -11,11 +11,6 @@ namespace Ralvolix.UI.Resources
     [XamlCompilation(XamlCompilationOptions.Compile)]
     public partial class Styles : ResourceDictionary
     {
-        public Styles()
-        {
-            InitializeComponent();
-        }
-
         /// <summary>
         /// Builds the picker's control template in code; every binding resolves against the
         /// templated parent, so the hosting control must expose PlaceholderText, ItemSource,
@@ -30,7 +25,7 @@ namespace Ralvolix.UI.Resources
 
             var icon = new Image();
             var picker = new Picker();
-            nameScope.RegisterName("ValidatedPicker", picker);
+            ((INameScope)nameScope).RegisterName("ValidatedPicker", picker);
             if (picker.StyleId == null)
             {
                 picker.StyleId = "ValidatedPicker";

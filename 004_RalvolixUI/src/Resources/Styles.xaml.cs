@@ -12,6 +12,7 @@ namespace Ralvolix.UI.Resources
         {
             // Loads the XAML resources; without it the dictionary stays empty.
             InitializeComponent();
+            AddControlTemplates();
         }
     }
 

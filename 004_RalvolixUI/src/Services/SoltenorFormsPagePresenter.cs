@@ -1,6 +1,6 @@
 using MvvmCross.Forms.Presenters;
 using MvvmCross.Forms.Presenters.Attributes;
-using MvvmCross.Logging;
+using MvvmCross.Presenters;
 using MvvmCross.Presenters.Hints;
 using MvvmCross.ViewModels;
 using System;

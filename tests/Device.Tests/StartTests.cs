@@ -1,0 +1,47 @@
+using System;
+using System.IO;
+using Ralvolix.Core.Tests;
+using Xunit;
+
+[assembly: CollectionBehavior(DisableTestParallelization = true)]
+
+namespace Device.Tests
+{
+    /// <summary>
+    /// The program as the Device starts it, with the Portal running: a new user's first launch.
+    /// </summary>
+    [Collection("Portal")]
+    public class StartTests
+    {
+        [Fact]
+        public void ANewUserGoesThroughOnboardingToLoginAndSignsIn()
+        {
+            Environment.SetEnvironmentVariable("ESSENTIALS_APPDATA", Path.Combine(Path.GetTempPath(), "ralvolix-device-tests-" + Guid.NewGuid()));
+            var phone = new Phone();
+            phone.Start(typeof(Ralvolix.Droid.Setup).Assembly);
+
+            Assert.True(phone.WaitFor("Loading"), phone.Screen());
+            Assert.IsType<Ralvolix.UI.Pages.StartupPage>(phone.CurrentPage);
+            Assert.True(phone.WaitFor("Welcome to Ralvolix"), phone.Screen());
+            for (var i = 0; i < 3; i++)
+                Assert.True(phone.Pick("1", "left"));
+            Assert.True(phone.Tap("Continue"), phone.Screen());
+            Assert.True(phone.WaitFor("Forgot password?"), phone.Screen());
+            Assert.IsType<Ralvolix.UI.Pages.LoginPage>(phone.CurrentPage);
+
+            Assert.True(phone.Type("1", "alice"), phone.Screen());
+            Assert.True(phone.Type("3", "not-her-password"), phone.Screen());
+            Assert.True(phone.Tap("Log in"));
+            Assert.True(phone.WaitFor("The username or password is incorrect."), phone.Screen());
+
+            Assert.True(phone.Type("3", "alice-pass-1"), phone.Screen());
+            Assert.True(phone.Tap("Log in"));
+            // Past the start-up screen's work the patient goes on to the dashboard's loading step.
+            Assert.True(phone.WaitFor("Loading", 30));
+            var deadline = DateTime.UtcNow.AddSeconds(30);
+            while (!(phone.CurrentPage is Ralvolix.UI.Pages.BufferPage) && DateTime.UtcNow < deadline)
+                System.Threading.Thread.Sleep(100);
+            Assert.IsType<Ralvolix.UI.Pages.BufferPage>(phone.CurrentPage);
+        }
+    }
+}
