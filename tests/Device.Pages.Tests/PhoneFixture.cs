@@ -1,0 +1,70 @@
+using System;
+using System.IO;
+using System.Threading;
+using System.Threading.Tasks;
+using MvvmCross;
+using MvvmCross.Navigation;
+using MvvmCross.ViewModels;
+using Ralvolix.Core.Tests;
+using Xamarin.Forms;
+using Xunit;
+
+[assembly: CollectionBehavior(DisableTestParallelization = true)]
+
+namespace Device.Pages.Tests
+{
+    /// <summary>
+    /// The Portal and the app on the Device, signed in as the patient alice through the login page.
+    /// </summary>
+    public class PhoneFixture : IAsyncLifetime
+    {
+        private readonly PortalFixture _portal = new PortalFixture();
+
+        public Phone Phone { get; } = new Phone();
+
+        public async Task InitializeAsync()
+        {
+            await _portal.InitializeAsync();
+            Environment.SetEnvironmentVariable("ESSENTIALS_APPDATA", Path.Combine(Path.GetTempPath(), "ralvolix-pages-tests-" + Guid.NewGuid()));
+            Phone.Start(typeof(Ralvolix.Droid.Setup).Assembly);
+            Phone.WaitFor("Welcome to Ralvolix");
+            for (var i = 0; i < 3; i++)
+                Phone.Pick("1", "left");
+            Phone.Tap("Continue");
+            Phone.WaitFor("Forgot password?");
+            Phone.Type("1", "alice");
+            Phone.Type("3", "alice-pass-1");
+            Phone.Tap("Log in");
+            await Until(() => Phone.CurrentPage is Ralvolix.UI.Pages.BufferPage, 30);
+        }
+
+        public Task DisposeAsync() => _portal.DisposeAsync();
+
+        public PortalFixture Portal => _portal;
+
+        /// <summary>Navigates to the view model as the app does, on the main thread.</summary>
+        public void Navigate(Func<IMvxNavigationService, Task> navigation)
+        {
+            Phone.Run(() => { navigation(Mvx.IoCProvider.Resolve<IMvxNavigationService>()); });
+        }
+
+        /// <summary>Waits until the page of the given type is on screen and returns it.</summary>
+        public async Task<TPage> Shown<TPage>(int seconds = 20) where TPage : Page
+        {
+            await Until(() => Phone.CurrentPage is TPage, seconds);
+            return (TPage)Phone.CurrentPage;
+        }
+
+        public static async Task Until(Func<bool> condition, int seconds)
+        {
+            var until = DateTime.UtcNow.AddSeconds(seconds);
+            while (!condition() && DateTime.UtcNow < until)
+                await Task.Delay(100);
+        }
+    }
+
+    [CollectionDefinition("Phone")]
+    public class PhoneCollection : ICollectionFixture<PhoneFixture>
+    {
+    }
+}
