@@ -3,6 +3,7 @@
 using System;
 using System.Collections.Concurrent;
 using System.Globalization;
+using System.Linq;
 using System.Threading;
 using System.Threading.Tasks;
 using Android.App;
@@ -141,6 +142,27 @@ namespace Device
                 foreach (var (key, value) in extras)
                     intent.PutExtra(key, value);
                 ActivityHost.Launch(intent);
+            });
+        }
+
+        /// <summary>
+        /// Delivers a push message as the messaging service does: to the app's service that
+        /// listens for messaging events, as an intent with the message's fields as extras.
+        /// </summary>
+        public bool Push(string title, string body)
+        {
+            return Run(() =>
+            {
+                var service = FormsHost.Activity?.GetType().Assembly.GetTypes().FirstOrDefault(t =>
+                    typeof(Firebase.Messaging.FirebaseMessagingService).IsAssignableFrom(t) && t.GetCustomAttributes(typeof(IntentFilterAttribute), false)
+                        .Cast<IntentFilterAttribute>().Any(f => f.Actions.Contains("com.google.firebase.MESSAGING_EVENT")));
+                if (service == null)
+                    return false;
+                var intent = new Intent(Firebase.Messaging.FirebaseMessagingService.ActionReceive);
+                intent.PutExtra("gcm.notification.title", title);
+                intent.PutExtra("gcm.notification.body", body);
+                ((Firebase.Messaging.FirebaseMessagingService)Activator.CreateInstance(service)).HandleIntent(intent);
+                return true;
             });
         }
 

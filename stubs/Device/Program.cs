@@ -70,6 +70,10 @@ namespace Device
                     case "camera":
                         phone.CameraFolder(rest);
                         break;
+                    case "push":
+                        var message = rest.Split('|', 2);
+                        ok = phone.Push(message[0].Trim(), message.Length > 1 ? message[1].Trim() : string.Empty);
+                        break;
                     case "link":
                         phone.OpenLink(rest);
                         break;
