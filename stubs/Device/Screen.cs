@@ -54,6 +54,9 @@ namespace Device
             }
             if (!string.IsNullOrWhiteSpace(page.Title))
                 text.AppendLine("== " + page.Title + " ==");
+            // The page's toolbar items, in the navigation bar.
+            foreach (var toolbarItem in page.ToolbarItems)
+                text.AppendLine(Number("toolbar", toolbarItem, null) + " " + Describe(toolbarItem));
             if (page is ContentPage content)
                 Walk(content.Content, text, "");
             return text.ToString().TrimEnd();
@@ -72,13 +75,15 @@ namespace Device
             if (element is VisualElement visual && !visual.IsVisible)
                 return;
 
-            var tappable = element is View view && view.GestureRecognizers.OfType<TapGestureRecognizer>().Any();
+            var tappable = element is View view && (view.GestureRecognizers.OfType<TapGestureRecognizer>().Any() || Xamarin.CommunityToolkit.Effects.TouchEffect.GetCommand(view) != null);
             var line = Describe(element);
             if (line != null)
                 text.AppendLine(indent + (IsTarget(element) || tappable ? Number("tap", element, null) + " " : "") + line);
             else if (tappable)
                 text.AppendLine(indent + Number("tap", element, null) + " (" + element.GetType().Name + ")");
 
+            if (element is CarouselView carouselView)
+                KeepInStep(carouselView);
             switch (element)
             {
                 case ItemsView items:
@@ -103,6 +108,26 @@ namespace Device
 
             foreach (var child in Children(element))
                 Walk(child, text, line == null ? indent : indent + "  ");
+        }
+
+        private static readonly System.Runtime.CompilerServices.ConditionalWeakTable<CarouselView, object> InStep = new System.Runtime.CompilerServices.ConditionalWeakTable<CarouselView, object>();
+
+        /// <summary>As the platform's carousel does, its Position and CurrentItem follow each other.</summary>
+        private static void KeepInStep(CarouselView carousel)
+        {
+            if (InStep.TryGetValue(carousel, out _))
+                return;
+            InStep.Add(carousel, null);
+            void Follow(string property)
+            {
+                var items = carousel.ItemsSource?.Cast<object>().ToList() ?? new List<object>();
+                if (property == nameof(CarouselView.Position) && carousel.Position >= 0 && carousel.Position < items.Count && !Equals(carousel.CurrentItem, items[carousel.Position]))
+                    carousel.CurrentItem = items[carousel.Position];
+                else if (property == nameof(CarouselView.CurrentItem) && carousel.CurrentItem != null && items.IndexOf(carousel.CurrentItem) is var at && at >= 0 && at != carousel.Position)
+                    carousel.Position = at;
+            }
+            carousel.PropertyChanged += (_, e) => Follow(e.PropertyName);
+            Follow(carousel.CurrentItem == null ? nameof(CarouselView.Position) : nameof(CarouselView.CurrentItem));
         }
 
         private static IEnumerable<Element> Children(Element element)
@@ -155,6 +180,14 @@ namespace Device
             return string.Join(" · ", parts);
         }
 
+        /// <summary>An item of a list as its row reads on screen.</summary>
+        private static string RowText(Element list, object item)
+        {
+            var template = (list as ItemsView)?.ItemTemplate ?? (list as ListView)?.ItemTemplate;
+            var cell = Materialise(template, item, list);
+            return cell == null ? Convert.ToString(item) : Texts(cell);
+        }
+
         private static string LabelText(Label label) =>
             label.FormattedText != null ? string.Concat(label.FormattedText.Spans.Select(s => s.Text)) : label.Text;
 
@@ -170,6 +203,8 @@ namespace Device
                     return string.IsNullOrWhiteSpace(text) ? null : text.Trim();
                 case Button button:
                     return "<" + button.Text + ">";
+                case ToolbarItem toolbarItem:
+                    return "<" + toolbarItem.Text + ">";
                 case ImageButton imageButton:
                     return "<" + (imageButton.AutomationId ?? ImageName(imageButton.Source) ?? "image button") + ">";
                 case Entry entry:
@@ -201,8 +236,10 @@ namespace Device
             if (int.TryParse(which, out var number))
                 return number >= 1 && number <= _targets.Count ? _targets[number - 1] : null;
             // A button or label that reads exactly the words wins over one that only contains them.
+            // A tab reads as its title, not as the texts of the page it holds.
             string TextOf((string Kind, Element Element, object Item) target) =>
-                target.Item != null ? Convert.ToString(target.Item) : (Describe(target.Element) ?? Texts(target.Element))?.Trim('<', '>', '{', '}');
+                target.Kind == "tab" ? Title((Page)target.Element)
+                : target.Item != null ? RowText(target.Element, target.Item) : (Describe(target.Element) ?? Texts(target.Element))?.Trim('<', '>', '{', '}');
             foreach (var target in _targets)
                 if (string.Equals(TextOf(target), which, StringComparison.OrdinalIgnoreCase))
                     return target;
@@ -220,6 +257,11 @@ namespace Device
                 parent.CurrentPage = tab;
                 return;
             }
+            if (target.Kind == "toolbar" && target.Element is MenuItem menuItem)
+            {
+                ((IMenuItemController)menuItem).Activate();
+                return;
+            }
             if (target.Kind == "item")
             {
                 switch (target.Element)
@@ -229,7 +271,10 @@ namespace Device
                         Execute(collection.SelectionChangedCommand, collection.SelectionChangedCommandParameter ?? target.Item);
                         return;
                     case ListView list:
-                        list.SelectedItem = target.Item;
+                        // The row is tapped as a finger would: ItemTapped, and the selection when the list selects.
+                        var row = (list.ItemsSource?.Cast<object>() ?? Enumerable.Empty<object>()).ToList().IndexOf(target.Item);
+                        if (row >= 0)
+                            list.NotifyRowTapped(row, null);
                         return;
                 }
             }
@@ -239,7 +284,8 @@ namespace Device
                     button.SendClicked();
                     return;
                 case ImageButton imageButton:
-                    Execute(imageButton.Command, imageButton.CommandParameter);
+                    // Raises Clicked and runs the command, as a press does.
+                    imageButton.SendClicked();
                     return;
                 case Switch toggle:
                     toggle.IsToggled = !toggle.IsToggled;
@@ -256,6 +302,8 @@ namespace Device
                 // The recognizer raises its Tapped event and runs its command, as a touch does.
                 foreach (var tap in view.GestureRecognizers.OfType<TapGestureRecognizer>())
                     typeof(TapGestureRecognizer).GetMethod("SendTapped", BindingFlags.Public | BindingFlags.NonPublic | BindingFlags.Instance)?.Invoke(tap, new object[] { view });
+                // A touch effect (the toolkit's) runs its command on the tap.
+                Execute(Xamarin.CommunityToolkit.Effects.TouchEffect.GetCommand(view), Xamarin.CommunityToolkit.Effects.TouchEffect.GetCommandParameter(view));
             }
         }
 

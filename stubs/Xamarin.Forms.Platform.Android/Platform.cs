@@ -144,9 +144,9 @@ namespace Xamarin.Forms.Platform.Android
             foreach (var export in exports)
             {
                 if (export.SupportedVisuals != null)
-                    Registrar.Registered.Register(export.Target, export.Handler, export.SupportedVisuals, export.Priority);
+                    Registrar.Registered.Register(export.Handler, export.Target, export.SupportedVisuals, export.Priority);
                 else
-                    Registrar.Registered.Register(export.Target, export.Handler);
+                    Registrar.Registered.Register(export.Handler, export.Target);
             }
         }
     }

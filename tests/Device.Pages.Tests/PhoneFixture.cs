@@ -35,7 +35,7 @@ namespace Device.Pages.Tests
             Phone.Type("1", "alice");
             Phone.Type("3", "alice-pass-1");
             Phone.Tap("Log in");
-            await Until(() => Phone.CurrentPage is Ralvolix.UI.Pages.BufferPage, 30);
+            await Until(() => Phone.CurrentPage is Ralvolix.UI.Pages.HomePage, 30);
         }
 
         public Task DisposeAsync() => _portal.DisposeAsync();

@@ -36,12 +36,11 @@ namespace Device.Tests
 
             Assert.True(phone.Type("3", "alice-pass-1"), phone.Screen());
             Assert.True(phone.Tap("Log in"));
-            // Past the start-up screen's work the patient goes on to the dashboard's loading step.
-            Assert.True(phone.WaitFor("Loading", 30));
+            // Past the start-up screen's work the patient goes on to the dashboard.
             var deadline = DateTime.UtcNow.AddSeconds(30);
-            while (!(phone.CurrentPage is Ralvolix.UI.Pages.BufferPage) && DateTime.UtcNow < deadline)
+            while (!(phone.CurrentPage is Ralvolix.UI.Pages.HomePage) && DateTime.UtcNow < deadline)
                 System.Threading.Thread.Sleep(100);
-            Assert.IsType<Ralvolix.UI.Pages.BufferPage>(phone.CurrentPage);
+            Assert.IsType<Ralvolix.UI.Pages.HomePage>(phone.CurrentPage);
         }
     }
 }

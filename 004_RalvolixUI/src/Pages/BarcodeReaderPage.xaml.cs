@@ -1,5 +1,4 @@
 using Ralvolix.Core.ViewModels.BarcodeReader;
-using Ralvolix.UI.Views;
 using MvvmCross.Binding.BindingContext;
 using MvvmCross.Forms.Views;
 using System;

@@ -1,6 +1,7 @@
 using System;
 using Ralvolix.Core.ViewModels.ImageCapture;
 using MvvmCross.Base;
+using MvvmCross.Binding.BindingContext;
 using MvvmCross.Forms.Presenters.Attributes;
 using MvvmCross.ViewModels;
 using Xamarin.Forms;

@@ -15,14 +15,8 @@ using Xamarin.Forms.Xaml;
 
 namespace Ralvolix.UI.Pages
 {
-	[XamlCompilation(XamlCompilationOptions.Compile)]
 	public partial class InstructionPage : BaseContentPage<InstructionViewModel>
 	{
-		public InstructionPage()
-		{
-			InitializeComponent();
-		}
-
 		/// <summary>
 		/// Looks up the page's own dictionary first, then falls back to the application-wide
 		/// resources; a key missing from both throws from the application indexer.

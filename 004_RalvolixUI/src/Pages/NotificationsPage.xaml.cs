@@ -2,6 +2,7 @@ using Ralvolix.Core.Models;
 using Ralvolix.Core.ViewModels.Notifications;
 using Ralvolix.UI.Controls;
 using MvvmCross.Base;
+using MvvmCross.Binding.BindingContext;
 using MvvmCross.Forms.Presenters.Attributes;
 using MvvmCross.ViewModels;
 using System;
@@ -27,7 +28,7 @@ namespace Ralvolix.UI.Pages
 
             // The three interaction properties are bound so their setters attach the handlers that
             // open the page's popups.
-            var set = CreateBindingSet();
+            var set = this.CreateBindingSet<NotificationsPage, NotificationsViewModel>();
 
             set.Bind(this)
                 .For(v => v.SaveToCalendarInteraction)

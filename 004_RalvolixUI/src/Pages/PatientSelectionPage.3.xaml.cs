@@ -9,31 +9,10 @@ namespace Ralvolix.UI.Pages
 {
     public partial class PatientSelectionPage : BaseContentPage<PatientSelectionViewModel>, IMvxOverridePresentationAttribute
     {
-        #region XAML Components
-        /// <summary>
-        /// Loads the page's XAML at runtime instead of through compiled XAML, then binds each named
-        /// element by hand; a name missing from the markup leaves its field null.
-        /// </summary>
-        [XamlCompilation(XamlCompilationOptions.Skip)]
-        private void __InitComponentRuntime()
-        {
-            // Must run before the FindByName calls, since the named elements only exist once the
-            // XAML is loaded.
-            this.LoadFromXaml(typeof(PatientSelectionPage));
-            Overlay = this.FindByName<ContentView>(nameof(Overlay));
-            AbortPopup = this.FindByName<StackLayout>(nameof(AbortPopup));
-            AbortPopupCancel = this.FindByName<Button>(nameof(AbortPopupCancel));
-            AbortPopupConfirm = this.FindByName<Button>(nameof(AbortPopupConfirm));
-            SelectedPopup = this.FindByName<StackLayout>(nameof(SelectedPopup));
-            SelectedPopupCancel = this.FindByName<Button>(nameof(SelectedPopupCancel));
-            SelectedPopupConfirm = this.FindByName<Button>(nameof(SelectedPopupConfirm));
-        }
-        #endregion
-
         /// <summary>
         /// Builds each list row in code; every call returns a fresh cell, so rows share no views.
         /// </summary>
-        private sealed class PatientCellTemplate
+        internal sealed class PatientCellTemplate
         {
             internal PatientSelectionPage root;
 

@@ -2,7 +2,6 @@ using System;
 using System.Runtime.CompilerServices;
 using MvvmCross;
 using MvvmCross.Base;
-using MvvmCross.Binding.Bindings;
 using MvvmCross.Binding.BindingContext;
 using MvvmCross.Forms.Presenters.Attributes;
 using MvvmCross.Presenters;

@@ -6,6 +6,7 @@ using Ralvolix.Core.ViewModels.Base;
 using Ralvolix.Core.ViewModels.PersonalNotes;
 using Ralvolix.UI.Controls;
 using MvvmCross.Base;
+using MvvmCross.Binding.BindingContext;
 using MvvmCross.Forms.Views;
 using MvvmCross.ViewModels;
 using Xamarin.Forms;
@@ -45,7 +46,7 @@ namespace Ralvolix.UI.Pages
         {
             base.OnViewModelSet();
 
-            var set = CreateBindingSet();
+            var set = this.CreateBindingSet<PersonalNotesPage, PersonalNotesViewModel>();
             // Binding the view model's interaction to this property is what routes delete
             // confirmations to the popup.
             set.Bind(this).For(v => v.DeleteNoteInteraction).To(vm => vm.DeleteNoteInteraction);

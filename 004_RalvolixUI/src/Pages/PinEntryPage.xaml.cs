@@ -1,7 +1,6 @@
 using Ralvolix.Core.ViewModels.PinEntry;
 using MvvmCross.Forms.Presenters.Attributes;
 using MvvmCross.Forms.Views;
-using MvvmCross.Logging;
 using Xamarin.Forms;
 using Microsoft.Extensions.Logging;
 using MvvmCross.Base;
@@ -54,7 +53,7 @@ namespace Ralvolix.UI.Pages
     {
       base.OnViewModelSet();
 
-      var set = CreateBindingSet<PinEntryPage, PinEntryViewModel>();
+      var set = this.CreateBindingSet<PinEntryPage, PinEntryViewModel>();
       set.Bind(this).For(v => v.EasyPinInteraction).To(vm => vm.EasyPinInteraction);
       set.Bind(this).For(v => v.LogoutInteraction).To(vm => vm.LogoutInteraction);
       set.Apply();
@@ -71,7 +70,7 @@ namespace Ralvolix.UI.Pages
     /// </summary>
     protected override bool OnBackButtonPressed()
     {
-      ViewModel.LogoutCommand.Execute();
+      ViewModel.LogoutCommand.Execute(null);
       return true;
     }
 

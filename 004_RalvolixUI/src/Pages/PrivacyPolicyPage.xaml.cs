@@ -46,7 +46,7 @@ public partial class PrivacyPolicyPage : BaseContentPage<PrivacyPolicyViewModel>
 	    }
 	    else
 	    {
-	        ViewModel.BackCommand.Execute();
+	        ViewModel.BackCommand.Execute(null);
 	    }
 	}
 
@@ -60,11 +60,11 @@ public partial class PrivacyPolicyPage : BaseContentPage<PrivacyPolicyViewModel>
 
 	    if (ViewModel.ShowBackButton)
 	    {
-	        ViewModel.BackCommand.Execute();
+	        ViewModel.BackCommand.Execute(null);
 	        return true;
 	    }
 
-	    ViewModel.DeclineCommand.Execute();
+	    ViewModel.DeclineCommand.Execute(null);
 	    return true;
 	}
 

@@ -1,4 +1,5 @@
 using MvvmCross.Base;
+using MvvmCross.Binding.BindingContext;
 using MvvmCross.Forms.Views;
 using MvvmCross.ViewModels;
 using Xamarin.Forms;
@@ -8,7 +9,6 @@ using Ralvolix.Core.ViewModels.ProfileInformation;
 
 namespace Ralvolix.UI.Pages
 {
-    [XamlFilePath("Pages/ProfileInformationPage.xaml")]
     public partial class ProfileInformationPage : MvxContentPage<ProfileInformationViewModel>
     {
         IMvxInteraction<BaseConfirmAction> _backInteraction;
@@ -25,7 +25,7 @@ namespace Ralvolix.UI.Pages
             // ViewModel set, hence registration here rather than in the constructor.
             this.PhoneNumberEntry.TextChanged += (sender, args) => ViewModel.PhoneNumber.Validate();
             this.EmailEntry.TextChanged += (sender, args) => ViewModel.Email.Validate();
-            var set = CreateBindingSet();
+            var set = this.CreateBindingSet<ProfileInformationPage, ProfileInformationViewModel>();
             // The binding pushes the view model's interaction into the setter below, which
             // subscribes to its requests.
             set.Bind(this).For(v => v.BackInteraction).To(vm => vm.BackInteraction);

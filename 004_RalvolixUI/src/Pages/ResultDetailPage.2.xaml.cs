@@ -1,13 +1,13 @@
 namespace Ralvolix.UI.Pages
 {
 	using Ralvolix.Core.ViewModels.ResultDetail;
+	using MvvmCross.Forms.Presenters.Attributes;
 	using MvvmCross.Forms.Views;
 	using Xamarin.CommunityToolkit.Behaviors;
-	using Xamarin.CommunityToolkit.ValueConverters;
 	using Xamarin.Forms.Xaml;
 
 	[XamlCompilation(XamlCompilationOptions.Compile)]
-	[MvxContentPagePresentation(WrapInNavigationPage = false, CachingVisibleScreens = 6, CachingHiddenScreens = 6)]
+	[MvxContentPagePresentation(WrapInNavigationPage = false)]
 	public partial class ResultDetailPage : BaseContentPage<ResultDetailViewModel>
 	{
 	}

@@ -28,7 +28,7 @@ namespace Ralvolix.UI.Pages
             // Finished results keep the normal back button and no binding is made, so the consent
             // popup never shows for them.
             if (ViewModel.IsFinished) return;
-            var set = CreateBindingSet();
+            var set = this.CreateBindingSet<ResultDetailPage, ResultDetailViewModel>();
             set.Bind(this)
                .For(v => v.ThirdPartyInteraction)
                .To(vm => vm.ThirdPartyInteraction);

@@ -14,7 +14,6 @@ using Ralvolix.UI.Converters;
 
 namespace Ralvolix.UI.Pages
 {
-    [MvxTabbedPagePresentation(TabbedPosition.Tab, WrapInNavigationPage = true, Title = "Results", Icon = "result_history_icon")]
     public partial class ResultHistoryPage : BaseContentPage<ResultHistoryViewModel>, IMvxOverridePresentationAttribute
     {
         /// <summary>

@@ -12,7 +12,6 @@ using Xamarin.Forms.Xaml;
 
 namespace Ralvolix.UI.Pages
 {
-    [MvxTabbedPagePresentation(TabbedPosition.Tab, WrapInNavigationPage = true, Title = "Results", Icon = "result_history_icon")]
     public partial class ResultHistoryPage : BaseContentPage<ResultHistoryViewModel>, IMvxOverridePresentationAttribute
     {
         /// <summary>

@@ -29,7 +29,7 @@ namespace Ralvolix.UI.Pages
         {
             base.OnViewModelSet();
 
-            var set = CreateBindingSet();
+            var set = this.CreateBindingSet<SupportPage, SupportViewModel>();
             set.Bind(this).For(v => v.EmailInteraction).To(vm => vm.EmailInteraction);
             set.Apply();
         }
