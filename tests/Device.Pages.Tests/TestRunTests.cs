@@ -23,28 +23,34 @@ namespace Device.Pages.Tests
         private static string Frames(string name) =>
             Path.Combine(AppContext.BaseDirectory, "..", "..", "..", "..", "Ralvolix.Core.Tests", "Frames", name);
 
-        [Fact]
-        public async Task ATestRunFromTheDashboardGivesAKeptAndUploadedResult()
+        /// <summary>
+        /// From the dashboard through the instructions (skipped) and the timer (skipped) to the
+        /// camera screen, with the camera filming the folder.
+        /// </summary>
+        private async Task StartTestFilming(string folder)
         {
-            Phone.CameraFolder(Frames("faint-t-line"));
+            Phone.CameraFolder(folder);
             _fixture.Navigate(n => n.Navigate<Ralvolix.Core.ViewModels.Tabbed.TabbedRootViewModel>());
             await _fixture.Shown<HomePage>();
             Assert.True(Phone.WaitFor("This is the local stand-in portal."), Phone.Screen());
             Assert.True(Phone.Tap("This is the local stand-in portal."), Phone.Screen());
-
             await _fixture.Shown<InstructionPage>();
-            Console.WriteLine(Phone.Screen());
             Assert.True(Phone.Tap("Skip"), Phone.Screen());
             await _fixture.Shown<TimerPage>();
-            Console.WriteLine(Phone.Screen());
             Assert.True(Phone.Tap("Skip timer"), Phone.Screen());
             Assert.True(Phone.WaitFor("Skip the timer?"), Phone.Screen());
             // The popup's own button, the last one of that name on screen.
             Assert.True(Phone.Tap(LastNumber("<Skip timer>")), Phone.Screen());
-
-            // The camera films the faint line's frames; the reading gives the result's detail.
             await _fixture.Shown<ImageCapturePage>();
             Assert.True(Phone.WaitFor("Scan your test"), Phone.Screen());
+        }
+
+        [Fact]
+        public async Task ATestRunFromTheDashboardGivesAKeptAndUploadedResult()
+        {
+            await StartTestFilming(Frames("faint-t-line"));
+
+            // The camera films the faint line's frames; the reading gives the result's detail.
             await _fixture.Shown<ResultDetailPage>(90);
             Assert.True(Phone.WaitFor("35 µg/g"), Phone.Screen());
             Assert.Contains("== Normal ==", Phone.Screen());
@@ -60,6 +66,18 @@ namespace Device.Pages.Tests
             await _fixture.Shown<ResultRecordedPage>(30);
             await PhoneFixture.Until(() => Kept() > before, 20);
             Assert.Equal(before + 1, Kept());
+        }
+
+        [Theory]
+        [InlineData("CALE_B0901", "This test batch has expired.")]
+        [InlineData("FOBT_F2001", "This test does not match the test type you selected.")]
+        [InlineData("CALE_B9999", "This test batch was not recognised.")]
+        public async Task ACassetteOfAnExpiredForeignOrUnknownBatchLeadsToTheErrorScreen(string barcode, string message)
+        {
+            await StartTestFilming(Ralvolix.Core.Tests.CassetteFrames.Folder(Ralvolix.Core.Tests.CassetteFrames.Draw(100, 60, barcode)));
+
+            await _fixture.Shown<ResultErrorPage>(90);
+            Assert.True(Phone.WaitFor(message), Phone.Screen());
         }
 
         private string LastNumber(string element)
