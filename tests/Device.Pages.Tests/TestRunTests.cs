@@ -66,6 +66,15 @@ namespace Device.Pages.Tests
             await _fixture.Shown<ResultRecordedPage>(30);
             await PhoneFixture.Until(() => Kept() > before, 20);
             Assert.Equal(before + 1, Kept());
+
+            // The result history lists it first, and it opens in its detail.
+            _fixture.Navigate(n => n.Navigate<Ralvolix.Core.ViewModels.ResultHistory.ResultHistoryViewModel>());
+            await _fixture.Shown<ResultHistoryPage>();
+            Assert.True(Phone.WaitFor("35 µg/g"), Phone.Screen());
+            Assert.Contains("Normal · Calprotectin batch, valid · 35 µg/g", Phone.Screen().Split('\n').First(l => l.Contains("µg/g")));
+            Assert.True(Phone.Tap("35 µg/g"), Phone.Screen());
+            await _fixture.Shown<ResultDetailPage>();
+            Assert.True(Phone.WaitFor("35 µg/g"), Phone.Screen());
         }
 
         [Theory]
