@@ -78,6 +78,9 @@ namespace Android.Hardware
         private const int FramePeriod = 66;
 
         private readonly object _gate = new object();
+        // Held while a frame is handed over, so that stopping the preview waits for it, as the
+        // camera's event thread never runs a callback while the preview is being stopped.
+        private readonly object _delivery = new object();
         private readonly string[] _files;
         private readonly Dictionary<string, byte[]> _frames = new Dictionary<string, byte[]>();
         private Parameters _parameters = new Parameters();
@@ -142,6 +145,7 @@ namespace Android.Hardware
 
         public void StopPreview()
         {
+            lock (_delivery)
             lock (_gate)
             {
                 _preview?.Dispose();
@@ -162,11 +166,19 @@ namespace Android.Hardware
 
         private void DeliverFrame()
         {
+            lock (_delivery)
+                DeliverFrameNow();
+        }
+
+        private void DeliverFrameNow()
+        {
             IPreviewCallback callback;
             string file = null;
             int width, height;
             lock (_gate)
             {
+                if (_preview == null)
+                    return;
                 callback = _previewCallback;
                 if (callback != null && _files.Length > 0)
                 {

@@ -66,7 +66,9 @@ namespace Ralvolix.Core.Tests
             }
             finally
             {
-                renderer.DetachFromWindow();
+                // The page closes on its own thread, not inside the camera's frame callback that
+                // finished the reading.
+                await Task.Run(renderer.DetachFromWindow);
             }
             // The user puts the next cassette down; the detection still running ends meanwhile.
             await Task.Delay(1000);
