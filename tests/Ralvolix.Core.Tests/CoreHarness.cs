@@ -17,6 +17,8 @@ using MvvmCross.Plugin;
 using MvvmCross.Presenters;
 using MvvmCross.ViewModels;
 using Portal;
+using DalvoVio.Imaging.Models;
+using Ralvolix.Core.Data;
 using Ralvolix.Core.Enums;
 using Ralvolix.Core.Interfaces;
 using Ralvolix.Core.Models;
@@ -92,6 +94,34 @@ namespace Ralvolix.Core.Tests
             login.Password.Value = password;
             await login.LoginCommand.ExecuteAsync();
             return login;
+        }
+
+        /// <summary>A result as the capture screen stores it before the detail screen.</summary>
+        public async Task<ApplicationResultModel> StoredResult(string notes = null, DateTime? timestamp = null)
+        {
+            var user = Resolve<ISessionService>().UserData;
+            var result = new ApplicationResultModel
+            {
+                UserId = user.Id,
+                PatientId = user.Id,
+                TestName = "CALE",
+                TestTypeId = 1,
+                Notes = notes,
+                Timestamp = timestamp ?? DateTime.UtcNow,
+                Platform = "Android",
+                Batch = await Resolve<IBatchService>().GetBatch("CALE_B1001"),
+                PatientParameters = new PatientParameters { ModerateThreshold = 80, HighThreshold = 200 },
+                CalprotectinValue = 65.13,
+                CalprotectinStatus = CalprotectinStatus.Normal,
+                ErrorCode = 100,
+                AnalysisModel = new AnalysisModel
+                {
+                    IsAnalysisOk = true,
+                    TestStrips = new List<TestStrip> { new TestStrip { CLine = new CLine { CScore = 40 }, Lines = new List<TLine> { new TLine { TCRatio = 0.5 } } } }
+                }
+            };
+            await Resolve<IRepository<ApplicationResultModel>>().InsertAsync(result);
+            return result;
         }
 
         private class NoPlatform : INotificationService, IWrapperPlatformService, IPostNotificationsPermission, IHapticFeedback, ISaveEventService

@@ -84,34 +84,6 @@ namespace Ralvolix.Core.Tests
                 return _portal.State.Data.Users.Single(u => u.Username == username);
         }
 
-        /// <summary>A result as the capture screen stores it before the detail screen.</summary>
-        private static async Task<ApplicationResultModel> StoredResult(CoreHarness app, string notes = null, DateTime? timestamp = null)
-        {
-            var user = app.Resolve<ISessionService>().UserData;
-            var result = new ApplicationResultModel
-            {
-                UserId = user.Id,
-                PatientId = user.Id,
-                TestName = "CALE",
-                TestTypeId = 1,
-                Notes = notes,
-                Timestamp = timestamp ?? DateTime.UtcNow,
-                Platform = "Android",
-                Batch = await app.Resolve<IBatchService>().GetBatch("CALE_B1001"),
-                PatientParameters = new PatientParameters { ModerateThreshold = 80, HighThreshold = 200 },
-                CalprotectinValue = 65.13,
-                CalprotectinStatus = CalprotectinStatus.Normal,
-                ErrorCode = 100,
-                AnalysisModel = new AnalysisModel
-                {
-                    IsAnalysisOk = true,
-                    TestStrips = new List<TestStrip> { new TestStrip { CLine = new CLine { CScore = 40 }, Lines = new List<TLine> { new TLine { TCRatio = 0.5 } } } }
-                }
-            };
-            await app.Resolve<IRepository<ApplicationResultModel>>().InsertAsync(result);
-            return result;
-        }
-
         private static int? Int(JsonNode node) =>
             node is JsonValue v ? (v.TryGetValue<int>(out var i) ? i : int.TryParse(v.ToString(), out i) ? i : null) : null;
 
@@ -213,7 +185,7 @@ namespace Ralvolix.Core.Tests
         {
             var app = await SignedIn("alice", "alice-pass-1");
             var note = "pending " + Guid.NewGuid();
-            await StoredResult(app, note);
+            await app.StoredResult(note);
 
             // The history tab of a patient.
             await Navigation.Navigate<ResultHistoryViewModel>();
@@ -242,7 +214,7 @@ namespace Ralvolix.Core.Tests
         public async Task DoneUploadsTheCommentedResultAndShowsItRecorded()
         {
             var app = await SignedIn("alice", "alice-pass-1");
-            var stored = await StoredResult(app);
+            var stored = await app.StoredResult();
             await Navigation.Navigate<ResultDetailViewModel, ResultDetailParam>(new ResultDetailParam { ResultModel = stored, IsFinishedResult = false });
             var detail = await Shown<ResultDetailViewModel>(app);
 
@@ -264,7 +236,7 @@ namespace Ralvolix.Core.Tests
         public async Task OfflineDoneKeepsTheCommentedResultAndLeavesOnlyWhenTheUserAgrees()
         {
             var app = await SignedIn("alice", "alice-pass-1");
-            var stored = await StoredResult(app);
+            var stored = await app.StoredResult();
             await Navigation.Navigate<ResultDetailViewModel, ResultDetailParam>(new ResultDetailParam { ResultModel = stored, IsFinishedResult = false });
             var detail = await Shown<ResultDetailViewModel>(app);
             var warnings = 0;

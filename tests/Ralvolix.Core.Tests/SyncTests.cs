@@ -44,29 +44,9 @@ namespace Ralvolix.Core.Tests
         public async Task APendingResultIsUploadedThenListedInTheHistory()
         {
             var app = await SignedIn("alice", "alice-pass-1");
-            var session = app.Resolve<ISessionService>();
             var results = app.Resolve<IRepository<ApplicationResultModel>>();
             var note = "pending " + Guid.NewGuid();
-            await results.InsertAsync(new ApplicationResultModel
-            {
-                UserId = session.UserData.Id,
-                PatientId = session.UserData.Id,
-                TestName = "CALE",
-                TestTypeId = 1,
-                Notes = note,
-                Timestamp = DateTime.UtcNow,
-                Platform = "Android",
-                Batch = await app.Resolve<IBatchService>().GetBatch("CALE_B1001"),
-                PatientParameters = new PatientParameters { ModerateThreshold = 80, HighThreshold = 200 },
-                CalprotectinValue = 65.13,
-                CalprotectinStatus = CalprotectinStatus.Normal,
-                ErrorCode = 100,
-                AnalysisModel = new AnalysisModel
-                {
-                    IsAnalysisOk = true,
-                    TestStrips = new List<TestStrip> { new TestStrip { CLine = new CLine { CScore = 40 }, Lines = new List<TLine> { new TLine { TCRatio = 0.5 } } } }
-                }
-            });
+            await app.StoredResult(note);
 
             await app.Resolve<IResultService>().UploadPendingResults();
 
