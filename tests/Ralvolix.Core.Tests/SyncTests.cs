@@ -1,8 +1,6 @@
 using System;
-using System.Collections.Generic;
 using System.Linq;
 using System.Threading.Tasks;
-using DalvoVio.Imaging.Models;
 using Ralvolix.Core.Data;
 using Ralvolix.Core.Interfaces;
 using Ralvolix.Core.Models;
