@@ -11,7 +11,7 @@ namespace Device
         private const string Help = @"commands:
   tap N | tap TEXT          tap an element by number or by its text
   type N TEXT               type into an entry
-  pick N VALUE              choose in a picker (or: swipe N left|right)
+  pick N VALUE              choose in a picker (or: swipe N left|right, or down to refresh)
   back                      press the back button
   camera FOLDER             film the images of a folder
   link URI                  open a link, e.g. wrapper://login?token=...&testType=CALE

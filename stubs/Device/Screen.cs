@@ -350,6 +350,10 @@ namespace Device
                         carousel.CurrentItem = items[at];
                     }
                     break;
+                case View list when value == "down" && list.Parent is RefreshView refreshView:
+                    // Pulling a list down refreshes it.
+                    refreshView.IsRefreshing = true;
+                    break;
             }
         }
 

@@ -1,6 +1,6 @@
 // Stand-in for MvvmCross.Forms (not served): the Forms presenter. It finds the page of a view
 // model (IMvxViewsContainer), makes it with the view model set, and shows it as its presentation
-// attribute says: on a navigation page or in place of the root, with or without history, or as a
+// attribute (or the page itself, for the request) says: on a navigation page or in place of the root, with or without history, or as a
 // tab of a tabbed page. It pops, removes and closes pages for the navigation service, and tells a
 // view model that its page is gone (ViewDestroy) when the page leaves its stack.
 using System;
@@ -97,7 +97,7 @@ namespace MvvmCross.Forms.Presenters
             var viewType = ViewsContainer.GetViewType(viewModel.GetType())
                            ?? throw new MvxException(null, "No page found for " + viewModel.GetType().FullName);
             PlatformFormsViewPresenter.ShowPlatformHost();
-            var attribute = GetPresentationAttribute(viewType);
+            var attribute = GetOverridePresentationAttribute(viewType, viewModel) ?? GetPresentationAttribute(viewType);
 
             if (attribute is MvxPagePresentationAttribute pageAttribute)
             {
@@ -382,6 +382,18 @@ namespace MvvmCross.Forms.Presenters
         {
             return viewType.GetCustomAttributes(typeof(MvxBasePresentationAttribute), true).Cast<MvxBasePresentationAttribute>().FirstOrDefault()
                    ?? new MvxContentPagePresentationAttribute();
+        }
+
+        /// <summary>
+        /// A page that picks its presentation (IMvxOverridePresentationAttribute) is made and asked
+        /// for the request of the view model; null when it keeps the attribute on its class.
+        /// </summary>
+        protected virtual MvxBasePresentationAttribute GetOverridePresentationAttribute(Type viewType, IMvxViewModel viewModel)
+        {
+            if (!typeof(IMvxOverridePresentationAttribute).IsAssignableFrom(viewType))
+                return null;
+            var page = (IMvxOverridePresentationAttribute)Activator.CreateInstance(viewType);
+            return page.PresentationAttribute(new MvxViewModelInstanceRequest(viewModel));
         }
 
         /// <summary>Makes the page and gives it the view model (its ViewModel, else its binding context).</summary>

@@ -1,5 +1,6 @@
 // Stand-in for MvvmCross (not served): navigation between view models. The view model is made
-// through the IoC, prepared and initialised, then handed to the presenter that the host registers.
+// through the IoC, prepared, its initialisation started, then handed to the presenter that the
+// host registers.
 using System;
 using System.Threading.Tasks;
 using MvvmCross.IoC;
@@ -113,9 +114,14 @@ namespace MvvmCross.Navigation
             return viewModel;
         }
 
+        /// <summary>
+        /// The view model's initialisation starts and the page is shown without waiting for it to
+        /// finish; a failed initialisation is logged.
+        /// </summary>
         private async Task<bool> Show(IMvxViewModel viewModel)
         {
-            await viewModel.Initialize();
+            _ = viewModel.Initialize().ContinueWith(t => Console.Error.WriteLine("E/MvxNavigationService: " + viewModel.GetType().Name + " initialisation failed: " + t.Exception?.InnerException),
+                TaskContinuationOptions.OnlyOnFaulted);
             viewModel.ViewCreated();
             var presenter = Presenter;
             return presenter == null || await presenter.Show(viewModel);

@@ -1,6 +1,5 @@
 using System;
 using System.Linq;
-using System.Text.RegularExpressions;
 using System.Threading.Tasks;
 using Ralvolix.Core.Enums;
 using Ralvolix.Core.Models;
@@ -46,15 +45,6 @@ namespace Device.Pages.Tests
             Assert.True(page != null, "not on screen: " + typeof(TPage).Name + "\n" + Phone.Screen());
             Assert.True(Phone.WaitFor(text, seconds), "no \"" + text + "\" on " + typeof(TPage).Name + ":\n" + Phone.Screen());
             return page;
-        }
-
-        /// <summary>The number of the first numbered line on screen that holds the text.</summary>
-        private string NumberOf(string text)
-        {
-            var screen = Phone.Screen();
-            var line = screen.Split('\n').FirstOrDefault(l => l.Contains(text) && Regex.IsMatch(l, @"\[\d+\]"));
-            Assert.True(line != null, "no numbered \"" + text + "\" on:\n" + screen);
-            return Regex.Matches(line, @"\[(\d+)\]").Cast<Match>().Last().Groups[1].Value;
         }
 
         [Fact]
@@ -112,7 +102,7 @@ namespace Device.Pages.Tests
             Assert.Contains("(pick: Newest first)", screen);
 
             // ResultHistoryViewModel.ResultDetail: the tapped result, finished.
-            Assert.True(Phone.Tap(NumberOf("Moderate")), Phone.Screen());
+            Assert.True(Phone.Tap(_fixture.NumberOf("120 µg/g")), Phone.Screen());
             var detail = await ShowsText<ResultDetailPage>("Clinic visit");
             Assert.True(Phone.WaitFor("80-200", 5), Phone.Screen());
             Assert.Contains("This test was read 2 minutes after the timer ended.", Phone.Screen());
@@ -158,7 +148,7 @@ namespace Device.Pages.Tests
             Assert.False(page.ViewModel.PushNotificationsEnabled);
 
             // The switch turns push notifications on: the portal takes it and the session keeps it.
-            Assert.True(Phone.Tap(NumberOf("(switch off)")), Phone.Screen());
+            Assert.True(Phone.Tap(_fixture.NumberOf("(switch off)")), Phone.Screen());
             var session = MvvmCross.Mvx.IoCProvider.Resolve<Ralvolix.Core.Interfaces.ISessionService>();
             await PhoneFixture.Until(() => Phone.Run(() => session.UserData.PushNotifications && !page.ViewModel.IsBusy), 20);
             Assert.True(Phone.Run(() => session.UserData.PushNotifications), Phone.Screen());
@@ -174,7 +164,7 @@ namespace Device.Pages.Tests
             // The notes load as the page appears; Save does nothing while they are loading.
             await PhoneFixture.Until(() => Phone.Run(() => page.ViewModel.LoadNotesNotifyTask?.TaskCompleted.IsCompleted == true && !page.ViewModel.IsLoading), 20);
             var note = "Felt fine " + Guid.NewGuid().ToString("N").Substring(0, 6);
-            Assert.True(Phone.Type(NumberOf("{"), note), Phone.Screen());
+            Assert.True(Phone.Type(_fixture.NumberOf("{"), note), Phone.Screen());
             Assert.True(Phone.Tap("Save note"), Phone.Screen());
             // Saved, the note leaves the editor for the list under "Your notes".
             Assert.True(Phone.WaitFor("Your notes", 20), Phone.Screen());

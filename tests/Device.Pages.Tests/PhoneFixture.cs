@@ -1,5 +1,7 @@
 using System;
 using System.IO;
+using System.Linq;
+using System.Text.RegularExpressions;
 using System.Threading;
 using System.Threading.Tasks;
 using MvvmCross;
@@ -14,7 +16,7 @@ using Xunit;
 namespace Device.Pages.Tests
 {
     /// <summary>
-    /// The Portal and the app on the Device, signed in as the patient alice through the login page.
+    /// The Portal and the app on the Device, signed in through the login page (as the patient alice).
     /// </summary>
     public class PhoneFixture : IAsyncLifetime
     {
@@ -32,6 +34,12 @@ namespace Device.Pages.Tests
                 Phone.Pick("1", "left");
             Phone.Tap("Continue");
             Phone.WaitFor("Forgot password?");
+            await SignIn();
+        }
+
+        /// <summary>Signs in on the login page as alice and waits for the dashboard.</summary>
+        protected virtual async Task SignIn()
+        {
             Phone.Type("1", "alice");
             Phone.Type("3", "alice-pass-1");
             Phone.Tap("Log in");
@@ -53,6 +61,30 @@ namespace Device.Pages.Tests
         {
             await Until(() => Phone.CurrentPage is TPage, seconds);
             return (TPage)Phone.CurrentPage;
+        }
+
+        /// <summary>From the instructions (skipped) through the timer (skipped) to the camera screen.</summary>
+        public async Task SkipToCamera()
+        {
+            await Shown<Ralvolix.UI.Pages.InstructionPage>();
+            Assert.True(Phone.Tap("Skip"), Phone.Screen());
+            await Shown<Ralvolix.UI.Pages.TimerPage>();
+            Assert.True(Phone.Tap("Skip timer"), Phone.Screen());
+            Assert.True(Phone.WaitFor("Skip the timer?"), Phone.Screen());
+            // The popup's own button, the last one of that name on screen.
+            Assert.True(Phone.Tap(NumberOf("<Skip timer>", last: true)), Phone.Screen());
+            await Shown<Ralvolix.UI.Pages.ImageCapturePage>();
+            Assert.True(Phone.WaitFor("Scan your test"), Phone.Screen());
+        }
+
+        /// <summary>The number of the first (or the last) numbered element on screen that shows the text.</summary>
+        public string NumberOf(string text, bool last = false)
+        {
+            var screen = Phone.Screen();
+            var lines = screen.Split('\n').Where(l => l.Contains(text) && Regex.IsMatch(l, @"\[\d+\]"));
+            var line = last ? lines.LastOrDefault() : lines.FirstOrDefault();
+            Assert.True(line != null, "no numbered \"" + text + "\" on:\n" + screen);
+            return Regex.Matches(line, @"\[(\d+)\]").Cast<Match>().Last().Groups[1].Value;
         }
 
         public static async Task Until(Func<bool> condition, int seconds)

@@ -34,15 +34,7 @@ namespace Device.Pages.Tests
             await _fixture.Shown<HomePage>();
             Assert.True(Phone.WaitFor("This is the local stand-in portal."), Phone.Screen());
             Assert.True(Phone.Tap("This is the local stand-in portal."), Phone.Screen());
-            await _fixture.Shown<InstructionPage>();
-            Assert.True(Phone.Tap("Skip"), Phone.Screen());
-            await _fixture.Shown<TimerPage>();
-            Assert.True(Phone.Tap("Skip timer"), Phone.Screen());
-            Assert.True(Phone.WaitFor("Skip the timer?"), Phone.Screen());
-            // The popup's own button, the last one of that name on screen.
-            Assert.True(Phone.Tap(LastNumber("<Skip timer>")), Phone.Screen());
-            await _fixture.Shown<ImageCapturePage>();
-            Assert.True(Phone.WaitFor("Scan your test"), Phone.Screen());
+            await _fixture.SkipToCamera();
         }
 
         [Fact]
@@ -77,6 +69,61 @@ namespace Device.Pages.Tests
             Assert.True(Phone.WaitFor("35 µg/g"), Phone.Screen());
         }
 
+        [Fact]
+        public async Task AResultReadOfflineStaysPendingAndIsUploadedWhenThePortalIsBack()
+        {
+            await StartTestFilming(Frames("strong-t-line"));
+            await _fixture.Shown<ResultDetailPage>(90);
+            Assert.True(Phone.WaitFor("98 µg/g"), Phone.Screen());
+
+            int Kept()
+            {
+                lock (_fixture.Portal.State.Gate)
+                    return _fixture.Portal.State.Data.Results.Count(r => (int?)r["patient_id"] == 1);
+            }
+            var before = Kept();
+            Environment.SetEnvironmentVariable("ESSENTIALS_OFFLINE", "1");
+            try
+            {
+                Assert.True(Phone.Tap("Back"), Phone.Screen());
+                Assert.True(Phone.WaitFor("Your result has not been uploaded yet."), Phone.Screen());
+                Assert.True(Phone.Tap("Continue"), Phone.Screen());
+                await _fixture.Shown<ResultRecordedPage>();
+                _fixture.Navigate(n => n.Navigate<Ralvolix.Core.ViewModels.ResultHistory.ResultHistoryViewModel>());
+                await _fixture.Shown<ResultHistoryPage>();
+                Assert.True(Phone.WaitFor("98 µg/g"), Phone.Screen());
+                Assert.Equal(before, Kept());
+            }
+            finally
+            {
+                Environment.SetEnvironmentVariable("ESSENTIALS_OFFLINE", null);
+            }
+
+            // Back online, pulling the history down sends the pending result.
+            Assert.True(Phone.Pick(_fixture.NumberOf("98 µg/g"), "down"), Phone.Screen());
+            await PhoneFixture.Until(() => Kept() > before, 20);
+            Assert.Equal(before + 1, Kept());
+            Assert.True(Phone.WaitFor("98 µg/g"), Phone.Screen());
+        }
+
+        [Fact]
+        public async Task WithoutACassetteTheScannerSearchesUntilTimeIsUpAndAbortReturnsToTheDashboard()
+        {
+            await StartTestFilming(Frames("no-cassette"));
+            Assert.True(Phone.WaitFor("Line up the test with the guide on the screen"), Phone.Screen());
+
+            // The scan is given 90 seconds, then the camera screen gives way to the timer.
+            Assert.True(Phone.WaitFor("Time is up", 120), Phone.Screen());
+            Assert.IsType<ImageCapturePage>(Phone.CurrentPage);
+            Assert.True(Phone.Tap("OK"), Phone.Screen());
+            await _fixture.Shown<TimerPage>();
+
+            Assert.True(Phone.Tap("Close"), Phone.Screen());
+            Assert.True(Phone.WaitFor("Stop the test?"), Phone.Screen());
+            Assert.True(Phone.Tap("Stop"), Phone.Screen());
+            await _fixture.Shown<HomePage>();
+        }
+
         [Theory]
         [InlineData("CALE_B0901", "This test batch has expired.")]
         [InlineData("FOBT_F2001", "This test does not match the test type you selected.")]
@@ -87,12 +134,6 @@ namespace Device.Pages.Tests
 
             await _fixture.Shown<ResultErrorPage>(90);
             Assert.True(Phone.WaitFor(message), Phone.Screen());
-        }
-
-        private string LastNumber(string element)
-        {
-            var line = Phone.Screen().Split('\n').Last(l => l.Contains(element));
-            return line.Substring(line.IndexOf('[') + 1, line.IndexOf(']') - line.IndexOf('[') - 1);
         }
     }
 }
