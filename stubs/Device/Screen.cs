@@ -4,8 +4,13 @@ using System;
 using System.Collections;
 using System.Collections.Generic;
 using System.Linq;
+using System.Net;
+using System.Net.Http;
 using System.Reflection;
+using System.Runtime.CompilerServices;
 using System.Text;
+using System.Text.RegularExpressions;
+using System.Threading.Tasks;
 using System.Windows.Input;
 using Xamarin.Forms;
 
@@ -188,6 +193,31 @@ namespace Device
             return cell == null ? Convert.ToString(item) : Texts(cell);
         }
 
+        private static readonly ConditionalWeakTable<WebView, string> WebPages = new ConditionalWeakTable<WebView, string>();
+
+        /// <summary>
+        /// The web view loads its page once, as a browser view does, and tells the page how the
+        /// load went (Navigated); the screen shows the page's text.
+        /// </summary>
+        private static string Load(WebView web, string url)
+        {
+            string text;
+            var result = WebNavigationResult.Success;
+            try
+            {
+                using var client = new HttpClient { Timeout = TimeSpan.FromSeconds(10) };
+                var html = client.GetStringAsync(url).GetAwaiter().GetResult();
+                text = WebUtility.HtmlDecode(Regex.Replace(Regex.Replace(html, "<title>.*?</title>|<[^>]+>", " ", RegexOptions.Singleline), @"\s+", " ")).Trim();
+            }
+            catch (Exception e) when (e is HttpRequestException || e is TaskCanceledException || e is UriFormatException)
+            {
+                text = "page not loaded";
+                result = WebNavigationResult.Failure;
+            }
+            ((IWebViewController)web).SendNavigated(new WebNavigatedEventArgs(WebNavigationEvent.NewPage, web.Source, url, result));
+            return text;
+        }
+
         private static string LabelText(Label label) =>
             label.FormattedText != null ? string.Concat(label.FormattedText.Spans.Select(s => s.Text)) : label.Text;
 
@@ -219,6 +249,8 @@ namespace Device
                     return "(pick: " + (picker.SelectedItem != null ? picker.ItemDisplayBinding == null ? picker.SelectedItem.ToString() : picker.Items.ElementAtOrDefault(picker.SelectedIndex) : picker.Title) + ")";
                 case ActivityIndicator indicator:
                     return indicator.IsRunning ? "(working...)" : null;
+                case WebView web when web.Source is UrlWebViewSource url && !string.IsNullOrEmpty(url.Url):
+                    return "(web " + url.Url + ": " + WebPages.GetValue(web, _ => Load(web, url.Url)) + ")";
                 case CarouselView carousel:
                     var current = carousel.CurrentItem ?? carousel.ItemsSource?.Cast<object>().FirstOrDefault();
                     var cell = Materialise(carousel.ItemTemplate, current, carousel);

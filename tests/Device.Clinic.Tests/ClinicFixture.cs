@@ -14,14 +14,24 @@ namespace Device.Clinic.Tests
 
         protected override async Task SignIn()
         {
-            Phone.Type("1", "clinic");
-            Phone.Type("3", "clinic-pass-1");
-            Phone.Tap("Log in");
+            LogIn("clinic", "clinic-pass-1");
             Phone.WaitFor("Create a PIN", 30);
             EnterPin(Pin);
             Phone.WaitFor("Confirm your PIN");
             EnterPin(Pin);
             await Until(() => Phone.CurrentPage is Ralvolix.UI.Pages.HomePage, 30);
+        }
+
+        /// <summary>Logs out from the profile tab and logs in on the login page as the user.</summary>
+        public void SwitchTo(string username, string password)
+        {
+            Assert.True(Phone.Tap("Profile"), Phone.Screen());
+            Assert.True(Phone.WaitFor("<Log out>"), Phone.Screen());
+            Assert.True(Phone.Tap("Log out"), Phone.Screen());
+            Assert.True(Phone.WaitFor("Are you sure you want to log out?"), Phone.Screen());
+            Assert.True(Phone.Tap(NumberOf("<Log out>", last: true)), Phone.Screen());
+            Assert.True(Phone.WaitFor("Forgot password?"), Phone.Screen());
+            LogIn(username, password);
         }
 
         /// <summary>Taps the PIN's digits on the keypad.</summary>

@@ -205,7 +205,7 @@ namespace Device.Pages.Tests
         public async Task EulaAndPrivacyPolicyShowTheirPolicyToRead()
         {
             // SupportViewModel's policy buttons: read only.
-            var eulaUrl = "https://portal.example/eula";
+            var eulaUrl = "http://127.0.0.1:5180/policies/eula";
             _fixture.Navigate(n => n.Navigate<EulaViewModel, PolicyParam>(new PolicyParam { Url = eulaUrl, ReadOnly = true }));
             var eula = await _fixture.Shown<EulaPage>();
             Assert.True(eula != null, Phone.Screen());
@@ -213,7 +213,7 @@ namespace Device.Pages.Tests
             Assert.True(Phone.WaitFor("<back_arrow>"), Phone.Screen());
             Assert.DoesNotContain("<Accept>", Phone.Screen());
 
-            var privacyUrl = "https://portal.example/privacy";
+            var privacyUrl = "http://127.0.0.1:5180/policies/privacy";
             _fixture.Navigate(n => n.Navigate<PrivacyPolicyViewModel, PolicyParam>(new PolicyParam { Url = privacyUrl, ReadOnly = true }));
             var privacy = await ShowsText<PrivacyPolicyPage>("Privacy policy");
             Assert.Equal(privacyUrl, Phone.Run(() => WebViewUrl(privacy)));

@@ -40,10 +40,16 @@ namespace Device.Pages.Tests
         /// <summary>Signs in on the login page as alice and waits for the dashboard.</summary>
         protected virtual async Task SignIn()
         {
-            Phone.Type("1", "alice");
-            Phone.Type("3", "alice-pass-1");
-            Phone.Tap("Log in");
+            LogIn("alice", "alice-pass-1");
             await Until(() => Phone.CurrentPage is Ralvolix.UI.Pages.HomePage, 30);
+        }
+
+        /// <summary>Types the user's name and password on the login page and logs in.</summary>
+        public void LogIn(string username, string password)
+        {
+            Phone.Type("1", username);
+            Phone.Type("3", password);
+            Phone.Tap("Log in");
         }
 
         public Task DisposeAsync() => _portal.DisposeAsync();
