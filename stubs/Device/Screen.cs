@@ -107,6 +107,12 @@ namespace Device
                     {
                         var cell = Materialise(list.ItemTemplate, item, list);
                         text.AppendLine(indent + "  " + Number("item", element, item) + " " + (cell == null ? Convert.ToString(item) : Texts(cell)));
+                        // A row swiped open shows its swipe items beside it.
+                        if (Swiped.TryGetValue(list, out var swiped) && Equals(swiped.Item, item))
+                        {
+                            foreach (var swipeItem in (swiped.Side == OpenSwipeItem.LeftItems ? swiped.Swipe.LeftItems : swiped.Swipe.RightItems).OfType<Element>())
+                                text.AppendLine(indent + "    " + Number("tap", swipeItem, null) + " " + Describe(swipeItem));
+                        }
                     }
                     return;
             }
@@ -193,6 +199,21 @@ namespace Device
             return cell == null ? Convert.ToString(item) : Texts(cell);
         }
 
+        /// <summary>The row of each list whose swipe view is open, and the side that is open.</summary>
+        private static readonly ConditionalWeakTable<ListView, OpenSwipe> Swiped = new ConditionalWeakTable<ListView, OpenSwipe>();
+
+        private sealed record OpenSwipe(object Item, SwipeView Swipe, OpenSwipeItem Side);
+
+        private static IEnumerable<Element> Descendants(Element element)
+        {
+            foreach (var child in element.LogicalChildren)
+            {
+                yield return child;
+                foreach (var descendant in Descendants(child))
+                    yield return descendant;
+            }
+        }
+
         private static readonly ConditionalWeakTable<WebView, string> WebPages = new ConditionalWeakTable<WebView, string>();
 
         /// <summary>
@@ -249,6 +270,9 @@ namespace Device
                     return "(pick: " + (picker.SelectedItem != null ? picker.ItemDisplayBinding == null ? picker.SelectedItem.ToString() : picker.Items.ElementAtOrDefault(picker.SelectedIndex) : picker.Title) + ")";
                 case ActivityIndicator indicator:
                     return indicator.IsRunning ? "(working...)" : null;
+                case SwipeItemView swipeItem:
+                    var content = Texts(swipeItem);
+                    return "<" + (string.IsNullOrWhiteSpace(content) ? ImageName(Descendants(swipeItem).OfType<Image>().FirstOrDefault()?.Source) ?? "swipe item" : content) + ">";
                 case WebView web when web.Source is UrlWebViewSource url && !string.IsNullOrEmpty(url.Url):
                     return "(web " + url.Url + ": " + WebPages.GetValue(web, _ => Load(web, url.Url)) + ")";
                 case CarouselView carousel:
@@ -303,10 +327,19 @@ namespace Device
                         Execute(collection.SelectionChangedCommand, collection.SelectionChangedCommandParameter ?? target.Item);
                         return;
                     case ListView list:
-                        // The row is tapped as a finger would: ItemTapped, and the selection when the list selects.
+                        // The row is tapped as a finger would: its cell's Tapped, ItemTapped, and the
+                        // selection when the list selects. A swipe view that the tap opens stays open.
                         var row = (list.ItemsSource?.Cast<object>() ?? Enumerable.Empty<object>()).ToList().IndexOf(target.Item);
-                        if (row >= 0)
-                            list.NotifyRowTapped(row, null);
+                        if (row < 0)
+                            return;
+                        var cell = (list.ItemTemplate is DataTemplateSelector selector ? selector.SelectTemplate(target.Item, list) : list.ItemTemplate)?.CreateContent() as Cell;
+                        if (cell != null)
+                        {
+                            cell.BindingContext = target.Item;
+                            foreach (var swipe in Descendants(cell).OfType<SwipeView>())
+                                swipe.OpenRequested += (_, e) => { Swiped.Remove(list); Swiped.Add(list, new OpenSwipe(target.Item, swipe, e.OpenSwipeItem)); };
+                        }
+                        list.NotifyRowTapped(row, cell);
                         return;
                 }
             }
@@ -314,6 +347,13 @@ namespace Device
             {
                 case Button button:
                     button.SendClicked();
+                    return;
+                case ISwipeItem swipeItem:
+                    // The swipe closes as its item runs.
+                    var open = Swiped.FirstOrDefault(s => s.Value.Swipe == ((Element)swipeItem).Parent?.Parent);
+                    if (open.Key != null)
+                        Swiped.Remove(open.Key);
+                    swipeItem.OnInvoked();
                     return;
                 case ImageButton imageButton:
                     // Raises Clicked and runs the command, as a press does.

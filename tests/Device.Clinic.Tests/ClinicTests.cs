@@ -79,10 +79,7 @@ namespace Device.Clinic.Tests
         [Fact]
         public async Task APinIsSetOnFirstEntryAndAskedForAtTheNextSignIn()
         {
-            var log = new StringWriter();
-            var error = Console.Error;
-            Console.SetError(TextWriter.Synchronized(log));
-            try
+            var log = await PhoneFixture.Logged(async () =>
             {
                 // Another clinic user signs in for the first time: a run of digits is too simple,
                 // and the confirmation must repeat the PIN.
@@ -105,15 +102,11 @@ namespace Device.Clinic.Tests
                 Assert.True(Phone.WaitFor("Incorrect PIN."), Phone.Screen());
                 _fixture.EnterPin("258147");
                 await _fixture.Shown<HomePage>(30);
-            }
-            finally
-            {
-                Console.SetError(error);
-            }
+            });
             // Each key press is felt, and so are the refusals and the accepted PIN.
-            Assert.Contains("D/Haptics: ContextClick", log.ToString());
-            Assert.Contains("D/Haptics: Reject", log.ToString());
-            Assert.Contains("D/Haptics: Confirm", log.ToString());
+            Assert.Contains("D/Haptics: ContextClick", log);
+            Assert.Contains("D/Haptics: Reject", log);
+            Assert.Contains("D/Haptics: Confirm", log);
 
             _fixture.SwitchTo("clinic", "clinic-pass-1");
             Assert.True(Phone.WaitFor("Enter your PIN", 30), Phone.Screen());

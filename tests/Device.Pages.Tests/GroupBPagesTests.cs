@@ -126,7 +126,7 @@ namespace Device.Pages.Tests
         }
 
         [Fact]
-        public async Task ProfileInformationShowsAlicesDetails()
+        public async Task ProfileInformationShowsAlicesDetailsAndSendsTheEditedOnes()
         {
             _fixture.Navigate(n => n.Navigate<ProfileInformationViewModel>());
             await ShowsText<ProfileInformationPage>("alice@example.com");
@@ -134,6 +134,14 @@ namespace Device.Pages.Tests
             Assert.Contains("Alice", screen);
             Assert.Contains("Archer", screen);
             Assert.Contains("+44 1632 960001", screen);
+
+            // Edited and saved, the details go to the portal.
+            Assert.True(Phone.Tap("Edit"), Phone.Screen());
+            Assert.True(Phone.Type(_fixture.NumberOf("{+44 1632 960001}"), "+44 1632 960009"), Phone.Screen());
+            Assert.True(Phone.Tap("Save"), Phone.Screen());
+            await PhoneFixture.Until(() => { lock (_fixture.Portal.State.Gate) return _fixture.Portal.State.User(1).Telephone == "+44 1632 960009"; }, 20);
+            lock (_fixture.Portal.State.Gate)
+                Assert.Equal("+44 1632 960009", _fixture.Portal.State.User(1).Telephone);
         }
 
         [Fact]
@@ -157,7 +165,7 @@ namespace Device.Pages.Tests
         }
 
         [Fact]
-        public async Task PersonalNotesSavesANoteIntoTheList()
+        public async Task PersonalNotesAreSavedEditedAndDeleted()
         {
             _fixture.Navigate(n => n.Navigate<PersonalNotesViewModel>());
             var page = await ShowsText<PersonalNotesPage>("Save note");
@@ -170,16 +178,46 @@ namespace Device.Pages.Tests
             Assert.True(Phone.WaitFor("Your notes", 20), Phone.Screen());
             Assert.True(Phone.WaitFor("{__}", 20), Phone.Screen());
             Assert.Contains(note, Phone.Screen());
+
+            // Tapped, the note's swipe items open: edited, it is saved in place of the old text.
+            Assert.True(Phone.Tap(note), Phone.Screen());
+            Assert.True(Phone.Tap("edit_icon"), Phone.Screen());
+            Assert.True(Phone.WaitFor("{" + note + "}"), Phone.Screen());
+            Assert.True(Phone.Type(_fixture.NumberOf("{" + note + "}"), note + ", slept well"), Phone.Screen());
+            Assert.True(Phone.Tap("Save note"), Phone.Screen());
+            Assert.True(Phone.WaitFor("{__}", 20), Phone.Screen());
+            Assert.Contains(note + ", slept well", Phone.Screen());
+
+            // Deleted, it is gone from the notes that the page loads again.
+            Assert.True(Phone.Tap(note), Phone.Screen());
+            Assert.True(Phone.Tap("delete_icon"), Phone.Screen());
+            Assert.True(Phone.WaitFor("Delete note?"), Phone.Screen());
+            Assert.True(Phone.Tap("Delete"), Phone.Screen());
+            _fixture.Navigate(n => n.Navigate<PersonalNotesViewModel>());
+            page = await ShowsText<PersonalNotesPage>("Save note");
+            await PhoneFixture.Until(() => Phone.Run(() => page.ViewModel.LoadNotesNotifyTask?.TaskCompleted.IsCompleted == true && !page.ViewModel.IsLoading), 20);
+            Assert.DoesNotContain(note, Phone.Screen());
         }
 
         [Fact]
-        public async Task HealthcareShowsAlicesClinic()
+        public async Task HealthcareShowsAlicesClinicWhoseRowsCallWriteToAndFindIt()
         {
             _fixture.Navigate(n => n.Navigate<HealthcareViewModel>());
             await ShowsText<HealthcarePage>("Dr. Carol Clark");
             var screen = Phone.Screen();
             Assert.Contains("+44 1632 960100", screen);
             Assert.Contains("1 Clinic Road, Leeds", screen);
+
+            // The clinic's rows call, write to and find the clinic with the phone's own apps.
+            var log = await PhoneFixture.Logged(() =>
+            {
+                foreach (var row in new[] { "+44 1632 960100", "Email", "1 Clinic Road, Leeds" })
+                    Assert.True(Phone.Tap(_fixture.NumberOf(row)), Phone.Screen());
+                return Task.Delay(500);
+            });
+            Assert.Contains("PhoneDialer: would call +44 1632 960100", log);
+            Assert.Contains("Email: would compose to [clinic@example.com]", log);
+            Assert.Contains("Launcher: would open geo:0,0?q=1%20Clinic%20Road%2C%20Leeds", log);
         }
 
         [Fact]

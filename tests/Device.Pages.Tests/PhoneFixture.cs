@@ -93,6 +93,23 @@ namespace Device.Pages.Tests
             return Regex.Matches(line, @"\[(\d+)\]").Cast<Match>().Last().Groups[1].Value;
         }
 
+        /// <summary>What the device logs while the action runs.</summary>
+        public static async Task<string> Logged(Func<Task> action)
+        {
+            var log = new StringWriter();
+            var error = Console.Error;
+            Console.SetError(TextWriter.Synchronized(log));
+            try
+            {
+                await action();
+            }
+            finally
+            {
+                Console.SetError(error);
+            }
+            return log.ToString();
+        }
+
         public static async Task Until(Func<bool> condition, int seconds)
         {
             var until = DateTime.UtcNow.AddSeconds(seconds);
