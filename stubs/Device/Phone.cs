@@ -80,7 +80,12 @@ namespace Device
         /// Turns the phone on and opens the app: the language is the phone's (DEVICE_LANGUAGE,
         /// default en-GB), then the launcher activity of the app starts on the main loop.
         /// </summary>
-        public void Start(System.Reflection.Assembly app)
+        public void Start(System.Reflection.Assembly app) => Start(() => ActivityHost.LaunchMainLauncher(app));
+
+        /// <summary>Turns the phone on and another app opens this one with the intent (see LinkIntent, ExtrasIntent).</summary>
+        public void Start(Intent intent) => Start(() => ActivityHost.Launch(intent));
+
+        private void Start(Action launch)
         {
             var culture = new CultureInfo(Environment.GetEnvironmentVariable("DEVICE_LANGUAGE") ?? "en-GB");
             CultureInfo.DefaultThreadCurrentCulture = CultureInfo.DefaultThreadCurrentUICulture = culture;
@@ -90,7 +95,7 @@ namespace Device
                 Xamarin.Essentials.MainThread.MainLoop = _loop;
                 ActivityHost.MainLoop = _loop;
                 FormsHost.CurrentPageChanged += (_, _) => ShowRenderers();
-                ActivityHost.LaunchMainLauncher(app);
+                launch();
             });
         }
 
@@ -130,19 +135,31 @@ namespace Device
 
         public void Back() => Run(ActivityHost.PressBack);
 
-        /// <summary>Opens a link, as another app or the browser would, e.g. wrapper://login?....</summary>
-        public void OpenLink(string uri) => Run(() => ActivityHost.Launch(new Intent(Intent.ActionView, Android.Net.Uri.Parse(uri)).AddCategory(Intent.CategoryBrowsable)));
+        /// <summary>Opens a link, as another app or the browser in front would, e.g. wrapper://login?....</summary>
+        public void OpenLink(string uri) => FromAnotherApp(LinkIntent(uri));
 
-        /// <summary>Starts the app with an intent carrying the given string extras.</summary>
-        public void SendIntent(string action, params (string Key, string Value)[] extras)
+        /// <summary>Another app in front starts this one with an intent carrying the given string extras.</summary>
+        public void SendIntent(string action, params (string Key, string Value)[] extras) => FromAnotherApp(ExtrasIntent(action, extras));
+
+        private void FromAnotherApp(Intent intent)
         {
             Run(() =>
             {
-                var intent = new Intent(action);
-                foreach (var (key, value) in extras)
-                    intent.PutExtra(key, value);
+                ActivityHost.MoveToBackground();
                 ActivityHost.Launch(intent);
             });
+        }
+
+        /// <summary>A link opened from the browser, which names itself in the intent's extras as browsers do.</summary>
+        public static Intent LinkIntent(string uri) => new Intent(Intent.ActionView, Android.Net.Uri.Parse(uri)).AddCategory(Intent.CategoryBrowsable)
+            .PutExtra("com.android.browser.application_id", "com.android.browser");
+
+        public static Intent ExtrasIntent(string action, params (string Key, string Value)[] extras)
+        {
+            var intent = new Intent(action);
+            foreach (var (key, value) in extras)
+                intent.PutExtra(key, value);
+            return intent;
         }
 
         /// <summary>

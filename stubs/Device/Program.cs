@@ -19,10 +19,21 @@ namespace Device
   push TITLE | BODY         deliver a push message
   show | help | quit";
 
+        /// <summary>
+        /// The phone opens the app from the launcher, or, given "link URI" or "intent ACTION
+        /// KEY=VALUE..." as arguments, as the other app that starts it with that intent does.
+        /// </summary>
         public static int Main(string[] args)
         {
             var phone = new Phone();
-            phone.Start(typeof(Ralvolix.Droid.Setup).Assembly);
+            // What the app hands to another app (a partner app's activity, a web address) is shown.
+            Android.App.ActivityHost.ExternalIntent += (_, intent) => Console.WriteLine("(to another app: " + intent + " " + intent.Extras?.GetString("json") + ")");
+            if (args.Length >= 2 && args[0] == "link")
+                phone.Start(Phone.LinkIntent(args[1]));
+            else if (args.Length >= 2 && args[0] == "intent")
+                phone.Start(Phone.ExtrasIntent(args[1], Extras(args.Skip(2))));
+            else
+                phone.Start(typeof(Ralvolix.Droid.Setup).Assembly);
             Console.WriteLine(Help);
             var shown = string.Empty;
             var refresh = new Timer(_ =>
@@ -78,8 +89,7 @@ namespace Device
                         phone.OpenLink(rest);
                         break;
                     case "intent" when words.Length >= 2:
-                        var extras = rest.Split(' ').Skip(1).Select(p => p.Split('=', 2)).Where(p => p.Length == 2).Select(p => (p[0], p[1])).ToArray();
-                        phone.SendIntent(words[1], extras);
+                        phone.SendIntent(words[1], Extras(rest.Split(' ').Skip(1)));
                         break;
                     default:
                         ok = false;
@@ -90,5 +100,8 @@ namespace Device
             }
             return 0;
         }
+
+        private static (string, string)[] Extras(System.Collections.Generic.IEnumerable<string> words) =>
+            words.Select(p => p.Split('=', 2)).Where(p => p.Length == 2).Select(p => (p[0], p[1])).ToArray();
     }
 }

@@ -223,9 +223,12 @@ namespace Android.App
                     Android.Util.Log.Warn("ActivityManager", "No activity found to handle " + intent);
                 return;
             }
+            // An app in the background is started by the app in front, into that app's task: a
+            // single-top activity is made anew there, not handed the intent.
+            var fromAnotherApp = _inBackground;
             _inBackground = false;
             var declared = type.GetCustomAttribute<ActivityAttribute>();
-            var singleTop = declared?.LaunchMode == LaunchMode.SingleTop || (intent.Flags & ActivityFlags.SingleTop) != 0;
+            var singleTop = !fromAnotherApp && (declared?.LaunchMode == LaunchMode.SingleTop || (intent.Flags & ActivityFlags.SingleTop) != 0);
             var top = Top;
 
             if ((intent.Flags & ActivityFlags.ClearTop) != 0)

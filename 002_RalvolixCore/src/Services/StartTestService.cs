@@ -121,8 +121,8 @@ namespace Ralvolix.Core.Services
         private void TestSelection(SavedFlowState savedFlowState)
         {
 
-            // A test name already set, for example on resume, skips the chooser when it matches an
-            // offered type. Device parameters are not fetched on this path, unlike the other two.
+            // A test name already set, for example on resume or from a partner app, skips the
+            // chooser when it matches an offered type. Device parameters kept from before stay.
             if (!string.IsNullOrWhiteSpace(savedFlowState.ResultModel.TestName) && savedFlowState.TestTypes.Any(x => x.ProductId == savedFlowState.ResultModel.TestName))
             {
                 var testType = savedFlowState.TestTypes.First(x => x.ProductId == savedFlowState.ResultModel.TestName);
@@ -131,6 +131,7 @@ namespace Ralvolix.Core.Services
                     HighThreshold = testType.HighThreshold,
                     ModerateThreshold = testType.ModerateThreshold
                 };
+                savedFlowState.ResultModel.DeviceParameters ??= _deviceParameterService.GetDeviceParameters(testType.Id);
 
                 savedFlowState.CarouselStep = 0;
                 savedFlowState.FlowStep = FlowSteps.DynamicStages;
