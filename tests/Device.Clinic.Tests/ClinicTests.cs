@@ -11,7 +11,7 @@ namespace Device.Clinic.Tests
     /// <summary>
     /// A clinic user's jobs: the PIN, set on first entry and asked for at each sign-in, and a test
     /// run for a patient, from the dashboard to the patient's results; and, signed in between as
-    /// the patient bob, the policies accepted at first sign-in.
+    /// the patient bob, the policies accepted at first sign-in; and the app version checked at sign-in.
     /// </summary>
     [Collection("Clinic")]
     public class ClinicTests
@@ -147,6 +147,45 @@ namespace Device.Clinic.Tests
             Phone.Back();
             Phone.Back();
             _fixture.SwitchTo("clinic", "clinic-pass-1");
+            Assert.True(Phone.WaitFor("Enter your PIN", 30), Phone.Screen());
+            _fixture.EnterPin(ClinicFixture.Pin);
+            await _fixture.Shown<HomePage>(30);
+        }
+
+        [Fact]
+        public async Task AnOlderVersionIsOfferedTheUpdateAndAnUnsupportedOneGoesNoFurtherThanIt()
+        {
+            try
+            {
+                // Older than the latest: the update is offered, and "Later" goes on to the PIN.
+                Environment.SetEnvironmentVariable("ESSENTIALS_APP_VERSION", "0.9.5");
+                _fixture.SwitchTo("clinic", "clinic-pass-1");
+                Assert.True(Phone.WaitFor("Update available", 30), Phone.Screen());
+                Assert.True(Phone.Tap("Later"), Phone.Screen());
+                Assert.True(Phone.WaitFor("Enter your PIN", 30), Phone.Screen());
+                _fixture.EnterPin(ClinicFixture.Pin);
+                await _fixture.Shown<HomePage>(30);
+
+                // Below the minimum: the update opens the store's page and the app stops there.
+                Environment.SetEnvironmentVariable("ESSENTIALS_APP_VERSION", "0.8.0");
+                var log = await PhoneFixture.Logged(async () =>
+                {
+                    _fixture.SwitchTo("clinic", "clinic-pass-1");
+                    Assert.True(Phone.WaitFor("Update required", 30), Phone.Screen());
+                    Assert.True(Phone.Tap("Update"), Phone.Screen());
+                    await Task.Delay(500);
+                });
+                Assert.Contains("Browser: would open https://portal.example/update/android", log);
+                Assert.IsType<StartupPage>(Phone.CurrentPage);
+            }
+            finally
+            {
+                Environment.SetEnvironmentVariable("ESSENTIALS_APP_VERSION", null);
+            }
+
+            _fixture.Navigate(n => n.Navigate<Ralvolix.Core.ViewModels.Login.LoginViewModel>());
+            Assert.True(Phone.WaitFor("Forgot password?"), Phone.Screen());
+            _fixture.LogIn("clinic", "clinic-pass-1");
             Assert.True(Phone.WaitFor("Enter your PIN", 30), Phone.Screen());
             _fixture.EnterPin(ClinicFixture.Pin);
             await _fixture.Shown<HomePage>(30);
