@@ -160,6 +160,8 @@ namespace Device.Pages.Tests
             var session = MvvmCross.Mvx.IoCProvider.Resolve<Ralvolix.Core.Interfaces.ISessionService>();
             await PhoneFixture.Until(() => Phone.Run(() => session.UserData.PushNotifications && !page.ViewModel.IsBusy), 20);
             Assert.True(Phone.Run(() => session.UserData.PushNotifications), Phone.Screen());
+            lock (_fixture.Portal.State.Gate)
+                Assert.True(_fixture.Portal.State.User(1).PushNotifications);
             Assert.Contains("(switch on)", Phone.Screen());
             Assert.DoesNotContain("Update failed", Phone.Screen());
         }
