@@ -164,8 +164,11 @@ namespace Device
                 template = selector.SelectTemplate(item, parent);
             var content = template.CreateContent();
             var cell = content is ViewCell viewCell ? viewCell.View : content as Element;
-            if (cell is BindableObject bindable)
-                bindable.BindingContext = item;
+            if (cell == null)
+                return null;
+            // The item's view sits in its list, so bindings to an ancestor's context find it.
+            cell.Parent = parent;
+            cell.BindingContext = item;
             return cell;
         }
 

@@ -23,6 +23,8 @@ namespace Device.Tests
             Assert.True(phone.WaitFor("Loading"), phone.Screen());
             Assert.IsType<Ralvolix.UI.Pages.StartupPage>(phone.CurrentPage);
             Assert.True(phone.WaitFor("Welcome to Ralvolix"), phone.Screen());
+            // The phone's model is on the Portal's supported list.
+            Assert.Contains("Your phone is supported: Google Pixel 6", phone.Screen());
             for (var i = 0; i < 3; i++)
                 Assert.True(phone.Pick("1", "left"));
             Assert.True(phone.Tap("Continue"), phone.Screen());
