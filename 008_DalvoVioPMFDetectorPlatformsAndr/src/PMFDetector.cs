@@ -182,7 +182,8 @@ public class PMFDetector : IDetector<EvrimexImage>
         {
             _log.LogTrace("Detection RequestedImage");
             var imageData = await _imageCapture.GetCapturedImage(readerModel);
-            var image = imageData.ImageData;
+            // Capture answers null while another request waits for the camera; no frame then.
+            var image = imageData?.ImageData;
             _log.LogTrace("Detection ReceivedImage");
             // Offsets are computed once, after layout, when the view size is known. Width and
             // height are swapped because the overlay is rotated 90 degrees.

@@ -3,6 +3,7 @@ using System.IO;
 using System.Linq;
 using System.Threading.Tasks;
 using DalvoVio.Imaging.Interfaces;
+using DalvoVio.Imaging.Models;
 using DalvoVio.PMFImageCapture;
 using DalvoVio.PMFImageCapture.Platforms.Android;
 using DalvoVio.ResultHandler;
@@ -75,8 +76,8 @@ namespace Ralvolix.Core.Tests
             return result;
         }
 
-        [Fact]
-        public async Task FramesFromTheCameraFolderGiveAConcentrationThatFollowsTheTLine()
+        /// <summary>The app signed in as alice, with her batches and the phone's device parameters.</summary>
+        private static async Task<CoreHarness> ReadyToRead()
         {
             var app = CoreHarness.Start();
             await app.SignIn("alice", "alice-pass-1");
@@ -84,6 +85,13 @@ namespace Ralvolix.Core.Tests
             await app.Resolve<IPatientService>().SyncCurrentUserInfo();
             await app.Resolve<IBatchService>().SyncLocalBatches();
             await app.Resolve<IDeviceParameterService>().SyncDeviceParameters();
+            return app;
+        }
+
+        [Fact]
+        public async Task FramesFromTheCameraFolderGiveAConcentrationThatFollowsTheTLine()
+        {
+            var app = await ReadyToRead();
 
             var faint = await Read(app, CassetteFrames.Folder(CassetteFrames.Draw(100, 30)));
             var strong = await Read(app, CassetteFrames.Folder(CassetteFrames.Draw(100, 90)));
@@ -92,6 +100,18 @@ namespace Ralvolix.Core.Tests
             Assert.Equal((100, "B1001"), (faint.ErrorCode, faint.Batch.BatchNumber));
             Assert.True(faint.CalprotectinValue < strong.CalprotectinValue, $"{faint.CalprotectinValue} < {strong.CalprotectinValue}");
             Assert.Equal(CalprotectinStatus.Invalid, noControl.CalprotectinStatus);
+        }
+
+        [Fact]
+        public async Task AReadingIsMadeWhileAFrameRequestOfTheReadingBeforeStillWaitsForTheCamera()
+        {
+            var app = await ReadyToRead();
+            // The reading before asked for one more frame as it finished; capture keeps that
+            // request waiting for a camera and answers the next one with no frame.
+            _ = app.Resolve<IImageCapture<EvrimexImage>>().GetCapturedImage(new ReaderModel { PermitReadResult = true });
+
+            var result = await Read(app, CassetteFrames.Folder(CassetteFrames.Draw(100, 60)));
+            Assert.Equal((100, "B1001"), (result.ErrorCode, result.Batch.BatchNumber));
         }
     }
 
