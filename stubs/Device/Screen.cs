@@ -13,6 +13,7 @@ using System.Text.RegularExpressions;
 using System.Threading.Tasks;
 using System.Windows.Input;
 using Xamarin.Forms;
+using Xamarin.Forms.Platform.Android;
 
 namespace Device
 {
@@ -156,13 +157,13 @@ namespace Device
             }
         }
 
+        /// <summary>What the template (or the one its selector picks for the item) makes: a cell or a view.</summary>
+        private static object Content(DataTemplate template, object item, Element parent) =>
+            (template is DataTemplateSelector selector ? selector.SelectTemplate(item, parent) : template)?.CreateContent();
+
         private static Element Materialise(DataTemplate template, object item, Element parent)
         {
-            if (template == null)
-                return null;
-            if (template is DataTemplateSelector selector)
-                template = selector.SelectTemplate(item, parent);
-            var content = template.CreateContent();
+            var content = Content(template, item, parent);
             var cell = content is ViewCell viewCell ? viewCell.View : content as Element;
             if (cell == null)
                 return null;
@@ -206,16 +207,6 @@ namespace Device
         private static readonly ConditionalWeakTable<ListView, OpenSwipe> Swiped = new ConditionalWeakTable<ListView, OpenSwipe>();
 
         private sealed record OpenSwipe(object Item, SwipeView Swipe, OpenSwipeItem Side);
-
-        private static IEnumerable<Element> Descendants(Element element)
-        {
-            foreach (var child in element.LogicalChildren)
-            {
-                yield return child;
-                foreach (var descendant in Descendants(child))
-                    yield return descendant;
-            }
-        }
 
         private static readonly ConditionalWeakTable<WebView, string> WebPages = new ConditionalWeakTable<WebView, string>();
 
@@ -275,7 +266,7 @@ namespace Device
                     return indicator.IsRunning ? "(working...)" : null;
                 case SwipeItemView swipeItem:
                     var content = Texts(swipeItem);
-                    return "<" + (string.IsNullOrWhiteSpace(content) ? ImageName(Descendants(swipeItem).OfType<Image>().FirstOrDefault()?.Source) ?? "swipe item" : content) + ">";
+                    return "<" + (string.IsNullOrWhiteSpace(content) ? ImageName(FormsHost.Descendants(swipeItem).OfType<Image>().FirstOrDefault()?.Source) ?? "swipe item" : content) + ">";
                 case WebView web when web.Source is UrlWebViewSource url && !string.IsNullOrEmpty(url.Url):
                     return "(web " + url.Url + ": " + WebPages.GetValue(web, _ => Load(web, url.Url)) + ")";
                 case CarouselView carousel:
@@ -335,12 +326,12 @@ namespace Device
                         var row = (list.ItemsSource?.Cast<object>() ?? Enumerable.Empty<object>()).ToList().IndexOf(target.Item);
                         if (row < 0)
                             return;
-                        var cell = (list.ItemTemplate is DataTemplateSelector selector ? selector.SelectTemplate(target.Item, list) : list.ItemTemplate)?.CreateContent() as Cell;
+                        var cell = Content(list.ItemTemplate, target.Item, list) as Cell;
                         if (cell != null)
                         {
                             cell.BindingContext = target.Item;
-                            foreach (var swipe in Descendants(cell).OfType<SwipeView>())
-                                swipe.OpenRequested += (_, e) => { Swiped.Remove(list); Swiped.Add(list, new OpenSwipe(target.Item, swipe, e.OpenSwipeItem)); };
+                            foreach (var swipe in FormsHost.Descendants(cell).OfType<SwipeView>())
+                                swipe.OpenRequested += (_, e) => Swiped.AddOrUpdate(list, new OpenSwipe(target.Item, swipe, e.OpenSwipeItem));
                         }
                         list.NotifyRowTapped(row, cell);
                         return;

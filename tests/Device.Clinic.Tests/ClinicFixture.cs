@@ -34,6 +34,14 @@ namespace Device.Clinic.Tests
             LogIn(username, password);
         }
 
+        /// <summary>Asked for the PIN after signing in, enters the clinic user's and waits for the dashboard.</summary>
+        public async Task EnterTheClinicPin()
+        {
+            Assert.True(Phone.WaitFor("Enter your PIN", 30), Phone.Screen());
+            EnterPin(Pin);
+            await Shown<Ralvolix.UI.Pages.HomePage>(30);
+        }
+
         /// <summary>Taps the PIN's digits on the keypad.</summary>
         public void EnterPin(string pin)
         {

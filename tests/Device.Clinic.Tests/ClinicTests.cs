@@ -1,5 +1,4 @@
 using System;
-using System.IO;
 using System.Linq;
 using System.Threading.Tasks;
 using Device.Pages.Tests;
@@ -28,7 +27,7 @@ namespace Device.Clinic.Tests
         [Fact]
         public async Task ATestForTheChosenPatientAndTestTypeIsUploadedAndListedUnderThePatient()
         {
-            Phone.CameraFolder(Path.Combine(AppContext.BaseDirectory, "..", "..", "..", "..", "Ralvolix.Core.Tests", "Frames", "strong-t-line"));
+            Phone.CameraFolder(PhoneFixture.Frames("strong-t-line"));
             async Task ChooseBob()
             {
                 await _fixture.Shown<PatientSelectionPage>();
@@ -58,11 +57,7 @@ namespace Device.Clinic.Tests
             Assert.Contains("== Normal ==", Phone.Screen());
             Assert.Contains("30-100 µg/g", Phone.Screen());
 
-            int Kept()
-            {
-                lock (_fixture.Portal.State.Gate)
-                    return _fixture.Portal.State.Data.Results.Count(r => (int?)r["patient_id"] == 2 && (int?)r["user_id"] == 10);
-            }
+            int Kept() => _fixture.Kept(r => (int?)r["patient_id"] == 2 && (int?)r["user_id"] == 10);
             Assert.True(Phone.Tap("Back"), Phone.Screen());
             await _fixture.Shown<ResultRecordedPage>(30);
             await PhoneFixture.Until(() => Kept() == 1, 20);
@@ -109,9 +104,7 @@ namespace Device.Clinic.Tests
             Assert.Contains("D/Haptics: Confirm", log);
 
             _fixture.SwitchTo("clinic", "clinic-pass-1");
-            Assert.True(Phone.WaitFor("Enter your PIN", 30), Phone.Screen());
-            _fixture.EnterPin(ClinicFixture.Pin);
-            await _fixture.Shown<HomePage>(30);
+            await _fixture.EnterTheClinicPin();
         }
 
         [Fact]
@@ -147,9 +140,7 @@ namespace Device.Clinic.Tests
             Phone.Back();
             Phone.Back();
             _fixture.SwitchTo("clinic", "clinic-pass-1");
-            Assert.True(Phone.WaitFor("Enter your PIN", 30), Phone.Screen());
-            _fixture.EnterPin(ClinicFixture.Pin);
-            await _fixture.Shown<HomePage>(30);
+            await _fixture.EnterTheClinicPin();
         }
 
         [Fact]
@@ -162,9 +153,7 @@ namespace Device.Clinic.Tests
                 _fixture.SwitchTo("clinic", "clinic-pass-1");
                 Assert.True(Phone.WaitFor("Update available", 30), Phone.Screen());
                 Assert.True(Phone.Tap("Later"), Phone.Screen());
-                Assert.True(Phone.WaitFor("Enter your PIN", 30), Phone.Screen());
-                _fixture.EnterPin(ClinicFixture.Pin);
-                await _fixture.Shown<HomePage>(30);
+                await _fixture.EnterTheClinicPin();
 
                 // Below the minimum: the update opens the store's page and the app stops there.
                 Environment.SetEnvironmentVariable("ESSENTIALS_APP_VERSION", "0.8.0");
@@ -186,9 +175,7 @@ namespace Device.Clinic.Tests
             _fixture.Navigate(n => n.Navigate<Ralvolix.Core.ViewModels.Login.LoginViewModel>());
             Assert.True(Phone.WaitFor("Forgot password?"), Phone.Screen());
             _fixture.LogIn("clinic", "clinic-pass-1");
-            Assert.True(Phone.WaitFor("Enter your PIN", 30), Phone.Screen());
-            _fixture.EnterPin(ClinicFixture.Pin);
-            await _fixture.Shown<HomePage>(30);
+            await _fixture.EnterTheClinicPin();
         }
     }
 }

@@ -267,18 +267,8 @@ namespace Device.Pages.Tests
 
         private static string WebViewUrl(Page page)
         {
-            var webView = page.LogicalChildren.Count == 0 ? null : Descendants(page).OfType<WebView>().FirstOrDefault();
+            var webView = Xamarin.Forms.Platform.Android.FormsHost.Descendants(page).OfType<WebView>().FirstOrDefault();
             return (webView?.Source as UrlWebViewSource)?.Url;
-        }
-
-        private static System.Collections.Generic.IEnumerable<Element> Descendants(Element element)
-        {
-            foreach (var child in element.LogicalChildren)
-            {
-                yield return child;
-                foreach (var below in Descendants(child))
-                    yield return below;
-            }
         }
     }
 }

@@ -56,6 +56,17 @@ namespace Device.Pages.Tests
 
         public PortalFixture Portal => _portal;
 
+        /// <summary>The folder of the sample camera frames of that name.</summary>
+        public static string Frames(string name) =>
+            Path.Combine(AppContext.BaseDirectory, "..", "..", "..", "..", "Ralvolix.Core.Tests", "Frames", name);
+
+        /// <summary>How many of the results the Portal keeps are the ones asked for.</summary>
+        public int Kept(Func<System.Text.Json.Nodes.JsonObject, bool> which)
+        {
+            lock (Portal.State.Gate)
+                return Portal.State.Data.Results.Count(which);
+        }
+
         /// <summary>Navigates to the view model as the app does, on the main thread.</summary>
         public void Navigate(Func<IMvxNavigationService, Task> navigation)
         {

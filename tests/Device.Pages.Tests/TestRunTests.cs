@@ -1,5 +1,4 @@
 using System;
-using System.IO;
 using System.Linq;
 using System.Threading.Tasks;
 using Ralvolix.UI.Pages;
@@ -20,9 +19,6 @@ namespace Device.Pages.Tests
 
         private Phone Phone => _fixture.Phone;
 
-        private static string Frames(string name) =>
-            Path.Combine(AppContext.BaseDirectory, "..", "..", "..", "..", "Ralvolix.Core.Tests", "Frames", name);
-
         /// <summary>
         /// From the dashboard through the instructions (skipped) and the timer (skipped) to the
         /// camera screen, with the camera filming the folder.
@@ -40,7 +36,7 @@ namespace Device.Pages.Tests
         [Fact]
         public async Task ATestRunFromTheDashboardGivesAKeptAndUploadedResult()
         {
-            await StartTestFilming(Frames("faint-t-line"));
+            await StartTestFilming(PhoneFixture.Frames("faint-t-line"));
 
             // The camera films the faint line's frames; the reading gives the result's detail.
             await _fixture.Shown<ResultDetailPage>(90);
@@ -48,11 +44,7 @@ namespace Device.Pages.Tests
             Assert.Contains("== Normal ==", Phone.Screen());
             Assert.Contains("Calprotectin batch, valid", Phone.Screen());
 
-            int Kept()
-            {
-                lock (_fixture.Portal.State.Gate)
-                    return _fixture.Portal.State.Data.Results.Count(r => (double?)r["value"] == 35.19);
-            }
+            int Kept() => _fixture.Kept(r => (double?)r["value"] == 35.19);
             var before = Kept();
             Assert.True(Phone.Tap("Back"), Phone.Screen());
             await _fixture.Shown<ResultRecordedPage>(30);
@@ -72,15 +64,11 @@ namespace Device.Pages.Tests
         [Fact]
         public async Task AResultReadOfflineStaysPendingAndIsUploadedWhenThePortalIsBack()
         {
-            await StartTestFilming(Frames("strong-t-line"));
+            await StartTestFilming(PhoneFixture.Frames("strong-t-line"));
             await _fixture.Shown<ResultDetailPage>(90);
             Assert.True(Phone.WaitFor("98 µg/g"), Phone.Screen());
 
-            int Kept()
-            {
-                lock (_fixture.Portal.State.Gate)
-                    return _fixture.Portal.State.Data.Results.Count(r => (int?)r["patient_id"] == 1);
-            }
+            int Kept() => _fixture.Kept(r => (int?)r["patient_id"] == 1);
             var before = Kept();
             Environment.SetEnvironmentVariable("ESSENTIALS_OFFLINE", "1");
             try
@@ -109,7 +97,7 @@ namespace Device.Pages.Tests
         [Fact]
         public async Task WithoutACassetteTheScannerSearchesUntilTimeIsUpAndAbortReturnsToTheDashboard()
         {
-            await StartTestFilming(Frames("no-cassette"));
+            await StartTestFilming(PhoneFixture.Frames("no-cassette"));
             Assert.True(Phone.WaitFor("Line up the test with the guide on the screen"), Phone.Screen());
 
             // The scan is given 90 seconds, then the camera screen gives way to the timer.

@@ -1,6 +1,5 @@
 using System;
 using System.Collections.Generic;
-using System.IO;
 using System.Linq;
 using System.Threading.Tasks;
 using Android.App;
@@ -62,12 +61,8 @@ namespace Device.Partner.Tests
         [InlineData("link", "https://partner.example/done?uploaded=true&error=0")]
         public async Task APartnerAppsLaunchSignsItsUserInRunsTheTestAndGetsTheOutcome(string launch, string outcome)
         {
-            Phone.CameraFolder(Path.Combine(AppContext.BaseDirectory, "..", "..", "..", "..", "Ralvolix.Core.Tests", "Frames", "faint-t-line"));
-            int Kept()
-            {
-                lock (_fixture.Portal.State.Gate)
-                    return _fixture.Portal.State.Data.Results.Count(r => (int?)r["patient_id"] == 1);
-            }
+            Phone.CameraFolder(PhoneFixture.Frames("faint-t-line"));
+            int Kept() => _fixture.Kept(r => (int?)r["patient_id"] == 1);
             var before = Kept();
             int returned;
             lock (_fixture.Returned)
