@@ -91,10 +91,10 @@ namespace DalvoVio.PMFAnalyser
                 {
                     // Checked both before and after the agent call, so a result arriving after
                     // Finished or Abort is never stored.
-                    if (_cts.IsCancellationRequested)
+                    if (token.IsCancellationRequested)
                         throw new OperationCanceledException(token);
                     analysis = await _analysisAgent.GetAnalysis(readerModel);
-                    if (_cts.IsCancellationRequested)
+                    if (token.IsCancellationRequested)
                         throw new OperationCanceledException(token);
                 } while (analysis == null || (!analysis.IsAnalysisOk && !analysis.IsCollectionDone));
                 _latestAnalysis = analysis;

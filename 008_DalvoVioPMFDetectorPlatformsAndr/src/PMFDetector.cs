@@ -202,6 +202,11 @@ public class PMFDetector : IDetector<EvrimexImage>
                 // Run updates _currentHomography in place, and the next frame starts from that
                 // fit.
                 var eresPMF = _pmfFitter.Run(image, ref _currentHomography);
+                // A detection that outlives its reading (whose results are no longer permitted)
+                // hands its frame to no one, so the next reading is not given a frame of the one
+                // before.
+                if (!readerModel.PermitReadResult)
+                    return;
                 // UI updates must run on the main thread. Note that the overlay gets the previous
                 // ResultPMF of the analysis agent, not eresPMF.
                 _mainThread.BeginInvokeOnMainThread(() =>

@@ -194,6 +194,11 @@ namespace Device
                 var target = _screen.Find(which);
                 if (target == null)
                     return false;
+                if (Device.Screen.IsDisabled(target.Value.Element))
+                {
+                    Console.WriteLine("? " + which + " is disabled: it does not respond");
+                    return false;
+                }
                 action(target.Value);
                 return true;
             });

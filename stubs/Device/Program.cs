@@ -10,7 +10,7 @@ namespace Device
     {
         private const string Help = @"commands:
   tap N | tap TEXT          tap an element by number or by its text
-  type N TEXT               type into an entry
+  type N TEXT               type into an entry and press the keyboard's Done key
   pick N VALUE              choose in a picker (or: swipe N left|right, or down to refresh)
   back                      press the back button
   camera FOLDER             film the images of a folder

@@ -62,7 +62,7 @@ namespace Device
                 text.AppendLine("== " + page.Title + " ==");
             // The page's toolbar items, in the navigation bar.
             foreach (var toolbarItem in page.ToolbarItems)
-                text.AppendLine(Number("toolbar", toolbarItem, null) + " " + Describe(toolbarItem));
+                text.AppendLine(Number("toolbar", toolbarItem, null) + " " + Describe(toolbarItem) + Disabled(toolbarItem));
             if (page is ContentPage content)
                 Walk(content.Content, text, "");
             return text.ToString().TrimEnd();
@@ -84,9 +84,9 @@ namespace Device
             var tappable = element is View view && (view.GestureRecognizers.OfType<TapGestureRecognizer>().Any() || Xamarin.CommunityToolkit.Effects.TouchEffect.GetCommand(view) != null);
             var line = Describe(element);
             if (line != null)
-                text.AppendLine(indent + (IsTarget(element) || tappable ? Number("tap", element, null) + " " : "") + line);
+                text.AppendLine(indent + (IsTarget(element) || tappable ? Number("tap", element, null) + " " + line + Disabled(element) : line));
             else if (tappable)
-                text.AppendLine(indent + Number("tap", element, null) + " (" + element.GetType().Name + ")");
+                text.AppendLine(indent + Number("tap", element, null) + " (" + element.GetType().Name + ")" + Disabled(element));
 
             if (element is CarouselView carouselView)
                 KeepInStep(carouselView);
@@ -236,6 +236,11 @@ namespace Device
         private static string LabelText(Label label) =>
             label.FormattedText != null ? string.Concat(label.FormattedText.Spans.Select(s => s.Text)) : label.Text;
 
+        /// <summary>A control that is not enabled, which a finger cannot use.</summary>
+        public static bool IsDisabled(Element element) => element is VisualElement { IsEnabled: false } || element is MenuItem { IsEnabled: false };
+
+        private static string Disabled(Element element) => IsDisabled(element) ? " (disabled)" : "";
+
         private static bool IsTarget(Element element) =>
             element is Button || element is ImageButton || element is Entry || element is Editor || element is Switch || element is CheckBox || element is Picker || element is CarouselView;
 
@@ -317,8 +322,8 @@ namespace Device
                 switch (target.Element)
                 {
                     case CollectionView collection:
+                        // The selection runs the view's SelectionChangedCommand.
                         collection.SelectedItem = target.Item;
-                        Execute(collection.SelectionChangedCommand, collection.SelectionChangedCommandParameter ?? target.Item);
                         return;
                     case ListView list:
                         // The row is tapped as a finger would: its cell's Tapped, ItemTapped, and the

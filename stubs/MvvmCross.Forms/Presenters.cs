@@ -289,10 +289,18 @@ namespace MvvmCross.Forms.Presenters
 
         /// <summary>
         /// The page takes the place of the existing one: the detail of its flyout page, its tab, or
-        /// the main page. The pages it replaces are gone.
+        /// the main page. The pages it replaces are gone. A page that is not to be wrapped, and
+        /// keeps history, goes instead onto the navigation page of the current tab where there is
+        /// one, so that back returns to the tab's page.
         /// </summary>
         public virtual void ReplacePageRoot(Page existingPage, Page page, MvxPagePresentationAttribute attribute)
         {
+            if (!attribute.WrapInNavigationPage && !attribute.NoHistory
+                && GetPageOfType<TabbedPage>(existingPage) is { CurrentPage: NavigationPage tab })
+            {
+                _ = tab.PushAsync(page, attribute.Animated);
+                return;
+            }
             var application = FormsApplication;
             switch (existingPage?.Parent)
             {

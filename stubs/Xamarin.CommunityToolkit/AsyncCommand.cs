@@ -58,10 +58,12 @@ namespace Xamarin.CommunityToolkit.ObjectModel
             }
         }
 
+        /// <summary>Only a command that runs once at a time changes its CanExecute as a run starts and ends.</summary>
         protected async Task Run(T parameter)
         {
             Interlocked.Increment(ref _executions);
-            RaiseCanExecuteChanged();
+            if (!_allowsMultipleExecutions)
+                RaiseCanExecuteChanged();
             try
             {
                 await _execute(parameter);
@@ -69,7 +71,8 @@ namespace Xamarin.CommunityToolkit.ObjectModel
             finally
             {
                 Interlocked.Decrement(ref _executions);
-                RaiseCanExecuteChanged();
+                if (!_allowsMultipleExecutions)
+                    RaiseCanExecuteChanged();
             }
         }
     }

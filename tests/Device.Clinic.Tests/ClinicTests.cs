@@ -126,8 +126,16 @@ namespace Device.Clinic.Tests
             await _fixture.Shown<HomePage>(30);
             Assert.True(Accepted());
 
-            // From support the agreement is shown to be read, not accepted again.
+            // Bob's clinic does not let its patients edit their details.
             Assert.True(Phone.Tap("Profile"), Phone.Screen());
+            Assert.True(Phone.WaitFor("My profile"), Phone.Screen());
+            Assert.True(Phone.Tap("My profile"), Phone.Screen());
+            await _fixture.Shown<ProfileInformationPage>();
+            Assert.True(Phone.WaitFor("bob@example.com"), Phone.Screen());
+            Assert.DoesNotContain("<Edit>", Phone.Screen());
+            Phone.Back();
+
+            // From support the agreement is shown to be read, not accepted again.
             Assert.True(Phone.WaitFor("Help and support"), Phone.Screen());
             Assert.True(Phone.Tap("Help and support"), Phone.Screen());
             await _fixture.Shown<SupportPage>();

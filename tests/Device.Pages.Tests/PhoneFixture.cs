@@ -44,12 +44,11 @@ namespace Device.Pages.Tests
             await Until(() => Phone.CurrentPage is Ralvolix.UI.Pages.HomePage, 30);
         }
 
-        /// <summary>Types the user's name and password on the login page and logs in.</summary>
+        /// <summary>Types the user's name and password on the login page, whose Done key logs in.</summary>
         public void LogIn(string username, string password)
         {
-            Phone.Type("1", username);
-            Phone.Type("3", password);
-            Phone.Tap("Log in");
+            Phone.Type(NumberOf("{"), username);
+            Phone.Type(NumberOf("{", last: true), password);
         }
 
         public Task DisposeAsync() => _portal.DisposeAsync();

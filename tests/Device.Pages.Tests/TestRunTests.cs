@@ -43,6 +43,8 @@ namespace Device.Pages.Tests
             Assert.True(Phone.WaitFor("35 µg/g"), Phone.Screen());
             Assert.Contains("== Normal ==", Phone.Screen());
             Assert.Contains("Calprotectin batch, valid", Phone.Screen());
+            // The timer was skipped, so the test was not read late.
+            Assert.DoesNotContain("after the timer ended", Phone.Screen());
 
             int Kept() => _fixture.Kept(r => (double?)r["value"] == 35.19);
             var before = Kept();
@@ -58,6 +60,11 @@ namespace Device.Pages.Tests
             Assert.Contains("Normal · Calprotectin batch, valid · 35 µg/g", Phone.Screen().Split('\n').First(l => l.Contains("µg/g")));
             Assert.True(Phone.Tap("35 µg/g"), Phone.Screen());
             await _fixture.Shown<ResultDetailPage>();
+            Assert.True(Phone.WaitFor("35 µg/g"), Phone.Screen());
+
+            // Back returns to the list.
+            Phone.Back();
+            await _fixture.Shown<ResultHistoryPage>();
             Assert.True(Phone.WaitFor("35 µg/g"), Phone.Screen());
         }
 

@@ -31,13 +31,17 @@ namespace Device.Tests
             Assert.True(phone.WaitFor("Forgot password?"), phone.Screen());
             Assert.IsType<Ralvolix.UI.Pages.LoginPage>(phone.CurrentPage);
 
+            // A try with the username empty marks it invalid, and Log in no longer responds.
+            Assert.True(phone.Tap("Log in"), phone.Screen());
+            Assert.True(phone.WaitFor("<Log in> (disabled)"), phone.Screen());
+            Assert.False(phone.Tap("Log in"), phone.Screen());
+
+            // The password's Done key logs in.
             Assert.True(phone.Type("1", "alice"), phone.Screen());
             Assert.True(phone.Type("3", "not-her-password"), phone.Screen());
-            Assert.True(phone.Tap("Log in"));
             Assert.True(phone.WaitFor("The username or password is incorrect."), phone.Screen());
 
             Assert.True(phone.Type("3", "alice-pass-1"), phone.Screen());
-            Assert.True(phone.Tap("Log in"));
             // Past the start-up screen's work the patient goes on to the dashboard.
             var deadline = DateTime.UtcNow.AddSeconds(30);
             while (!(phone.CurrentPage is Ralvolix.UI.Pages.HomePage) && DateTime.UtcNow < deadline)

@@ -115,6 +115,48 @@ namespace Ralvolix.Core.Tests
         }
     }
 
+    /// <summary>The analyser between two readings, over an agent whose analyses the test hands out.</summary>
+    public class AnalyserTests
+    {
+        private class HandedAgent : IAnalysisAgent
+        {
+            public Func<ReaderModel, Task<AnalysisModel>> Answer { get; set; }
+            public EResultPMF ResultPMF { get; set; }
+            public FaultyStrip[] FaultyStrips { get; set; }
+            public Task<AnalysisModel> GetAnalysis(ReaderModel readerModel) => Answer(readerModel);
+            public void Finished()
+            {
+            }
+            public void Abort()
+            {
+            }
+            public void SetAnalysisAgentCancellationToken(ReaderModel readerModel)
+            {
+            }
+        }
+
+        [Fact]
+        public async Task AnAnalysisThatArrivesForTheReadingBeforeIsNotHandedToTheNextReading()
+        {
+            var (before, next) = (new ReaderModel(), new ReaderModel());
+            var (first, late, own) = (new AnalysisModel { IsAnalysisOk = true }, new TaskCompletionSource<AnalysisModel>(), new TaskCompletionSource<AnalysisModel>());
+            var calls = 0;
+            var agent = new HandedAgent { Answer = model => model == next ? own.Task : calls++ == 0 ? Task.FromResult(first) : late.Task };
+            var analyser = new DalvoVio.PMFAnalyser.PMFAnalyser(Microsoft.Extensions.Logging.Abstractions.NullLogger<DalvoVio.PMFAnalyser.PMFAnalyser>.Instance, agent);
+
+            // The reading before ends on its analysis; the analyser has already asked for one more.
+            Assert.Same(first, await analyser.GetNewAnalysis(before));
+            analyser.Finished();
+
+            var reading = analyser.GetNewAnalysis(next);
+            late.SetResult(new AnalysisModel { IsAnalysisOk = true });
+            await Task.Delay(200);
+            var analysis = new AnalysisModel { IsAnalysisOk = true };
+            own.SetResult(analysis);
+            Assert.Same(analysis, await reading.WaitAsync(TimeSpan.FromSeconds(5)));
+        }
+    }
+
     /// <summary>The Android head's drawables that the scan overlay loads by name.</summary>
     public partial class Resource
     {

@@ -160,8 +160,7 @@ namespace Ralvolix.Core.ViewModels.ResultDetail
                 }
             }
 
-            // A null MinutesOverdue is not equal to string.Empty, so it also reaches this branch.
-            if (Result.MinutesOverdue != string.Empty)
+            if (!string.IsNullOrEmpty(Result.MinutesOverdue))
             {
                 if(Result.MinutesOverdue != "1")
                 {
