@@ -86,6 +86,9 @@ namespace DalvoVio.PMFImageCapture
 					// A fresh completion source is made before the first capture so its callback
 					// completes this source, not one set earlier.
 					_imageCaptureCompletion = new TaskCompletionSource<bool>();
+					// The frame of the reading before is dropped so that the wait below cannot hand
+					// it to this reading.
+					_latestImage = null;
 
                     GetAnotherImage();
                 }

@@ -157,6 +157,41 @@ namespace Ralvolix.Core.Tests
         }
     }
 
+    /// <summary>Image capture between two readings, over cameras whose frames the test hands out.</summary>
+    public class ImageCaptureTests
+    {
+        private class HandedRenderer : INativeScanPreviewRenderer<string>
+        {
+            private readonly System.Collections.Generic.Queue<string> _frames;
+            public HandedRenderer(params string[] frames) => _frames = new System.Collections.Generic.Queue<string>(frames);
+            public ScanPreviewView ScanPreviewView => null;
+            public void TurnOffFlash()
+            {
+            }
+            public void CaptureImage(Action<string> callback)
+            {
+                if (_frames.Count > 0)
+                    callback(_frames.Dequeue());
+            }
+        }
+
+        [Fact]
+        public async Task TheFrameOfAFinishedReadingIsNotHandedToTheNextReading()
+        {
+            var capture = new ImageCapture<string>(Microsoft.Extensions.Logging.Abstractions.NullLogger<ImageCapture<string>>.Instance);
+
+            var first = capture.GetCapturedImage(new ReaderModel { PermitReadResult = true });
+            capture.CameraReady(new HandedRenderer("frame of the reading before"));
+            Assert.Equal("frame of the reading before", (await first).ImageData);
+            capture.Finished();
+
+            // The next reading's camera gives no frame within the wait.
+            var next = capture.GetCapturedImage(new ReaderModel { PermitReadResult = true });
+            capture.CameraReady(new HandedRenderer());
+            Assert.Null((await next).ImageData);
+        }
+    }
+
     /// <summary>The Android head's drawables that the scan overlay loads by name.</summary>
     public partial class Resource
     {
