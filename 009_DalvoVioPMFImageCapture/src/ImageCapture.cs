@@ -86,9 +86,6 @@ namespace DalvoVio.PMFImageCapture
 					// A fresh completion source is made before the first capture so its callback
 					// completes this source, not one set earlier.
 					_imageCaptureCompletion = new TaskCompletionSource<bool>();
-					// The frame of the reading before is dropped so that the wait below cannot hand
-					// it to this reading.
-					_latestImage = null;
 
                     GetAnotherImage();
                 }
@@ -129,6 +126,9 @@ namespace DalvoVio.PMFImageCapture
 
 		public void CameraReady(object sender)
 		{
+			// The frame of the reading before is dropped, whether this runs before or after the
+			// reading's first request, so that it is never handed to this reading.
+			_latestImage = null;
 			_cameraReady = true;
 
 			_nativeRenderer = (INativeScanPreviewRenderer<TImage>) sender;

@@ -175,20 +175,31 @@ namespace Ralvolix.Core.Tests
             }
         }
 
-        [Fact]
-        public async Task TheFrameOfAFinishedReadingIsNotHandedToTheNextReading()
+        private static async Task<ImageCapture<string>> AfterAReading()
         {
             var capture = new ImageCapture<string>(Microsoft.Extensions.Logging.Abstractions.NullLogger<ImageCapture<string>>.Instance);
 
             var first = capture.GetCapturedImage(new ReaderModel { PermitReadResult = true });
-            capture.CameraReady(new HandedRenderer("frame of the reading before"));
+            // The camera keeps seeing the cassette, so a frame is still waiting when the reading ends.
+            capture.CameraReady(new HandedRenderer("frame of the reading before", "frame of the reading before"));
             Assert.Equal("frame of the reading before", (await first).ImageData);
             capture.Finished();
+            return capture;
+        }
 
+        [Fact]
+        public async Task TheFrameOfAFinishedReadingIsNotHandedToTheNextReading()
+        {
             // The next reading's camera gives no frame within the wait.
+            var capture = await AfterAReading();
             var next = capture.GetCapturedImage(new ReaderModel { PermitReadResult = true });
             capture.CameraReady(new HandedRenderer());
             Assert.Null((await next).ImageData);
+
+            // On the phone the next camera is often ready before the reading's first request.
+            capture = await AfterAReading();
+            capture.CameraReady(new HandedRenderer());
+            Assert.Null((await capture.GetCapturedImage(new ReaderModel { PermitReadResult = true })).ImageData);
         }
     }
 
