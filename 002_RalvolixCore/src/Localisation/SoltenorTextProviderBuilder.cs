@@ -107,9 +107,9 @@ namespace Ralvolix.Core.Localisation
 				}
 			}
 
-			if (ResourceFiles.ContainsKey(culture.Name))
+			if (ResourceFiles.ContainsKey(culture.Name.ToLowerInvariant()))
 			{
-				LoadFromResourcePath(directoryName, culture.Name);
+				LoadFromResourcePath(directoryName, culture.Name.ToLowerInvariant());
 			}
 			else if (ResourceFiles.ContainsKey(culture.TwoLetterISOLanguageName))
 			{
