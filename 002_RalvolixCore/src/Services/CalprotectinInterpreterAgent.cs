@@ -119,12 +119,12 @@ public class CalprotectinInterpreterAgent : IInterpreterAgent
 	{
 		// 1. Calculate Y (assay value)
 		var y = DeviceCorrection(tcRatio, deviceParam.A, deviceParam.B, deviceParam.C);
-		// These range checks assume A < D; FourPL repeats them for either ordering.
-		if (y > batchParam.D)
+		// These range checks apply only when A < D; FourPL repeats them for either ordering.
+		if (batchParam.A < batchParam.D && y > batchParam.D)
 		{
 			return ConcentrationResult.Above;
 		}
-		if (y < batchParam.A)
+		if (batchParam.A < batchParam.D && y < batchParam.A)
 		{
 			return ConcentrationResult.Below;
 		}
