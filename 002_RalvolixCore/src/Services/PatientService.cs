@@ -56,10 +56,19 @@ namespace Ralvolix.Core.Services
                 return;
             }
 
+            var otherUsersPatients = await _patientRepository
+                .AsQueryable()
+                .Where(x => x.UserId != _sessionService.UserData.Id)
+                .ToListAsync();
+
             //delete the old repository as it's easier to re-insert
             await _patientRepository.DeleteAll();
-            // The table is already empty here, so a failure part-way through the inserts leaves
-            // only part of the list stored.
+            foreach (var otherPatient in otherUsersPatients)
+            {
+                await _patientRepository.InsertAsync(otherPatient);
+            }
+            // The current user's rows are already gone here, so a failure part-way through the
+            // inserts leaves only part of the list stored.
             foreach (var patient in response.Patients)
             {
                 // Server patients are stamped with the current user's id so the user-filtered
