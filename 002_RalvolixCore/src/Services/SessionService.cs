@@ -206,6 +206,7 @@ namespace Ralvolix.Core.Services
             // write leaves the old session in effect.
             await _secureStorage.SetAsync(AuthStoreKey, JsonConvert.SerializeObject(sessionModel));
             _sessionModel = sessionModel;
+            LoggedIn = true;
 
             _logger.LogTrace("Session Started");
 
@@ -269,6 +270,7 @@ namespace Ralvolix.Core.Services
         {
             _logger.LogTrace("Clearing user data");
             _sessionModel = null;
+            LoggedIn = false;
             _secureStorage.Remove(AuthStoreKey);
             _secureStorage.Remove(RegionStoreKey);
             _notificationService.CancelAllNotifications();
