@@ -95,5 +95,19 @@ namespace Device.Partner.Tests
             Assert.NotNull(intent);
             Assert.Equal("{\"Uploaded\":\"false\",\"Error\":\"101\"}", intent.Extras?.GetString("json"));
         }
+
+        [Fact]
+        public async Task ALaunchWhoseServerCannotBeReachedIsAnsweredWithError2()
+        {
+            int returned;
+            lock (_fixture.Returned)
+                returned = _fixture.Returned.Count;
+            // Nothing listens on the discard port, so the sign-in fails with no answer to read.
+            Phone.SendIntent(Launch, ("json", "{\"server\":\"http://127.0.0.1:9\";\"testType\":\"CALE\";" + Callback + ";\"Username\":\"alice\";\"Token\":\"partner-token-alice\"}"));
+
+            var intent = await ReturnedAfter(returned);
+            Assert.NotNull(intent);
+            Assert.Equal("{\"Uploaded\":\"false\",\"Error\":\"2\"}", intent.Extras?.GetString("json"));
+        }
     }
 }

@@ -66,7 +66,7 @@ namespace Ralvolix.Core.Services
             {
                 // Only a not_supported_device error is shown to the user. Every failure returns to
                 // the partner app.
-                if (authReturn.ErrorMessage.Error.Contains("not_supported_device"))
+                if (authReturn.ErrorMessage?.Error?.Contains("not_supported_device") == true)
                 {
                     var resultErrorViewModeltextSource = new MvvmCross.Localization.MvxLanguageBinder(
                         "Ralvolix.Core",
@@ -103,12 +103,20 @@ namespace Ralvolix.Core.Services
 
             if(token.IsError)
             {
-                // The error body is parsed as JSON. A non-JSON body throws here, and a body
-                // without an error field makes the Contains check in the caller throw.
+                // The error body is parsed as JSON. A missing or non-JSON body leaves the error
+                // message empty, and the caller still returns to the partner app.
+                ErrorMessage errorMessage = null;
+                try
+                {
+                    errorMessage = JsonConvert.DeserializeObject<ErrorMessage>(token.ErrorMessage ?? string.Empty);
+                }
+                catch (JsonException)
+                {
+                }
                 return new AuthReturn
                 {
                     Success = !token.IsError,
-                    ErrorMessage = JsonConvert.DeserializeObject<ErrorMessage>(token.ErrorMessage)
+                    ErrorMessage = errorMessage
                 };
             }
 
