@@ -76,7 +76,7 @@ public class BarcodeReaderViewModel : MvxNavigationViewModel<BarcodeReaderParame
         return;
       }
 
-      if (!string.IsNullOrWhiteSpace(ValidationRegex) && Regex.Match(testType, ValidationRegex).Success)
+      if (!string.IsNullOrWhiteSpace(ValidationRegex) && !Regex.Match(testType, ValidationRegex).Success)
       {
         await ErrorScan();
         return;
