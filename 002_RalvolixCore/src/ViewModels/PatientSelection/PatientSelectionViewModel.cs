@@ -288,9 +288,8 @@ namespace Ralvolix.Core.ViewModels.PatientSelection
                 return;
             }
 
-            // Contains is used for the lookup, but the exact-match check above limits barcodeValue
-            // to a full RemoteId string.
-            var scannedPatient = Patients.Find(x => x.RemoteId.ToString().Contains(barcodeValue));
+            // The lookup compares the full RemoteId string exactly, as the check above does.
+            var scannedPatient = Patients.Find(x => x.RemoteId.ToString() == barcodeValue);
             ItemTappedCommand.Execute(scannedPatient);
         }
 
@@ -322,17 +321,18 @@ namespace Ralvolix.Core.ViewModels.PatientSelection
 
         private void SearchPatients()
         {
-            // SearchText must not be null here, since string.Contains throws on a null argument.
-            FilteredPatients = Patients.FindAll(x =>
-                x.RemoteId.ToString().Contains(SearchText, StringComparison.CurrentCultureIgnoreCase) ||
-                x.FullName.Contains(SearchText, StringComparison.CurrentCultureIgnoreCase) ||
-                x.UserName.Contains(SearchText, StringComparison.CurrentCultureIgnoreCase));
+            // A null SearchText is treated as empty, since string.Contains throws on a null argument.
+            var searchText = SearchText ?? string.Empty;
+            FilteredPatients = Patients?.FindAll(x =>
+                x.RemoteId.ToString().Contains(searchText, StringComparison.CurrentCultureIgnoreCase) ||
+                x.FullName.Contains(searchText, StringComparison.CurrentCultureIgnoreCase) ||
+                x.UserName.Contains(searchText, StringComparison.CurrentCultureIgnoreCase));
         }
 
         private async Task Refresh()
         {
             // The list is emptied in place before LoadPatients swaps in a new one.
-            Patients.Clear();
+            Patients?.Clear();
             await LoadPatients();
         }
         #endregion
