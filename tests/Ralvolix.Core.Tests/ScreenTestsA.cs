@@ -145,6 +145,32 @@ namespace Ralvolix.Core.Tests
         }
 
         [Fact]
+        public async Task AnOlderAppVersionIsOfferedTheUpdateAndStartsOnOnceItsPageIsOpened()
+        {
+            var app = CoreHarness.Start();
+            await app.SignIn("alice", "alice-pass-1");
+            var startup = app.Presenter.Last<StartupViewModel>();
+            BaseConfirmAction update = null;
+            startup.OptionalUpdateInteraction.Requested += (_, e) => update = e.Value;
+
+            var version = Environment.GetEnvironmentVariable("ESSENTIALS_APP_VERSION");
+            Environment.SetEnvironmentVariable("ESSENTIALS_APP_VERSION", "0.9.5");
+            try
+            {
+                startup.ViewAppeared();
+                await Until(() => update != null);
+            }
+            finally
+            {
+                Environment.SetEnvironmentVariable("ESSENTIALS_APP_VERSION", version);
+            }
+
+            Assert.NotNull(update);
+            update.ConfirmCallback(true);
+            await Shown<BufferViewModel>(app);
+        }
+
+        [Fact]
         public async Task AnEmptyFieldIsRefusedAndMarkedInvalid()
         {
             var app = CoreHarness.Start();

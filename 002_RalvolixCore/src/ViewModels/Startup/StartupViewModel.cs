@@ -343,14 +343,14 @@ namespace Ralvolix.Core.ViewModels.Startup
                         if (string.IsNullOrWhiteSpace(url))
                         {
                             Log.LogError("Update URL is empty, aborting optional update");
-                            return;
                         }
-
-                        await _browser.OpenAsync(url, BrowserLaunchMode.External);
-                        return;
+                        else
+                        {
+                            await _browser.OpenAsync(url, BrowserLaunchMode.External);
+                        }
                     }
 
-                    // Only the cancel path reaches this point; startup resumes on a background
+                    // Both the confirm and cancel paths reach this point; startup resumes on a background
                     // thread and its errors are logged here because this callback has no caller
                     // that observes them.
                     try
