@@ -266,6 +266,7 @@ namespace Ralvolix.Core.ViewModels.Timer
             {
                 TimerStarted = true;
                 EndDateTime = parameter.EndDateTime.Value;
+                TimerEndDateTimeParam = parameter.EndDateTime.Value;
                 _timer.Start();
             }
             else
