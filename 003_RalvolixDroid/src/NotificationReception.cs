@@ -75,7 +75,7 @@ namespace Ralvolix.Droid
                 // Dont show a notification no text or title was provided
                 return;
             }
-            var pendingIntent = PendingIntent.GetActivity(this, GeneralAndroidConstants.NotificationId, intent, PendingIntentFlags.Immutable);
+            var pendingIntent = PendingIntent.GetActivity(this, GeneralAndroidConstants.NotificationId, intent, PendingIntentFlags.Immutable | PendingIntentFlags.UpdateCurrent);
             var notificationBuilder = new NotificationCompat.Builder(this, GeneralAndroidConstants.ChannelId)
                 .SetContentTitle(title)
                 .SetSmallIcon(Resource.Drawable.ic_notification)
