@@ -28,8 +28,8 @@ namespace Ralvolix.UI.Converters
             if (userData.UserType == UserType.Clinician || userData.UserType == UserType.Admin)
             {
                 // Blinded results for clinicians and admins map to TestDone, which hides the
-                // status. No matching test type throws here.
-                if (userData.TestTypes.Find(x => x.ProductId == resultModel.TestName || x.Name == resultModel.TestName).ResultBlinded)
+                // status. No matching test type is treated as blinded.
+                if (userData.TestTypes.Find(x => x.ProductId == resultModel.TestName || x.Name == resultModel.TestName)?.ResultBlinded != false)
                 {
                     return Core.Constants.ResultCategories.TestDone;
                 }
