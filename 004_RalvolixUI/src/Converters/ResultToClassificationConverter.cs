@@ -26,8 +26,12 @@ namespace Ralvolix.UI.Converters
             {
                 return resultModel.ToClassification();
             }
-            // Returns null when no test type matches, and the next line then throws.
+            // Returns null when no test type matches; the result is then hidden.
             var testType = userData.TestTypes.Find(x => x.Name == resultModel.TestName || x.ProductId == resultModel.TestName);
+            if (testType == null)
+            {
+                return string.Empty;
+            }
             var resultBlinded = testType.ResultBlinded;
             var showResult = testType.ShowResult;
             // Check if the result is supposed to be blinded/hidden from the user
