@@ -22,8 +22,12 @@ namespace Ralvolix.UI.Converters
             {
                 return true;
             }
-            // Returns null when no test type matches, and the next line then throws.
+            // Returns null when no test type matches; the result is then not shown.
             var testType = userData.TestTypes.Find(x => x.Name == resultModel.TestName || x.ProductId == resultModel.TestName);
+            if (testType == null)
+            {
+                return false;
+            }
             var resultBlinded = testType.ResultBlinded;
             var showResult = testType.ShowResult;
             return !resultBlinded && showResult;
