@@ -23,8 +23,8 @@ namespace Ralvolix.UI.Converters
             if (userData.UserType == UserType.Clinician || userData.UserType == UserType.Admin)
             {
                 // Find returns null when no test type matches the result's name or product id, and
-                // this line then throws.
-                if (userData.TestTypes.Find(x => x.ProductId == resultModel.TestName || x.Name == resultModel.TestName).ResultBlinded)
+                // the result is then treated as blinded.
+                if (userData.TestTypes.Find(x => x.ProductId == resultModel.TestName || x.Name == resultModel.TestName)?.ResultBlinded != false)
                 {
                     return AppColours.Blinded;
                 }
