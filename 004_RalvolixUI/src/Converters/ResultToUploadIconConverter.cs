@@ -33,7 +33,7 @@ namespace Ralvolix.UI.Converters
 
             // If they are a basic user and the result is blinded show the blue icon.
             if ((user.UserType == UserType.BasicEmail || user.UserType == UserType.BasicId) &&
-                user.TestTypes.Find(x => (x.ProductId == resultModel.TestName || x.Name == resultModel.TestName)).ResultBlinded)
+                user.TestTypes.Find(x => (x.ProductId == resultModel.TestName || x.Name == resultModel.TestName))?.ResultBlinded != false)
             {
                 // A test type matches when its ProductId or its Name equals TestName, and the
                 // first match decides. For basic users with a blinded test, the status is never
