@@ -59,7 +59,7 @@ namespace Ralvolix.UI.Converters
             {
                 // On small screens every page except number 2 gets its Image name suffixed with
                 // "_small". This changes the item itself.
-                if(((CarouselPageData)item).PageNumber != 2)
+                if(((CarouselPageData)item).PageNumber != 2 && ((CarouselPageData)item).Image?.EndsWith("_small") != true)
                 {
                     ((CarouselPageData)item).Image += "_small";
                 }
