@@ -25,8 +25,8 @@ namespace Ralvolix.UI.Services
         {
             INavigation navigation;
 
-            // Null when no NavigationPage is reachable from the main page; only the pop-to-root
-            // branch checks for that.
+            // Null when no NavigationPage is reachable from the main page; the pop-to-root, remove
+            // and pop-recursive branches check for that.
             navigation = ((NavigableElement)GetPageOfType<NavigationPage>())?.Navigation;
 
             if (hint is MvxPopToRootPresentationHint popToRootHint)
@@ -59,6 +59,11 @@ namespace Ralvolix.UI.Services
 
             if (hint is MvxRemovePresentationHint removeHint)
             {
+                if (navigation is null)
+                {
+                    return true;
+                }
+
                 // If ViewModel is a Page inside of a Xamarin Modal Stack
                 foreach (Page page in navigation.ModalStack)
                 {
@@ -107,6 +112,11 @@ namespace Ralvolix.UI.Services
             // Code to jump back to a desired depth
             if (hint is MvxPopRecursivePresentationHint popRecursiveHint)
             {
+                if (navigation is null)
+                {
+                    return true;
+                }
+
                 int levelsDeep = popRecursiveHint.LevelsDeep;
                 // Clamped to the stack size, so asking for 5 levels on a 3-page stack pops only 3
                 // times.
