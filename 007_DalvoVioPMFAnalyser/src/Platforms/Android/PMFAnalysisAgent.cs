@@ -516,6 +516,10 @@ namespace DalvoVio.PMFAnalyser.Platforms.Android
         /// </summary>
         private void DoPolynomialAnalysis(ReaderModel readerModel, int iteration, int idxStrip, float[] profile)
         {
+            if (this._counter[idxStrip] >= this._framesToCapture)
+                return;
+            iteration = this._counter[idxStrip];
+
             this._log.LogTrace("thread {Iteration} Analysis strip {IdxStrip} started...", iteration, idxStrip);
 
             // One stopwatch is shared, which works only because this single worker runs analyses
@@ -575,17 +579,23 @@ namespace DalvoVio.PMFAnalyser.Platforms.Android
             var px2 = (float)((h[0, 0] * strip4.X + h[0, 1] * strip4.Y + h[0, 2]) / scale);
             var py2 = (float)((h[1, 0] * strip4.X + h[1, 1] * strip4.Y + h[1, 2]) / scale);
 
-            var xi = (int)(px1-10);
-            var yi = (int)(py1-10);
-            var width = (int)(px2 + 10 - xi);
-            var height = (int)(py2 + 10 - yi);
+            var xi = (int)(Math.Min(px1, px2) - 10);
+            var yi = (int)(Math.Min(py1, py2) - 10);
+            var width = (int)(Math.Max(px1, px2) + 10 - xi);
+            var height = (int)(Math.Max(py1, py2) + 10 - yi);
 
-            // A negative height, when corner 3 maps above corner 0, is made positive, but the top
-            // edge stays at corner 0.
+            // The box spans the smaller to the larger mapped coordinate, so height is not
+            // negative here.
             if (height < 0)
                 height = Math.Abs(height);
 
             var fullBitmap = image.ToBitmap();
+            var right = Math.Min(xi + width, fullBitmap.Width);
+            var bottom = Math.Min(yi + height, fullBitmap.Height);
+            xi = Math.Max(xi, 0);
+            yi = Math.Max(yi, 0);
+            width = right - xi;
+            height = bottom - yi;
             var cropped = Bitmap.CreateBitmap(fullBitmap, xi, yi, width, height);
 
             var stream = new MemoryStream();
