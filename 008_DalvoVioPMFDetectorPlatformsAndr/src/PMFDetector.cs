@@ -180,6 +180,8 @@ public class PMFDetector : IDetector<EvrimexImage>
     {
         Task.Run(async () =>
         {
+            try
+            {
             _log.LogTrace("Detection RequestedImage");
             var imageData = await _imageCapture.GetCapturedImage(readerModel);
             // Capture answers null while another request waits for the camera; no frame then.
@@ -269,6 +271,14 @@ public class PMFDetector : IDetector<EvrimexImage>
             // The null-conditional guards against a source that is not set. SetResult throws if
             // the source has already been completed or cancelled.
             _tcs?.SetResult(true);
+            }
+            catch (Exception e)
+            {
+                // The failed frame gives no fit, and the waiting request goes on to the next one.
+                _log.LogError(e, "Detection run failed");
+                _homography = null;
+                _tcs?.TrySetResult(true);
+            }
         }, token);
     }
 
