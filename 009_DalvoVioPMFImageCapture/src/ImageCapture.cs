@@ -80,7 +80,10 @@ namespace DalvoVio.PMFImageCapture
 					_showViewModelCompletion = new TaskCompletionSource<bool>();
 
 					_log.LogTrace("ImageCapture Camera Ready - Awaiting");
-					await _showViewModelCompletion.Task;
+					if (!await _showViewModelCompletion.Task)
+					{
+						return null;
+					}
 					_log.LogTrace("ImageCapture Camera Ready - Done");
 
 					// A fresh completion source is made before the first capture so its callback
@@ -146,6 +149,7 @@ namespace DalvoVio.PMFImageCapture
 		public void Finished()
 		{
 			_showViewModelRequested = false;
+			_showViewModelCompletion.TrySetResult(false);
 			// Cancelling releases any request still waiting in its 500 ms delay.
 			_imageCaptureCancelled?.Cancel();
 			_cameraReady = false;
@@ -157,6 +161,7 @@ namespace DalvoVio.PMFImageCapture
 		public void Abort()
 		{
 			_showViewModelRequested = false;
+			_showViewModelCompletion.TrySetResult(false);
 			_imageCaptureCancelled?.Cancel();
 			_cameraReady = false;
 			_log.LogInformation("PMFImageCapture: Aborted");
