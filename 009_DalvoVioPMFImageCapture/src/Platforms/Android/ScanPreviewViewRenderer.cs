@@ -240,6 +240,11 @@ namespace DalvoVio.PMFImageCapture.Platforms.Android
         {
             // A tap switches to auto mode and starts a focus cycle; OnAutoFocus puts continuous
             // mode back once focus succeeds.
+            if (_camera == null)
+            {
+                return base.OnTouchEvent(e);
+            }
+
             IsFocussing = true;
             var parameters = _camera.GetParameters();
             parameters.FocusMode = "auto";
@@ -300,8 +305,8 @@ namespace DalvoVio.PMFImageCapture.Platforms.Android
                         _focusAreaList = new List<Camera.Area>();
                     }
 
-                    // The list is reused across surface changes without being cleared, so areas
-                    // can pile up.
+                    // The list is reused across surface changes and cleared before each use.
+                    _focusAreaList.Clear();
                     _focusAreaList.Add(_focusArea);
                     t.FocusAreas = _focusAreaList;
                 }
@@ -449,8 +454,16 @@ namespace DalvoVio.PMFImageCapture.Platforms.Android
                 _surfaceHolder.SetType(SurfaceType.PushBuffers);
             }
 
-            // Any camera from an earlier element is dropped without being released here; release
-            // happens only in SurfaceDestroyed.
+            // Any camera from an earlier element is stopped and released here before the
+            // reference is dropped.
+            if (_camera != null)
+            {
+                var camera = _camera;
+                camera.StopPreview();
+                camera.SetPreviewCallback(null);
+                camera.Release();
+            }
+
             _camera = null;
             _width = 0;
             _height = 0;
