@@ -115,9 +115,9 @@ namespace JalmeTix.Imaging.Classifier
             //If is a binary classifier it ouput is the positive class probability
             if (Model.Network[Model.Network.Length - 1].Length == 1)
             {
-                // Element 0 is the raw output unit and element 1 is its complement.
+                // Element 1 is the raw output unit and element 0 is its complement.
                 float posProb = Model.Network[Model.Network.Length - 1][0];
-                return new float[] { posProb, 1 - posProb };
+                return new float[] { 1 - posProb, posProb };
             }
             else
             {
