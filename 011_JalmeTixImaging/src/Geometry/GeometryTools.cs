@@ -43,10 +43,11 @@ namespace JalmeTix.Imaging.Geometry
         public static double NormalizeRadAngle(double inputRadAngle)
         {
             double a = System.Math.PI;
-            // The shift by pi and back cancels, so this is only the C# remainder, which keeps the
-            // sign of the input; 4 rad stays 4 and -7 gives about -0.717, so results can lie
-            // anywhere in (-2pi, 2pi).
-            return ((inputRadAngle - a + System.Math.PI) % (2 * System.Math.PI)) + a - System.Math.PI;
+            // The input is shifted up by pi and reduced with the C# remainder, which keeps the
+            // sign of the input. A negative remainder is moved up by 2pi, and the shift is then
+            // undone. 4 rad gives about -2.283 and -7 gives about -0.717, so results lie in [-pi, pi).
+            double r = (inputRadAngle + a) % (2 * System.Math.PI);
+            return (r < 0 ? r + 2 * System.Math.PI : r) - a;
 	    }
         /// <summary>Gets the maximum distance from all points to the line defined by the vector between the first point and the last point.</summary>
         /// <param name="inputXArray">The input x array.</param>
