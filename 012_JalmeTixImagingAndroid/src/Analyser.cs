@@ -167,8 +167,10 @@ namespace JalmeTix.Imaging.Android
             var aligned = new double[n];
 
 
-            // These buffers are fields and are reallocated on every call outside _lock, so
-            // concurrent calls on one instance share them.
+            // These buffers are fields and are reallocated on every call under _lock, so
+            // concurrent calls on one instance take turns using them.
+            lock (_lock)
+            {
             _profileBuffer = ByteBuffer.AllocateDirect(n * 8).Order(ByteOrder.NativeOrder()).AsDoubleBuffer();
             _referenceBuffer = ByteBuffer.AllocateDirect(n * 8).Order(ByteOrder.NativeOrder()).AsDoubleBuffer();
             _alignedBuffer = ByteBuffer.AllocateDirect(n * 8).Order(ByteOrder.NativeOrder()).AsDoubleBuffer();
@@ -200,6 +202,7 @@ namespace JalmeTix.Imaging.Android
             }
 
             Marshal.Copy(_alignedBufferPtr, aligned, 0, n);
+            }
 
             float[] alignedFloat = new float[n];
 
@@ -242,8 +245,11 @@ namespace JalmeTix.Imaging.Android
                 var smoothRef = SmoothProfile(reference, gauss);
 
                 //align
-                AlignProfile(smoothProf, smoothRef, deltaX);
-                deltaX = (float)_lmNDK.GetAlignProfileDeltaX();
+                lock (_lock)
+                {
+                    AlignProfile(smoothProf, smoothRef, deltaX);
+                    deltaX = (float)_lmNDK.GetAlignProfileDeltaX();
+                }
             }
 
             //double check scale = 1
@@ -461,7 +467,9 @@ namespace JalmeTix.Imaging.Android
             }
 
 
-            // These buffers are fields, reallocated on every call and not guarded by _lock.
+            // These buffers are fields, reallocated on every call and guarded by _lock.
+            lock (_lock)
+            {
             _signalBuffer = ByteBuffer.AllocateDirect(length * 8).Order(ByteOrder.NativeOrder()).AsDoubleBuffer();
             _paramsBuffer = ByteBuffer.AllocateDirect(paramsLength * 8).Order(ByteOrder.NativeOrder()).AsDoubleBuffer();
 
@@ -478,6 +486,7 @@ namespace JalmeTix.Imaging.Android
 
             _lmNDK.FitGaussian(_signalBuffer, length, _paramsBuffer, paramsLength, offset);
             Marshal.Copy(_paramsBufferPtr, parameters, 0, paramsLength);
+            }
 
             double[] residuals = new double[length];
             double gss = 0;
