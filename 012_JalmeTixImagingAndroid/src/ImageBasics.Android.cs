@@ -201,6 +201,7 @@ namespace JalmeTix.Imaging.Android
         private int _yRowStride;
         private int _uvRowStride;
         private int _uvPixelStride;
+        private bool _grayOnly;
 
         public EvrimexImage(byte[] yCamera, ROI roi, int fullWidth, int fullHeight)
         {
@@ -246,6 +247,7 @@ namespace JalmeTix.Imaging.Android
             Height = fullHeight;
             Roi = roi;
             Bitmap = bitmap;
+            _grayOnly = true;
             CameraBuffer = ByteBuffer.AllocateDirect(roi.W * roi.H).Order(ByteOrder.NativeOrder());
             // Luminance is computed before the buffer is filled because the copy below reads from
             // it.
@@ -274,6 +276,12 @@ namespace JalmeTix.Imaging.Android
             if (LuminanceArray != null && _uArray!= null && _vArray != null)
             {
                 DecodeYUV2(Argb8Array, LuminanceArray, _uArray, _vArray, Width, Height, _yRowStride, _uvRowStride, _uvPixelStride);
+            }
+            else if (_grayOnly)
+            {
+                int n = Math.Min(Argb8Array.Length, LuminanceArray.Length);
+                for (int i = 0; i < n; i++)
+                    Argb8Array[i] = (int)(0xff000000 + LuminanceArray[i] * 0x010101);
             }
             else
             {
@@ -363,7 +371,7 @@ namespace JalmeTix.Imaging.Android
                     // One chroma sample covers a 2x2 block; e.g. x = 5, y = 3, pixel stride 2, row
                     // stride 640 gives 2*2 + 640*1 = 644.
                     int uvOffset = uvPixelStride * (x / 2) + uvRowStride * (y / 2);
-                    y1 = yPlane[y * width + x];
+                    y1 = yPlane[y * yRowStride + x];
                     u1 = uPlane[uvOffset];
                     v1 = vPlane[uvOffset];
 
