@@ -591,9 +591,8 @@ namespace JalmeTix.Imaging.Android
                 {
                     for (int j = 0; j < OptimalH.ColumnDimension; j++)
                     {
-                        // Values use the current culture, while ReadHomographyFile parses with the
-                        // invariant culture.
-                        writer.Write(OptimalH[i, j] + " ");
+                        // Values use the invariant culture, matching ReadHomographyFile.
+                        writer.Write(OptimalH[i, j].ToString(System.Globalization.CultureInfo.InvariantCulture) + " ");
                     }
                 }
                 writer.WriteLine();
