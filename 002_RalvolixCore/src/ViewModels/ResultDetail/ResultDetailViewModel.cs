@@ -122,9 +122,9 @@ namespace Ralvolix.Core.ViewModels.ResultDetail
                 if(IsPatient)
                 {
                     // Patients see the range only when their matching test type is not blinded;
-                    // Find returns null when no test type matches ProductId or Name, so this
-                    // getter needs a match to exist.
-                    return !_sessionService.UserData.TestTypes.Find(x => x.ProductId == Result.TestName || x.Name == Result.TestName).ResultBlinded && !Result.CalprotectinStatus.Equals(CalprotectinStatus.Invalid);
+                    // Find returns null when no test type matches ProductId or Name, and such a
+                    // result is treated as blinded.
+                    return _sessionService.UserData.TestTypes.Find(x => x.ProductId == Result.TestName || x.Name == Result.TestName)?.ResultBlinded == false && !Result.CalprotectinStatus.Equals(CalprotectinStatus.Invalid);
                 }
                 else
                 {
