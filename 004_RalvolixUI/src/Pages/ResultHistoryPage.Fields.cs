@@ -4,7 +4,7 @@ namespace Ralvolix.UI.Pages
 {
     public partial class ResultHistoryPage
     {
-        // The views that the code-built InitializeComponent (ResultHistoryPage.2) names.
+        // The views that the code-built InitializeComponent (ResultHistoryPage.Layout) names.
         private ResultHistoryPage ResultHistoryPageRef;
         private Grid NavBar;
         private ImageButton BackButton;
@@ -17,7 +17,7 @@ namespace Ralvolix.UI.Pages
 
         /// <summary>
         /// The row template of the result list: each row is a fresh result card
-        /// (CreateResultItemView, ResultHistoryPage.4).
+        /// (CreateResultItemView, ResultHistoryPage.ResultItemView).
         /// </summary>
         private sealed class ResultItemTemplate
         {
