@@ -12,7 +12,7 @@ namespace Ralvolix.UI.Pages
 {
 	public partial class InstructionPage : BaseContentPage<InstructionViewModel>
 	{
-		private sealed partial class z
+		private sealed partial class StepTemplate
 		{
 			/// <summary>
 			/// Builds one step's view: heading, instruction text and illustration. The item's

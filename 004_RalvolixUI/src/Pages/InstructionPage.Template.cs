@@ -14,9 +14,9 @@ namespace Ralvolix.UI.Pages
         private Button AbortPopupConfirm;
 
         /// <summary>The view of one instruction step (bound to an InstructionModel), fresh for each.</summary>
-        private object LoadInstructionTemplate() => new z { root = this, parentValues = new object[] { this } }.LoadDataTemplate();
+        private object LoadInstructionTemplate() => new StepTemplate { root = this, parentValues = new object[] { this } }.LoadDataTemplate();
 
-        private sealed partial class z
+        private sealed partial class StepTemplate
         {
             internal object[] parentValues;
             internal InstructionPage root;

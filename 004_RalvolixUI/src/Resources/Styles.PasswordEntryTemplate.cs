@@ -10,7 +10,7 @@ namespace Ralvolix.UI.Resources
 {
     public partial class Styles
     {
-        private sealed partial class k
+        private sealed partial class PasswordEntryTemplate
         {
             /// <summary>
             /// Builds the password field template: a frame holding a stack of a two-column grid

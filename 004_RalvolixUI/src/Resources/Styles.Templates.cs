@@ -13,10 +13,10 @@ namespace Ralvolix.UI.Resources
             Add("ConfirmationPopUpControlTemplate", new ControlTemplate(() => PopupTemplate.CreateContent()));
             Add("UsernameEntryTemplateWithIcon", new ControlTemplate(LoadValidatedEntryTemplate));
             // The password template looks its styles up through this dictionary, then the app's.
-            Add("PasswordEntryTemplateWithIcon", new ControlTemplate(new k { root = this, parentValues = new object[] { this } }.LoadDataTemplate));
+            Add("PasswordEntryTemplateWithIcon", new ControlTemplate(new PasswordEntryTemplate { root = this, parentValues = new object[] { this } }.LoadDataTemplate));
         }
 
-        private sealed partial class k
+        private sealed partial class PasswordEntryTemplate
         {
             internal object[] parentValues;
             internal Styles root;
