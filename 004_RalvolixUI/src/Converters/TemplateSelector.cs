@@ -36,7 +36,7 @@ namespace Ralvolix.UI.Converters
                     // Both ratios are rounded to two places, so 1080x1920 gives 1.78, which is not
                     // above 1.78, and counts as not large. 1080x2400 gives 2.22 and counts as
                     // large.
-                    var ratio = (double)System.Math.Round((height / width), 2);
+                    var ratio = System.Math.Round((height / width), 2);
 
                     return height > 2340 || ratio > System.Math.Round((double)16 / 9, 2);
                 }

@@ -163,7 +163,6 @@ namespace DalvoVio.PMFAnalyser.Platforms.Android
                         if (rows == 0 || cols == 0)
                         {
                             // We cope for this, since scans will fail if ProfileExtractionInfo is missing. 
-                            // This will cope for scans done before i)ECN: soltenor339-938 
                             if (readerModel.TestType.ProfileExtractionInfo == null)
                             {
                                 this._log.LogError("PMFAnalysisAgent : ERROR: Profile extraction info missing.  Scan will fail. Relevant ECN SOLTENOR339-938");

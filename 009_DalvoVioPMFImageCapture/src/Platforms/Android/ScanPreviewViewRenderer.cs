@@ -458,10 +458,9 @@ namespace DalvoVio.PMFImageCapture.Platforms.Android
             // reference is dropped.
             if (_camera != null)
             {
-                var camera = _camera;
-                camera.StopPreview();
-                camera.SetPreviewCallback(null);
-                camera.Release();
+                _camera.StopPreview();
+                _camera.SetPreviewCallback(null);
+                _camera.Release();
             }
 
             _camera = null;
