@@ -1,6 +1,6 @@
 // Stand-in for Emgu.CV (not served; its runtime is native and x64-only): the array interfaces,
 // Matrix<T>, Mat, the colour and key-point structures, the term criteria and the enums that
-// 012_JalmeTixImagingAndroid uses, all in managed code.
+// JalmeTix.Imaging.Android uses, all in managed code.
 using System;
 using System.Collections.Generic;
 using System.Drawing;

@@ -1,6 +1,6 @@
 // Stand-in for Xamarin.Essentials (not usable off Android): the app's package, version and build from the
 // environment (ESSENTIALS_APP_PACKAGE, _VERSION, _BUILD; the package default follows the activity names
-// of 003_RalvolixDroid, "ralvolix.CalApp").
+// of Ralvolix.Droid, "ralvolix.CalApp").
 using System;
 
 namespace Xamarin.Essentials
