@@ -93,7 +93,7 @@ public class CalprotectinInterpreterAgent : IInterpreterAgent
 					appReaderResult.SetInvalidBelowResult();
 					break;
 				case ConcentrationResult.EState.Valid:
-					appReaderResult.ErrorCode = 100;
+					appReaderResult.ErrorCode = ResultExtensions.ResultValidCode;
 					if (result.Value > patientHighThres)
 					{
 						appReaderResult.CalprotectinStatus = CalprotectinStatus.High;
