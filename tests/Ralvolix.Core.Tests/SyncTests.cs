@@ -36,6 +36,14 @@ namespace Ralvolix.Core.Tests
             var patients = await app.Resolve<IPatientService>().GetLocalPatients();
             Assert.Equal(new[] { "alice", "bob" }, patients.Select(p => p.UserName).OrderBy(n => n));
             Assert.Equal("CALE", patients.First().TestTypes.Single().ProductId);
+
+            // Another user of the phone syncs theirs; the first user's stay for their next offline use.
+            var clinicId = app.Resolve<ISessionService>().UserData.Id;
+            await app.SignIn("nurse", "nurse-pass-1");
+            await app.Resolve<IPatientService>().SyncCurrentUserInfo();
+            await app.Resolve<IPatientService>().SyncLocalPatients();
+            var stored = await app.Resolve<IRepository<Patient>>().GetAsync();
+            Assert.Equal(new[] { "alice", "bob" }, stored.Where(p => p.UserId == clinicId).Select(p => p.UserName).OrderBy(n => n));
         }
 
         [Fact]
