@@ -56,16 +56,10 @@ namespace Ralvolix.Core.Services
                 return;
             }
 
-            var otherUsersPatients = await _patientRepository
-                .AsQueryable()
-                .Where(x => x.UserId != _sessionService.UserData.Id)
-                .ToListAsync();
-
-            //delete the old repository as it's easier to re-insert
-            await _patientRepository.DeleteAll();
-            foreach (var otherPatient in otherUsersPatients)
+            //delete the current user's old rows as it's easier to re-insert; other users' stay
+            foreach (var oldPatient in await GetLocalPatients())
             {
-                await _patientRepository.InsertAsync(otherPatient);
+                await _patientRepository.DeleteAsync(oldPatient);
             }
             // The current user's rows are already gone here, so a failure part-way through the
             // inserts leaves only part of the list stored.
