@@ -583,11 +583,7 @@ namespace DalvoVio.PMFAnalyser.Platforms.Android
             var width = (int)(Math.Max(px1, px2) + 10 - xi);
             var height = (int)(Math.Max(py1, py2) + 10 - yi);
 
-            // The box spans the smaller to the larger mapped coordinate, so height is not
-            // negative here.
-            if (height < 0)
-                height = Math.Abs(height);
-
+            // The box spans the smaller to the larger mapped coordinate, clipped to the bitmap.
             var fullBitmap = image.ToBitmap();
             var right = Math.Min(xi + width, fullBitmap.Width);
             var bottom = Math.Min(yi + height, fullBitmap.Height);
