@@ -208,6 +208,38 @@ namespace Ralvolix.Core.Tests
             Assert.Contains(history.Results, r => r.Notes == note && !r.IsUploaded);
         }
 
+        [Fact]
+        public async Task AClinicUsersHistoryListsEachResultOnceThroughReloadsAndQuickOrderChanges()
+        {
+            var app = await SignedIn("clinic", "clinic-pass-1");
+            await app.StoredResult("pending " + Guid.NewGuid());
+
+            // Patient selection opens the clinic user's pending results; one kept meanwhile is
+            // added when the screen appears again.
+            await Navigation.Navigate<ResultHistoryViewModel, ResultHistoryParam>(new ResultHistoryParam { FromPatientSelection = true });
+            var pending = await Shown<ResultHistoryViewModel>(app);
+            Assert.True(await Until(() => pending.Results.Count == 1 && !pending.IsBusy));
+            await app.StoredResult("pending " + Guid.NewGuid());
+            pending.ViewAppeared();
+            await Until(() => pending.Results.Count != 1 && !pending.IsBusy);
+            Assert.Equal(2, pending.Results.Select(r => r.Id).Distinct().Count());
+            Assert.Equal(2, pending.Results.Count);
+
+            // A patient's history, its order changed twice before the first load is back.
+            await app.Resolve<IPatientService>().SyncLocalPatients();
+            var bob = (await app.Resolve<IPatientService>().GetLocalPatients()).Single(p => p.UserName == "bob");
+            await Navigation.Navigate<ResultHistoryViewModel, ResultHistoryParam>(new ResultHistoryParam { SelectedPatient = bob });
+            var history = await Shown<ResultHistoryViewModel>(app);
+            Assert.True(await Until(() => history.Results.Count > 0 && !history.IsBusy));
+            history.SelectedSort = history.SortOptions.Single(s => s.Direction == SortDirection.Ascending);
+            history.SelectedSort = history.SortOptions.Single(s => s.Direction == SortDirection.Descending);
+            await Task.Delay(1000);
+            Assert.True(await Until(() => !history.IsBusy));
+            var listed = history.Results.Select(r => r.RemoteId).ToList();
+            Assert.Equal(listed.Distinct(), listed);
+            Assert.Equal(PortalHistory(bob.RemoteId, oldestFirst: false).FirstPage, listed.Take(5));
+        }
+
         // 4. Result detail
 
         [Fact]

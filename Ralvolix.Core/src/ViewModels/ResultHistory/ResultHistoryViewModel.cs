@@ -34,6 +34,7 @@ namespace Ralvolix.Core.ViewModels.ResultHistory
         private readonly IRepository<ApplicationResultModel> _resultRepository;
         private readonly IConnectivity _connectivity;
         private ResultPager _resultPager;
+        private readonly SemaphoreSlim _loadLock = new(1, 1);
 
         private readonly MvxInteraction<Action> _noConnectionInteraction = new();
         public IMvxInteraction<Action> NoConnectionInteraction => _noConnectionInteraction;
@@ -262,6 +263,9 @@ namespace Ralvolix.Core.ViewModels.ResultHistory
 
         private async Task LoadResults()
         {
+            // A filter or sort change, ViewAppeared and the commands each start a load, so loads
+            // wait for each other instead of sharing the pager and the list.
+            await _loadLock.WaitAsync();
             IsBusy = true;
             Status = ResultHistoryStatus.Loading;
             try
@@ -272,29 +276,34 @@ namespace Ralvolix.Core.ViewModels.ResultHistory
                 {
                     var pending = await LoadPendingResults();
                     PendingResultsCount = pending.Count;
-                    // Results is bound to the view, so it is changed on the main thread.
-                    await _mainThread.InvokeOnMainThreadAsync(() => pending.ForEach(Results.Add));
+                    // Results is bound to the view, so it is changed on the main thread. The pending
+                    // results replace the list, as a reload from ViewAppeared finds it filled.
+                    await _mainThread.InvokeOnMainThreadAsync(() => Results = new(pending));
                     Status = ResultHistoryStatus.None;
                     return;
                 }
 
                 // The pager is created once per query and reused, so each call fetches the next
                 // page; it is reset whenever sort, type or refresh clears the list.
-                _resultPager ??= _resultService.GetResultPager(SelectedPatient?.RemoteId ?? CurrentUser.Id, SelectedSort?.Value, SelectedTestType?.Id);
+                // A filter or sort change while this load waits drops the pager, and then this
+                // load's results belong to the old query and are not shown.
+                var pager = _resultPager ??= _resultService.GetResultPager(SelectedPatient?.RemoteId ?? CurrentUser.Id, SelectedSort?.Value, SelectedTestType?.Id);
 
                 var newResults = new List<ApplicationResultModel>();
 
                 // Offline, no page is fetched and TotalRemoteResultCount keeps its last value.
                 if (_connectivity.NetworkAccess == NetworkAccess.Internet)
                 {
-                    var loadedResults = await _resultPager.Next();
+                    var loadedResults = await pager.Next();
+                    if (pager != _resultPager) return;
                     newResults.AddRange(loadedResults);
-                    TotalRemoteResultCount = _resultPager.Count;
+                    TotalRemoteResultCount = pager.Count;
                 }
 
                 if (_sessionService.IsPatientUser())
                 {
                     var pending = await LoadPendingResults();
+                    if (pager != _resultPager) return;
                     var allResults = new List<ApplicationResultModel>();
                     // Only pending results not already shown are added, assuming new ones come
                     // after the first PendingResultsCount items. Example: 2 shown, 5 stored adds
@@ -339,6 +348,7 @@ namespace Ralvolix.Core.ViewModels.ResultHistory
             {
                 Status = ResultHistoryStatus.None;
                 IsBusy = false;
+                _loadLock.Release();
             }
         }
 
