@@ -81,9 +81,11 @@ namespace DalvoVio.PMFAnalyser
         private void GetAnotherAnalysis(ReaderModel readerModel)
         {
             // Replaced before the background task starts, so awaiting callers wait for this fetch
-            // and not one already completed.
-            _tcs = new TaskCompletionSource<bool>();
+            // and not one already completed. The task completes its own source, and Finished or
+            // Abort cancels it, so a caller still waiting for this fetch stops waiting.
+            var tcs = _tcs = new TaskCompletionSource<bool>();
             var token = _cts.Token;
+            token.Register(() => tcs.TrySetCanceled());
             Task.Run(async () =>
             {
                 AnalysisModel analysis;
@@ -99,7 +101,7 @@ namespace DalvoVio.PMFAnalyser
                 } while (analysis == null || (!analysis.IsAnalysisOk && !analysis.IsCollectionDone));
                 _latestAnalysis = analysis;
                 _latestAnalysisValid = true;
-                _tcs.SetResult(true);
+                tcs.TrySetResult(true);
             }, token);
         }
     }

@@ -85,14 +85,14 @@ namespace DalvoVio.ResultHandler
 
         /// <summary>
         /// Leaves TimeStampInfo and barcode fields unset on the result when the analysis neither
-        /// succeeded nor finished collecting.
+        /// succeeded nor finished collecting, or when an abort left no analysis.
         /// </summary>
         private void AddResultInfo(ReaderModel readerModel)
         {
             var readerResult = readerModel.ReaderResult;
 
             // if we did not complete the analysis our result cannot be trusted
-            if (!readerResult.AnalysisModel.IsAnalysisOk && !readerResult.AnalysisModel.IsCollectionDone)
+            if (readerResult.AnalysisModel?.IsAnalysisOk != true && readerResult.AnalysisModel?.IsCollectionDone != true)
             {
                 return;
             }

@@ -103,6 +103,18 @@ namespace Ralvolix.Core.Tests
         }
 
         [Fact]
+        public async Task AReadingAbortedWhileNoCassetteIsFoundEndsWithNoAnalysis()
+        {
+            var app = await ReadyToRead();
+            var handler = app.Resolve<IResultHandler>();
+            var aborting = Task.Delay(3000).ContinueWith(_ => handler.Abort());
+
+            var result = await Read(app, CassetteFrames.Folder(CassetteFrames.Draw(100, 60, cassette: false)));
+            await aborting;
+            Assert.Null(result.AnalysisModel);
+        }
+
+        [Fact]
         public async Task AReadingIsMadeWhileAFrameRequestOfTheReadingBeforeStillWaitsForTheCamera()
         {
             var app = await ReadyToRead();

@@ -281,9 +281,9 @@ namespace Ralvolix.Core.ViewModels.ImageCapture
 
             if (result is ApplicationResultModel model)
             {
-                // Results that are neither OK nor collection-done are dropped without saving or
-                // navigating.
-                if (model.AnalysisModel.IsAnalysisOk || model.AnalysisModel.IsCollectionDone)
+                // Results that are neither OK nor collection-done, or aborted with no analysis, are
+                // dropped without saving or navigating.
+                if (model.AnalysisModel?.IsAnalysisOk == true || model.AnalysisModel?.IsCollectionDone == true)
                 {
                     UnsubscribeFlashAction();
 
