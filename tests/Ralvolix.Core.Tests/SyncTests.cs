@@ -1,6 +1,11 @@
 using System;
 using System.Linq;
+using System.Net.Http;
+using System.Text;
+using System.Text.Json.Nodes;
+using System.Threading;
 using System.Threading.Tasks;
+using MvvmCross;
 using Ralvolix.Core.Data;
 using Ralvolix.Core.Interfaces;
 using Ralvolix.Core.Models;
@@ -44,6 +49,45 @@ namespace Ralvolix.Core.Tests
             await app.Resolve<IPatientService>().SyncLocalPatients();
             var stored = await app.Resolve<IRepository<Patient>>().GetAsync();
             Assert.Equal(new[] { "alice", "bob" }, stored.Where(p => p.UserId == clinicId).Select(p => p.UserName).OrderBy(n => n));
+        }
+
+        /// <summary>A portal whose paged lists report one record more than their pages hold.</summary>
+        private class OneMoreCounted : DelegatingHandler
+        {
+            public OneMoreCounted() : base(new HttpClientHandler())
+            {
+            }
+
+            protected override async Task<HttpResponseMessage> SendAsync(HttpRequestMessage request, CancellationToken cancellationToken)
+            {
+                var response = await base.SendAsync(request, cancellationToken);
+                if (response.Content.Headers.ContentType?.MediaType != "application/json")
+                    return response;
+                if (JsonNode.Parse(await response.Content.ReadAsStringAsync(cancellationToken)) is JsonObject page && page["count"] is JsonValue count)
+                {
+                    page["count"] = count.GetValue<int>() + 1;
+                    response.Content = new StringContent(page.ToJsonString(), Encoding.UTF8, "application/json");
+                }
+                return response;
+            }
+        }
+
+        [Fact]
+        public async Task ListsWhoseCountIsMoreThanThePortalSendsAreSyncedWithWhatItSends()
+        {
+            var app = CoreHarness.Start();
+            Mvx.IoCProvider.RegisterSingleton<HttpMessageHandler>(new OneMoreCounted());
+            await app.SignIn("clinic", "clinic-pass-1");
+            await app.Resolve<ISqliteConnectionFactory>().Init();
+            await app.Resolve<IPatientService>().SyncCurrentUserInfo();
+
+            await app.Resolve<IBatchService>().SyncLocalBatches().WaitAsync(TimeSpan.FromSeconds(20));
+            await app.Resolve<IPatientService>().SyncLocalPatients().WaitAsync(TimeSpan.FromSeconds(20));
+            await app.Resolve<IDeviceParameterService>().SyncDeviceParameters().WaitAsync(TimeSpan.FromSeconds(20));
+
+            Assert.Equal(3, (await app.Resolve<IRepository<Batch>>().GetAsync()).Count);
+            Assert.Equal(2, (await app.Resolve<IPatientService>().GetLocalPatients()).Count);
+            Assert.NotNull(app.Resolve<IDeviceParameterService>().GetDeviceParameters(1));
         }
 
         [Fact]

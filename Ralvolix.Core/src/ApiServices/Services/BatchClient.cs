@@ -40,7 +40,8 @@ namespace Ralvolix.Core.ApiServices.Services
                 BasePaginatedModel<BatchDTO> downloadModel;
                 // Each page is requested at the offset equal to the number of batches already
                 // collected. With 45 batches and a page size of 20, the offsets are 0, 20 and 40.
-                // The loop stops once the collected count reaches the reported total.
+                // The loop stops once the collected count reaches the reported total, or at an
+                // empty page, which would not move the offset.
                 do
                 {
                     downloadModel = await GetBatches(DefaultPageSize, response.Batches.Count);
@@ -49,7 +50,7 @@ namespace Ralvolix.Core.ApiServices.Services
                         return new BatchResponse() { StatusCode = downloadModel.StatusCode, ErrorMessage = downloadModel.ErrorMessage };
 
                     response.Batches.AddRange(downloadModel.FromDTO());
-                } while (downloadModel.Count > response.Batches.Count);
+                } while (downloadModel.Results.Count > 0 && downloadModel.Count > response.Batches.Count);
 
                 response.StatusCode = downloadModel.StatusCode;
                 return response;

@@ -48,10 +48,10 @@ namespace Ralvolix.Core.ApiServices.Services
                         _logger.LogError("GetDeviceParameters Error {Error}", downloadModel.Error);
                         return new DeviceParametersResponse() { StatusCode = downloadModel.StatusCode, ErrorMessage = downloadModel.ErrorMessage };
                     }
-                    // An empty page while Count is still larger keeps the offset unchanged, so the
-                    // same page is fetched again.
+                    // An empty page while Count is still larger would keep the offset unchanged, so
+                    // it ends the loop as well.
                     response.DeviceParameters.AddRange(downloadModel.Results);
-                } while (downloadModel.Count > response.DeviceParameters.Count);
+                } while (downloadModel.Results.Count > 0 && downloadModel.Count > response.DeviceParameters.Count);
 
                 // Zero records counts as failure. It is returned with no status code, only the
                 // message, so callers must check the message, not just the status.

@@ -69,7 +69,8 @@ namespace Ralvolix.Core.ApiServices.Services
                     }
 
                     patientResponse.Patients.AddRange(responseModel.FromDTO());
-                } while (responseModel.Count > patientResponse.Patients.Count);
+                    // An empty page would not move the offset, so it ends the loop.
+                } while (responseModel.Results.Count > 0 && responseModel.Count > patientResponse.Patients.Count);
                 // StatusCode comes from the last page fetched.
                 patientResponse.StatusCode = responseModel.StatusCode;
 
