@@ -52,7 +52,7 @@ namespace Ralvolix.Droid
         }
         void SendNotification(string title, string messageBody, IDictionary<string, string> data)
         {
-            var intent = new Intent(this, typeof(MvvmCross.Forms.Platforms.Android.Views.MvxFormsAppCompatActivity));
+            var intent = new Intent(this, typeof(Views.MainActivity));
             intent.AddFlags(ActivityFlags.ClearTop);
 
             foreach (var key in data.Keys)

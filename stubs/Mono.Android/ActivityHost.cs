@@ -81,7 +81,7 @@ namespace Android.App
 
         /// <summary>
         /// Delivers the intent now, on the calling thread: an explicit one to its activity class
-        /// (or, for a base class, the declared activity that derives from it) or to the activity
+        /// (one the app doesn't declare goes to the device log, unstarted) or to the activity
         /// declared with its class name, an implicit one (a deep link) to the activity whose intent
         /// filter takes it; one that none takes goes to ExternalIntent. Returns the activity on
         /// top afterwards, after the starts and finishes that this caused have run.
@@ -214,6 +214,12 @@ namespace Android.App
         private static void Deliver(Intent intent)
         {
             var type = Resolve(intent);
+            if (type == null && intent.Component != null)
+            {
+                // An explicit intent starts only an activity that the app declares.
+                Android.Util.Log.Warn("ActivityManager", "Unable to find explicit activity class " + intent.Component.FullName);
+                return;
+            }
             if (type == null)
             {
                 var external = ExternalIntent;
@@ -329,15 +335,7 @@ namespace Android.App
         {
             var declared = DeclaredActivities();
             if (intent.Component != null)
-            {
-                if (!intent.Component.IsAbstract && intent.Component.GetCustomAttribute<ActivityAttribute>() != null)
-                    return intent.Component;
-                var running = Activities.LastOrDefault(a => intent.Component.IsInstanceOfType(a));
-                if (running != null)
-                    return running.GetType();
-                return declared.FirstOrDefault(intent.Component.IsAssignableFrom)
-                       ?? (intent.Component.IsAbstract ? null : intent.Component);
-            }
+                return declared.Contains(intent.Component) ? intent.Component : null;
             if (intent.ClassName != null)
             {
                 return declared.FirstOrDefault(t => t.GetCustomAttribute<ActivityAttribute>().Name == intent.ClassName ||

@@ -23,7 +23,7 @@ namespace Device.Pages.Tests
         private Phone Phone => _fixture.Phone;
 
         [Fact]
-        public void APushMessageIsShownOnTheAppsChannelToThePhoneWhoseTokenWasSentAtSignIn()
+        public async Task APushMessageIsShownOnTheAppsChannelToThePhoneWhoseTokenWasSentAtSignIn()
         {
             lock (_fixture.Portal.State.Gate)
                 Assert.Contains(_fixture.Portal.State.User(1).PushTokens, p => p.Token == Ralvolix.Core.Data.Shared.PushNotificationToken);
@@ -32,6 +32,27 @@ namespace Device.Pages.Tests
             var shown = NotificationShade.Active.Single(n => n.Notification.Extras.GetString(Notification.ExtraTitle) == "Test due");
             Assert.Equal("Time for your calprotectin test", shown.Notification.Extras.GetString(Notification.ExtraText));
             Assert.Equal(Ralvolix.Droid.Constants.GeneralAndroidConstants.ChannelId, shown.Notification.ChannelId);
+
+            // Tapped, it is handed to the app's activity.
+            var log = await PhoneFixture.Logged(() =>
+            {
+                Phone.Run(() => NotificationShade.Tap(shown.Id));
+                Phone.Run(() => { });
+                return Task.CompletedTask;
+            });
+            Assert.Contains("OnNewIntent Called", log);
+
+            // A message that brings its text as data, tapped with the app closed, opens the app,
+            // and the user stays signed in.
+            Phone.Run(() => new Ralvolix.Droid.NotificationReception().HandleIntent(new Android.Content.Intent(Firebase.Messaging.FirebaseMessagingService.ActionReceive)
+                .PutExtra("title", "Test due").PutExtra("body", "Time for your calprotectin test")));
+            Phone.Back();
+            Assert.Empty(Phone.Run(() => ActivityHost.Activities.ToArray()));
+            Phone.Run(() => NotificationShade.Tap(NotificationShade.Active.Single().Id));
+            await PhoneFixture.Until(() => Phone.Run(() => ActivityHost.Activities.Count) > 0, 10);
+            await Task.Delay(3000);
+            Assert.True(MvvmCross.Mvx.IoCProvider.Resolve<Ralvolix.Core.Interfaces.ISessionService>().LoggedIn);
+            Assert.StartsWith("[[1] Home", Phone.Screen());
         }
 
         [Fact]

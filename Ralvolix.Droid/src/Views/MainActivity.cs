@@ -76,7 +76,9 @@ namespace Ralvolix.Droid.Views {
 			FormsAppCompatActivity.ToolbarResource = Resource.Layout.Toolbar;
 			base.OnCreate(bundle);
             WrapperData.WipeWrapperData();
-            if (Intent.Extras != null) {
+            // A partner app starts the app by its link or its launch action; a tapped push message
+            // starts it by class, with the message's data as extras, and is no partner launch.
+            if (Intent.Extras != null && Intent.Action != null) {
                 var wrapperHelperService = Mvx.IoCProvider.Resolve<IWrapperHelperService>();
                 GetDataFromWrapper(wrapperHelperService);
                 wrapperHelperService.SyncroniseWrapperEntry();
