@@ -97,17 +97,19 @@ namespace Device.Partner.Tests
         }
 
         [Fact]
-        public async Task ALaunchWhoseServerCannotBeReachedIsAnsweredWithError2()
+        public async Task ALaunchWhoseServerIsNotOneOfTheUsersRegionsIsAnsweredWithError2()
         {
             int returned;
             lock (_fixture.Returned)
                 returned = _fixture.Returned.Count;
-            // Nothing listens on the discard port, so the sign-in fails with no answer to read.
-            Phone.SendIntent(Launch, ("json", "{\"server\":\"http://127.0.0.1:9\";\"testType\":\"CALE\";" + Callback + ";\"Username\":\"alice\";\"Token\":\"partner-token-alice\"}"));
+            // The portal answers there too, but the global login lists it under another address.
+            Phone.SendIntent(Launch, ("json", "{\"server\":\"http://localhost:5180\";\"testType\":\"CALE\";" + Callback + ";\"Username\":\"alice\";\"Token\":\"partner-token-alice\"}"));
 
             var intent = await ReturnedAfter(returned);
             Assert.NotNull(intent);
             Assert.Equal("{\"Uploaded\":\"false\",\"Error\":\"2\"}", intent.Extras?.GetString("json"));
+            // The app never turned to that server.
+            Assert.NotEqual("http://localhost:5180", MvvmCross.Mvx.IoCProvider.Resolve<Ralvolix.Core.Interfaces.ISessionService>().Region?.APIHost);
         }
     }
 }

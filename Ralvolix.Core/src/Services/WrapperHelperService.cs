@@ -1,3 +1,4 @@
+using System.Linq;
 using System.Threading.Tasks;
 using Ralvolix.Core.ApiServices;
 using Ralvolix.Core.ApiServices.Interfaces;
@@ -24,6 +25,7 @@ namespace Ralvolix.Core.Services
         private readonly IMvxNavigationService _navigationService;
         private readonly IPatientService _patientService;
         private readonly IAuthenticationClient _authenticationClient;
+        private readonly IGlobalLoginClient _globalLoginClient;
         private readonly IDeviceInfo _deviceInfo;
 
         public WrapperHelperService(
@@ -32,6 +34,7 @@ namespace Ralvolix.Core.Services
             IWrapperPlatformService wrapperPlatformService,
             IPatientService patientService,
             IAuthenticationClient authenticationClient,
+            IGlobalLoginClient globalLoginClient,
             IDeviceInfo deviceInfo)
         {
             _sessionService = sessionService;
@@ -39,6 +42,7 @@ namespace Ralvolix.Core.Services
             _navigationService = navigationService;
             _patientService = patientService;
             _authenticationClient = authenticationClient;
+            _globalLoginClient = globalLoginClient;
             _deviceInfo = deviceInfo;
         }
 
@@ -91,10 +95,17 @@ namespace Ralvolix.Core.Services
         
         private async Task<AuthReturn> WrapperAuthenticate()
         {                      
-            // The fixed default region is replaced when the partner app supplies a server.
+            // The fixed default region is replaced when the partner app supplies a server, which
+            // must be one of the regions the global login lists for the user, as any app or web
+            // page can start the app with a server of its own.
             var euRegion = new PortalRegion { Name = "🇪🇺 Europe", APIHost = "https://portal.example" };
             if(!string.IsNullOrWhiteSpace(WrapperData.Server))
+            {
+                var regions = await _globalLoginClient.GetRegions(WrapperData.Username);
+                if (regions.Regions?.Any(r => r.APIHost == WrapperData.Server) != true)
+                    return new AuthReturn { Success = false };
                 euRegion = new PortalRegion { Name = "Error TPL Vis", APIHost = WrapperData.Server };
+            }
 
             // The region is stored before login so the login request is sent to the chosen host.
             await _sessionService.UpdateRegion(euRegion);
