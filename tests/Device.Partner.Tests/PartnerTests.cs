@@ -89,11 +89,17 @@ namespace Device.Partner.Tests
             int returned;
             lock (_fixture.Returned)
                 returned = _fixture.Returned.Count;
-            Phone.SendIntent(Launch, ("json", "{\"server\":\"http://127.0.0.1:5180\";\"testType\":\"CALE\";" + Callback + ";\"Username\":\"alice\"}"));
+            var log = await PhoneFixture.Logged(async () =>
+            {
+                Phone.SendIntent(Launch, ("json", "{\"server\":\"http://127.0.0.1:5180\";\"testType\":\"CALE\";" + Callback + ";\"Username\":\"alice\"}"));
+                // It is answered once: no sign-in follows that would answer it again.
+                await Task.Delay(25000);
+            });
 
             var intent = await ReturnedAfter(returned);
             Assert.NotNull(intent);
             Assert.Equal("{\"Uploaded\":\"false\",\"Error\":\"101\"}", intent.Extras?.GetString("json"));
+            Assert.DoesNotContain("error=2", log);
         }
 
         [Fact]

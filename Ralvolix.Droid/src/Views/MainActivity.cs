@@ -80,8 +80,9 @@ namespace Ralvolix.Droid.Views {
             // starts it by class, with the message's data as extras, and is no partner launch.
             if (Intent.Extras != null && Intent.Action != null) {
                 var wrapperHelperService = Mvx.IoCProvider.Resolve<IWrapperHelperService>();
-                GetDataFromWrapper(wrapperHelperService);
-                wrapperHelperService.SyncroniseWrapperEntry();
+                // A launch already answered with 101 is not signed in, or it would be answered twice.
+                if (GetDataFromWrapper(wrapperHelperService))
+                    wrapperHelperService.SyncroniseWrapperEntry();
             }
                 
             // Push notifications
@@ -94,7 +95,7 @@ namespace Ralvolix.Droid.Views {
             base.OnNewIntent(intent);
         }
 
-        private void GetDataFromWrapper(IWrapperHelperService wrapperHelperService) {
+        private bool GetDataFromWrapper(IWrapperHelperService wrapperHelperService) {
 
             var jsonStr = string.Empty;
             string pcName = string.Empty;
@@ -127,7 +128,7 @@ namespace Ralvolix.Droid.Views {
                      
                         WrapperData.Server = serverAdr;
                     }
-                    return;
+                    return true;
                 }
                 WrapperData.IsLegacyWrapper = true;
 
@@ -140,7 +141,7 @@ namespace Ralvolix.Droid.Views {
                     WrapperData.Username = uname;
                     WrapperData.ApiToken = token;
                 }
-                return;
+                return true;
 
             }
             jsonStr = Intent.Extras.GetString("json");
@@ -164,14 +165,14 @@ namespace Ralvolix.Droid.Views {
                     WrapperData.WrapperCallbackPackage = jsonRes["WrapperCallbackPackage"];
                 } else {
                     wrapperHelperService.ReturnToWrapper(false, (EWrapperError)101);
-                    return;
+                    return false;
                 }
 
                 if (jsonRes.ContainsKey("WrapperCallbackClass")) {
                     WrapperData.WrapperCallbackClass = jsonRes["WrapperCallbackClass"];
                 } else {
                     wrapperHelperService.ReturnToWrapper(false, (EWrapperError)101);
-                    return;
+                    return false;
                 }
 
                 if (jsonRes.ContainsKey("Username")) {
@@ -181,7 +182,7 @@ namespace Ralvolix.Droid.Views {
                 else
                 {
                     wrapperHelperService.ReturnToWrapper(false, (EWrapperError)101);
-                    return;
+                    return false;
                 }
 
                 if (jsonRes.ContainsKey("Token"))
@@ -191,11 +192,14 @@ namespace Ralvolix.Droid.Views {
                 else
                 {
                     wrapperHelperService.ReturnToWrapper(false, (EWrapperError)101);
+                    return false;
                 }
                 
             } else {
                 wrapperHelperService.ReturnToWrapper(false, (EWrapperError)101);
+                return false;
             }
+            return true;
         }
 
         private void SetUpPushNotifications() {
